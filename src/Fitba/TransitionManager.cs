@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Audio;
 
 using SkinnedModel;
 
-using Custom2dSkybox;
 
 namespace Fitba
 {

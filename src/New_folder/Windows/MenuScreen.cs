@@ -8,20 +8,11 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using System.Collections.Generic;
-using Fitba.StaticFunctions;
 
 namespace Fitba
 {
     public partial class MenuScreen // screen for menu
     {
-        // used to position background text
-        public enum Justification
-        {
-            Right,
-            Left,
-            Centre
-        };
-
         #region Fields
 
         public List<MenuItem> Items = new List<MenuItem>();

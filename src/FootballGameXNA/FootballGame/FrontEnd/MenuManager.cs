@@ -25,11 +25,10 @@ namespace Fitba
         public RenderTarget2D MenuRenderTarget;
         public RenderTarget2D MenuRenderTarget2;
 
-        public DepthStencilBuffer MenuZBuffer;
         public RenderTarget2D GameRenderTarget;
         public RenderTarget2D GameRenderTarget2;
         public RenderTarget2D DepthRenderTarget;
-        public Texture2D EvneVel;
+        public Texture2D GardeRaGames;
         public Texture2D PaperBack;
         public Texture2D Highlight;
         public Texture2D ScrollBar;
@@ -48,50 +47,7 @@ namespace Fitba
         public float mScreenTimer = 0.0f;
 
         #region dialog management
-        public enum Dialog 
-        {
-            None,
-            About,
-            LoginMenu,
-            InstructionsMenu,
-            ControllerMap,
-            SinglePlayer,
-            CareerMode,
-            MultiPlayer,
-            Credits,
-
-            //sponsored league dialog
-            WellDoneDialog,
-            BonusDialog,
-            ThrottleDialog,
-            SponsorBoardDialog,
-            ThrowinDialog,
-            PlayerExperienceDialog,
-            CardsDialog,
-
-            //Timed Mode
-            TimedModeDialog,
-            SimpleDialog,
-            PlayerNameDialog,
-            WeatherDialog,
-            CrystalBallDialogue,
-
-            //Minigames
-            GoalThreatDialog,
-            ScrambleDialog,
-            OverlapDialog,
-
-            //Info to user
-            ProgressionAdvancementDialogue,
-            ProgressionSuccessDialogue,
-
-            TutorialSelectDialog,
-            NoBugDialog,
-            RantingDialog,
-            GetRantsDialog,
-        };
-
-        public MenuManager.Dialog mDialogActive = Dialog.None;
+        public MenuManager.Dialog mDialogActive = Dialog.eInActive;
         #endregion
 
         public Texture2D mMenuBack;
