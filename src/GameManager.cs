@@ -87,11 +87,10 @@ namespace Fitba
         {
             while (!Game.MenuMan.CompletedTextDisplay || !LoadThreadExit.WaitOne(33, false))
             {
-                Game.graphics.GraphicsDevice.SetRenderTarget(0, Game.MenuMan.MenuRenderTarget2);
-                Game.graphics.GraphicsDevice.DepthStencilBuffer = Game.MenuMan.MenuZBuffer;
+                Game.graphics.GraphicsDevice.SetRenderTarget(Game.MenuMan.MenuRenderTarget2);
                 Game.audioEngine.Update();
                 Game.MenuMan.RenderIntro(Game.CurrentGameTime);
-                Game.graphics.GraphicsDevice.SetRenderTarget(0, null);
+                Game.graphics.GraphicsDevice.SetRenderTarget(null);
                 Game.MenuMan.RenderToFrameBuffer();
                 Game.graphics.GraphicsDevice.Present();
             }
@@ -99,7 +98,6 @@ namespace Fitba
 
         public void LoadThreadUpdate()
         {
-            Thread.CurrentThread.SetProcessorAffinity(new int[]{5});
             Game.MenuMan.LoadStatusString = "Play Rend";
             Game.PlayerRend.LoadAnimContent(true, Game.LoadThreadContent);
             Game.MenuMan.LoadStatusString = "OSD";
@@ -444,7 +442,7 @@ namespace Fitba
         {
             int retval = 0;
             Ball ball = Game.GameMan.MatchBall;
-            Vector3 WorldDims = Game.PitchRend.WorldDims;
+            Vector2 WorldDims = Game.PitchRend.WorldDims;
 
             Vector3 PreP = ball.mPrevPos - PostPos;
             Vector3 PostP = ball.mPos - PostPos;
@@ -538,7 +536,7 @@ namespace Fitba
         {
             int retval = 0;
             Ball ball = Game.GameMan.MatchBall;
-            Vector3 WorldDims = Game.PitchRend.WorldDims;
+            Vector2 WorldDims = Game.PitchRend.WorldDims;
 
             Vector3 PreP = ball.mPrevPos - PostPos;
             Vector3 PostP = ball.mPos - PostPos;
@@ -1463,7 +1461,7 @@ namespace Fitba
 
         bool CanIGiveAStraightRed(Player Fouler)
         {
-            if (Game.GameMan.DifficultyLevel == Settings.Difficulty.eQuickGame &&
+            if (Game.GameMan.DifficultyLevel == Settings.Difficulty.eEasy &&
                 Fouler.mPlayerControlled != -1)
             {
                 return false;
@@ -1480,7 +1478,7 @@ namespace Fitba
                 Extra = 0.2f;
             }
 
-            if (Game.GameMan.DifficultyLevel == Settings.Difficulty.eQuickGame &&
+            if (Game.GameMan.DifficultyLevel == Settings.Difficulty.eEasy &&
                 Fouler.mPlayerControlled != -1)
             {
                 if (Fouler.mHome)
@@ -1741,7 +1739,7 @@ namespace Fitba
 
                                     float Scale = Checked.Info.mWeight / (Checked.Info.mWeight + Checker.Info.mWeight);
 
-                                    if (Game.GameMan.DifficultyLevel == Settings.Difficulty.eQuickGame)
+                                    if (Game.GameMan.DifficultyLevel == Settings.Difficulty.eEasy)
                                     {
                                         if (Checked.mPlayerControlled != -1)
                                         {
@@ -1960,10 +1958,10 @@ namespace Fitba
                 }
                 thisfade *= thisfade;
 
-                Game.MenuMan.FontSpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+                Game.MenuMan.FontSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                 Rectangle rect = new Rectangle(0, 0, (int)Game.MenuMan.GetRenderWidth(), (int)Game.MenuMan.GetRenderHeight());
-                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mWhite, rect, null, new Color(64, 64, 64, (byte)(thisfade * 255.0f)), 0.0f, new Vector2(0.0f, 0.0f), SpriteEffects.FlipVertically, 0.0f);
+                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mWhite, rect, null, new Color(64, 64, 64, (int)(thisfade * 255.0f)), 0.0f, new Vector2(0.0f, 0.0f), SpriteEffects.FlipVertically, 0.0f);
 
 
                 Game.MenuMan.FontSpriteBatch.End();

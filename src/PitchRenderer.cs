@@ -28,6 +28,8 @@ namespace Fitba
 
         Texture2D mCrowdCullTex;
 
+        static readonly DepthStencilState mShadowStencil = new DepthStencilState { StencilEnable = true, ReferenceStencil = 0x00, StencilFunction = CompareFunction.Equal, StencilPass = StencilOperation.Increment };
+
         Texture2D mCrowdCelebAsOneTex;
         Texture2D mCrowdIdleAsOneTex;
         
@@ -704,7 +706,7 @@ namespace Fitba
                 mNets = ContentMan.Load<Model>("Gfx/Pitch/Nets");
 
 
-                mCrowdCullTex = new Texture2D(Game.graphics.GraphicsDevice, 16, 2048, 1, TextureUsage.None, SurfaceFormat.Alpha8);
+                mCrowdCullTex = new Texture2D(Game.graphics.GraphicsDevice, 16, 2048, false, SurfaceFormat.Alpha8);
 
                 // Now generate a temporary data arrary and write it out
                 byte[] TempData = new byte[mCrowdCullTex.Width * mCrowdCullTex.Height];
@@ -875,7 +877,7 @@ namespace Fitba
             tempmat.M41 = WorldDims.X * 0.5f;
             tempmat.M42 = WorldDims.Y * 0.5f;
 
-            Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.None;
+            Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
             Game.GameRenderer.RenderModel(ref tempmat, mGround, Game.GameRenderer.Basic);
 
@@ -888,7 +890,7 @@ namespace Fitba
             SkyTexmat.M41 += (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds * 0.0005f;
             SkyTexmat.M42 += (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds * 0.0003f;
 
-            Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+            Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
         }
 
         public void RenderCornerFlags()
@@ -910,7 +912,7 @@ namespace Fitba
                 if (Game.GameRenderer.BoxIntersects(ref bb))
                 {
                     if (!CullOn)
-                        Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.None;
+                        Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
                     mat.Translation = Corners[i];
 
@@ -922,7 +924,7 @@ namespace Fitba
             }
 
             if (CullOn)
-                Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+                Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
         }
 
         private float GetCapacityFactor(StandDefinition StandDef)
@@ -1017,17 +1019,13 @@ namespace Fitba
 
                     Matrix invmat = Game.GameRenderer.CurrentShadProjMat();
 
-                    Game.graphics.GraphicsDevice.RenderState.StencilEnable = true;
-
-                    Game.graphics.GraphicsDevice.RenderState.ReferenceStencil = 0x00;
-                    Game.graphics.GraphicsDevice.RenderState.StencilFunction = CompareFunction.Equal;
-                    Game.graphics.GraphicsDevice.RenderState.StencilPass = StencilOperation.Increment;
+                    Game.graphics.GraphicsDevice.DepthStencilState = mShadowStencil;
 
 
                     Matrix.Multiply(ref StandVal.mTunnelMat, ref invmat, out rotmat1);
                     Game.GameRenderer.RenderModelOverrideTex(ref rotmat1, mTunnelModel, Game.GameRenderer.Basic, Game.PlayerRend.Shadowtex);
 
-                    Game.graphics.GraphicsDevice.RenderState.StencilEnable = false;
+                    Game.graphics.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
                 }
             }
 
@@ -1044,7 +1042,6 @@ namespace Fitba
                     }
                 }
                 Game.GameRenderer.KickFastSprites(Game.GameRenderer.BasicVFetch);
-                Game.GameRenderer.BasicVFetch.End();
             }
             #endregion
             #region Front and Back Wall Rendering
@@ -1075,7 +1072,6 @@ namespace Fitba
             }
 
             Game.GameRenderer.KickFastCubes(Game.GameRenderer.BasicLitVFetch);
-            Game.GameRenderer.BasicLitVFetch.End();
             #endregion
             #region Step and Seat rendering
             Matrix.Multiply(ref TexRotMat2, ref steprowcale, out rotmat1);
@@ -1091,7 +1087,7 @@ namespace Fitba
             #region Roof
 
             // Disable Culling
-            Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.None;
+            Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
             if (StandDef.roofheight > 0 && ShouldIRenderRoof(index))
             {
@@ -1099,7 +1095,6 @@ namespace Fitba
                 scanvas.M11 = 2.0f; scanvas.M22 = 2.0f;
 
                 Game.GameRenderer.KickFastSprites(Game.GameRenderer.BasicLitVFetch);
-                Game.GameRenderer.BasicLitVFetch.End();
 
                 Game.GameRenderer.SetForFastSprite(mRoofTex, ref scanvas, Game.GameRenderer.BasicLitVFetch, 4);
 
@@ -1114,7 +1109,6 @@ namespace Fitba
                 scanvas.M11 = 3f;
 
                 Game.GameRenderer.KickFastSprites(Game.GameRenderer.BasicLitVFetch);
-                Game.GameRenderer.BasicLitVFetch.End();
 
                 Game.GameRenderer.SetForFastSprite(mRoofPatternTex, ref scanvas, Game.GameRenderer.BasicLitVFetch, 4);
                 
@@ -1129,7 +1123,6 @@ namespace Fitba
             #endregion
             #region Extra Walls
             Game.GameRenderer.KickFastSprites(Game.GameRenderer.BasicLitVFetch);
-            Game.GameRenderer.BasicLitVFetch.End();
 
             // Specials for left and right walls
             // Left wall
@@ -1201,7 +1194,6 @@ namespace Fitba
             }
 
             Game.GameRenderer.KickFastSprites(Game.GameRenderer.BasicPalletizerLitVFetch);
-            Game.GameRenderer.BasicPalletizerLitVFetch.End();
 
 
     
@@ -1297,12 +1289,11 @@ namespace Fitba
                 }
 
                 Game.GameRenderer.KickFastSpritesWithParams(Game.GameRenderer.CrowdCullVFetch);
-                Game.GameRenderer.CrowdCullVFetch.End();
                 #endregion
             #endregion
             
                 // Back to default culling
-                Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+                Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
                 Game.GameRenderer.BasicLitVFetch.Parameters["TexMat"].SetValue(Matrix.Identity);
                 Game.GameRenderer.BasicVFetch.Parameters["TexMat"].SetValue(Matrix.Identity);
         }
@@ -1316,7 +1307,7 @@ namespace Fitba
             worldMat = newMat = Matrix.Identity;
             newMat = Matrix.Identity;
 
-            Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.None;
+            Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
             
             Game.GameRenderer.SetForFastSprite(mLineTex, ref worldMat, Game.GameRenderer.BasicNoZVFetch, 4);
 
@@ -1389,7 +1380,6 @@ namespace Fitba
             }
 
             Game.GameRenderer.KickFastSprites(Game.GameRenderer.BasicNoZVFetch);
-            Game.GameRenderer.BasicNoZVFetch.End();
 
             Game.GameRenderer.SetForFastSprite(mLineTex, ref rotmat, Game.GameRenderer.BasicNoZVFetch, 4);
             // Make the touchlines
@@ -1499,7 +1489,6 @@ namespace Fitba
             }
 
             Game.GameRenderer.KickFastSprites(Game.GameRenderer.BasicNoZVFetch);
-            Game.GameRenderer.BasicNoZVFetch.End();
 
 
             // Now render centre circle, centre spot and D
@@ -1533,7 +1522,6 @@ namespace Fitba
                     Game.GameRenderer.FastRenderSprite(ref newMat, Game.GameRenderer.BasicNoZVFetch);
 
             Game.GameRenderer.KickFastSprites(Game.GameRenderer.BasicNoZVFetch);
-            Game.GameRenderer.BasicNoZVFetch.End();
 
 
             if (BBox.Min.Y < (WorldDims.Y * 0.5f + 9.75f) && BBox.Max.Y > (WorldDims.Y * 0.5f - 9.75f))
@@ -1583,7 +1571,6 @@ namespace Fitba
 
 
                     Game.GameRenderer.KickFastSprites(Game.GameRenderer.BasicNoZVFetch);
-                    Game.GameRenderer.BasicNoZVFetch.End();
                 }
             }
             
@@ -1653,7 +1640,6 @@ namespace Fitba
             }
 
             Game.GameRenderer.KickFastSprites(Game.GameRenderer.BasicNoZVFetch);
-            Game.GameRenderer.BasicNoZVFetch.End();
 
             if (BBox.Min.X < (WorldDims.X*0.5f + 8.75f) && BBox.Max.X > WorldDims.X * 0.5f - 8.75f)
             {
@@ -1695,11 +1681,7 @@ namespace Fitba
                 Matrix mat2 = Matrix.Identity;
                 Matrix mat3 = Game.GameRenderer.CurrentShadProjMat();
 
-                Game.graphics.GraphicsDevice.RenderState.StencilEnable = true;
-
-                Game.graphics.GraphicsDevice.RenderState.ReferenceStencil = 0x00;
-                Game.graphics.GraphicsDevice.RenderState.StencilFunction = CompareFunction.Equal;
-                Game.graphics.GraphicsDevice.RenderState.StencilPass = StencilOperation.Increment;
+                Game.graphics.GraphicsDevice.DepthStencilState = mShadowStencil;
 
                 // Back
                 mat1.M41 = 0.5f * WorldDims.X;
@@ -1719,13 +1701,13 @@ namespace Fitba
                 mat1.M22 = 1;
                 mat1.M33 = 1;
 
-                Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.None;
-                Color shadowbase = new Color(64, 64, 64, (byte)(Game.GameRenderer.CurrentShadowColour().A / 2));
+                Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
+                Color shadowbase = new Color(64, 64, 64, (int)(Game.GameRenderer.CurrentShadowColour().A / 2));
                 Matrix.Multiply(ref mat1, ref mat3, out mat2);
                 Game.GameRenderer.Basic.Parameters["TintColor"].SetValue(shadowbase.ToVector4());
                 Game.GameRenderer.RenderModel(ref mat2, mNets, Game.GameRenderer.Basic);
 
-                Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+                Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
 
                 
                 // Now the uprights
@@ -1745,7 +1727,7 @@ namespace Fitba
 
                 Game.GameRenderer.RenderCube(ref mat2, Game.PlayerRend.Shadowtex, Game.GameRenderer.Basic);
 
-                Game.graphics.GraphicsDevice.RenderState.StencilEnable = false;
+                Game.graphics.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 
 
                 // Back
@@ -1763,10 +1745,10 @@ namespace Fitba
                 mat1.M22 = 1;
                 mat1.M33 = 1;
 
-                Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.None;
+                Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
                 Game.GameRenderer.RenderModel(ref mat1, mNets, Game.GameRenderer.BasicLit);
 
-                Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+                Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
 
 
                 // Now the uprights
@@ -1793,11 +1775,7 @@ namespace Fitba
                 Matrix mat2 = Matrix.Identity;
                 Matrix mat3 = Game.GameRenderer.CurrentShadProjMat();
 
-                Game.graphics.GraphicsDevice.RenderState.StencilEnable = true;
-
-                Game.graphics.GraphicsDevice.RenderState.ReferenceStencil = 0x00;
-                Game.graphics.GraphicsDevice.RenderState.StencilFunction = CompareFunction.Equal;
-                Game.graphics.GraphicsDevice.RenderState.StencilPass = StencilOperation.Increment;
+                Game.graphics.GraphicsDevice.DepthStencilState = mShadowStencil;
 
                 // Back
                 mat1.M41 = 0.5f * WorldDims.X;
@@ -1822,13 +1800,13 @@ namespace Fitba
                 Matrix.Multiply(ref worldmat, ref mat1, out worldmat);
 
 
-                Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.None;
-                Color shadowbase = new Color(64, 64, 64, (byte)(Game.GameRenderer.CurrentShadowColour().A / 2));
+                Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
+                Color shadowbase = new Color(64, 64, 64, (int)(Game.GameRenderer.CurrentShadowColour().A / 2));
                 Matrix.Multiply(ref worldmat, ref mat3, out mat2);
                 Game.GameRenderer.Basic.Parameters["TintColor"].SetValue(shadowbase.ToVector4());
                 Game.GameRenderer.RenderModel(ref mat2, mNets, Game.GameRenderer.Basic);
 
-                Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+                Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
 
 
                 // Now the uprights
@@ -1851,7 +1829,7 @@ namespace Fitba
 
                 Game.GameRenderer.RenderCube(ref mat2, Game.PlayerRend.Shadowtex, Game.GameRenderer.Basic);
 
-                Game.graphics.GraphicsDevice.RenderState.StencilEnable = false;
+                Game.graphics.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 
 
                 // Back
@@ -1874,11 +1852,11 @@ namespace Fitba
 
                 worldmat = Matrix.CreateRotationZ((float)Math.PI);
 
-                Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.None;
+                Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
                 Matrix.Multiply(ref worldmat, ref mat1, out mat2);
                 Game.GameRenderer.RenderModel(ref mat2, mNets, Game.GameRenderer.BasicLit);
 
-                Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+                Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
 
 
                 // Now the uprights

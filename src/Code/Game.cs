@@ -148,7 +148,7 @@ namespace Fitba
 
                     if (Game.GameRenderer.SphereIntersects(ref RenderSphere))
                     {
-                        Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.None;
+                        Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
                         Matrix[] Bones = P.mAnimationPlayer.GetWorldTransforms();
 
@@ -156,7 +156,7 @@ namespace Fitba
 
                         Game.GameRenderer.RenderModel(ref World, mCardModel, Game.GameRenderer.BasicDepth);
 
-                        Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+                        Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
                     }
                 }
             }
@@ -177,7 +177,7 @@ namespace Fitba
 
                     if (Game.GameRenderer.SphereIntersects(ref RenderSphere))
                     {
-                        Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.None;
+                        Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
                         Matrix[] Bones = P.mAnimationPlayer.GetWorldTransforms();
                         if (mCard == CardToGive.eFirstYellow || mCard == CardToGive.eSecondYellow)
@@ -189,7 +189,7 @@ namespace Fitba
 
                         Game.GameRenderer.RenderModel(ref World, mCardModel, Game.GameRenderer.BasicPalletizer);
 
-                        Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+                        Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
                     }
                 }
             }

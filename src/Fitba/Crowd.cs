@@ -82,7 +82,7 @@ namespace Fitba
                     mCrowdPoints[i].mSpotCue.Apply3D(Game.mAudioListener, mCrowdPoints[i].mAudioLoc);
                     mCrowdPoints[i].mSpotCue.Play();
                 }
-                else if (Game.GameMan.GameState == GameManager.GameStates.InPlay && Game.GameMan.MatchBall.LastKickedBy != null
+                else if (Game.GameMan.GameState == GameManager.eGameState.InPlay && Game.GameMan.MatchBall.LastKickedBy != null
                     && Game.GameMan.MatchBall.LastKickedBy.mHome != home)
                 {
                     mCrowdPoints[i].mSpotCue = Game.GameSoundBank.GetCue("CrowdGoodTackle");

@@ -38,8 +38,8 @@ namespace Fitba
             mAnimationPlayer = new AnimationPlayer(Game.PlayerRend.skinningData);
             AnimationClip clip = Game.PlayerRend.skinningData.AnimationClips["Default Take"];
             mAnimationPlayer.StartClip(clip);
-            mShirtNumTex = new Texture2D(Game.graphics.GraphicsDevice, 128, 128, 1, TextureUsage.None, Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
-            mNameTex = new Texture2D(Game.graphics.GraphicsDevice, 128, 32, 1, TextureUsage.None, Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
+            mShirtNumTex = new Texture2D(Game.graphics.GraphicsDevice, 128, 128, false, Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
+            mNameTex = new Texture2D(Game.graphics.GraphicsDevice, 128, 32, false, Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
 
         }
         private void FastEndHalf()

@@ -34,7 +34,7 @@ namespace Fitba
                 RandOffsets[i] = (float)r.NextDouble();
             }
 
-            worldVertexDeclaration = new VertexDeclaration(Game.graphics.GraphicsDevice, VertexPositionTexture.VertexElements);
+            worldVertexDeclaration = VertexPositionTexture.VertexDeclaration;
             worldVertices = new VertexPositionTexture[(int)((WorldDims.X + 1) * (WorldDims.Y + 1))];
 
             for (int x = 0; x < (int)WorldDims.X + 1; x++)
@@ -72,12 +72,12 @@ namespace Fitba
                 }
             }
 
-            vertexBuffer = new VertexBuffer(Game.graphics.GraphicsDevice, worldVertices.Length *
-                VertexPositionTexture.SizeInBytes,
+            vertexBuffer = new VertexBuffer(Game.graphics.GraphicsDevice, typeof(VertexPositionTexture),
+                worldVertices.Length,
                 BufferUsage.WriteOnly);
             vertexBuffer.SetData<VertexPositionTexture>(worldVertices);
 
-            indexBuffer = new IndexBuffer(Game.graphics.GraphicsDevice, sizeof(short) * worldIndices.Length, BufferUsage.WriteOnly, IndexElementSize.SixteenBits);
+            indexBuffer = new IndexBuffer(Game.graphics.GraphicsDevice, IndexElementSize.SixteenBits, worldIndices.Length, BufferUsage.WriteOnly);
             indexBuffer.SetData<short>(worldIndices);
         }
       

@@ -487,7 +487,7 @@ namespace Fitba
 
             // de-activate all slide menu items
 
-            foreach ( MenuManager.MenuItem mi in PrevScreen.Items )
+            foreach ( MenuItem mi in PrevScreen.Items )
             {
                 mi.IsSelected = false;
             }

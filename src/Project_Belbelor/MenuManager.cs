@@ -28,48 +28,47 @@ namespace Fitba
                 Game.graphics.GraphicsDevice,
                 w,
                 h,
-                1,
+                false,
                 Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat,
-                Game.graphics.GraphicsDevice.PresentationParameters.MultiSampleType,
-                Game.graphics.GraphicsDevice.PresentationParameters.MultiSampleQuality,
+                DepthFormat.Depth24Stencil8,
+                0,
                 RenderTargetUsage.PreserveContents);
             MenuRenderTarget2 = new RenderTarget2D(
                 Game.graphics.GraphicsDevice,
                 w,
                 h,
-                1,
+                false,
                 Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat,
-                Game.graphics.GraphicsDevice.PresentationParameters.MultiSampleType,
-                Game.graphics.GraphicsDevice.PresentationParameters.MultiSampleQuality,
+                DepthFormat.Depth24Stencil8,
+                0,
                 RenderTargetUsage.PreserveContents);
-            MenuZBuffer = new DepthStencilBuffer(Game.graphics.GraphicsDevice, w, h, DepthFormat.Depth24Stencil8);
 
             GameRenderTarget = new RenderTarget2D(
                 Game.graphics.GraphicsDevice,
                 bw,
                 bh,
-                1,
+                false,
                 Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat,
-                Game.graphics.GraphicsDevice.PresentationParameters.MultiSampleType,
-                Game.graphics.GraphicsDevice.PresentationParameters.MultiSampleQuality,
+                DepthFormat.Depth24Stencil8,
+                0,
                 RenderTargetUsage.PreserveContents);
             GameRenderTarget2 = new RenderTarget2D(
                 Game.graphics.GraphicsDevice,
                 bw,
                 bh,
-                1,
+                false,
                 Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat,
-                Game.graphics.GraphicsDevice.PresentationParameters.MultiSampleType,
-                Game.graphics.GraphicsDevice.PresentationParameters.MultiSampleQuality,
+                DepthFormat.Depth24Stencil8,
+                0,
                 RenderTargetUsage.PreserveContents);
             DepthRenderTarget = new RenderTarget2D(
                 Game.graphics.GraphicsDevice,
                 bw,
                 bh,
-                1,
+                false,
                 Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat,
-                Game.graphics.GraphicsDevice.PresentationParameters.MultiSampleType,
-                Game.graphics.GraphicsDevice.PresentationParameters.MultiSampleQuality,
+                DepthFormat.Depth24Stencil8,
+                0,
                 RenderTargetUsage.PreserveContents);
         }
 
@@ -202,7 +201,7 @@ namespace Fitba
                 if ( Game.AudioEnabled == false || IntroCue.IsPlaying )
                 {
                     this.mIntroStartedPlaying = true;
-                    this.mIntroStartTime = (float)Game.CurrentGameTime.TotalRealTime.TotalMilliseconds;
+                    this.mIntroStartTime = (float)Game.CurrentGameTime.TotalGameTime.TotalMilliseconds;
 
                     Game.LoadingTimer.Start();
 
@@ -358,12 +357,12 @@ namespace Fitba
             TexRect.Height = 128;
 
 
-            this.spriteBatch.Begin();
+            this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             this.spriteBatch.Draw(this.PaperBack, new Rectangle(0, 0, (int)this.GetRenderWidth(), (int)this.GetRenderHeight()), Color.White);
             this.spriteBatch.Draw(this.GardeRaGames, ScreenRect, TexRect, Color.White);
 
-            this.LoadingCounter = Game.LoadingTimer.ElapsedMilliseconds * 0.05f;
+            LoadingCounter = Game.LoadingTimer.ElapsedMilliseconds * 0.05f;
 
             int StarSize = 20;
             ScreenRect.X = (int)(this.GetRenderWidth() * 0.85f - (StarSize * 5));
@@ -391,7 +390,7 @@ namespace Fitba
                 }
                 else
                 {
-                    this.spriteBatch.Draw(this.mEmptyStarTex, ScreenRect, new Color(40, 50, 1, ( byte )128));
+                    this.spriteBatch.Draw(this.mEmptyStarTex, ScreenRect, new Color(40, 50, 1, 128));
                 }
 
                 ScreenRect.X = ScreenRect.X + StarSize;
@@ -410,7 +409,7 @@ namespace Fitba
             Vector2 ScreenPos = new Vector2();
             Vector2 ScreenDims = new Vector2();
 
-            this.spriteBatch.Begin();
+            this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             Rectangle TextRect = new Rectangle();
 
@@ -547,19 +546,15 @@ namespace Fitba
 
         public void Render(GameTime gameTime)
         {
-            var BackBuffer = Game.graphics.GraphicsDevice.DepthStencilBuffer;
-
             if ( this.mDisplayingIntro )
             {
                 Thread.Sleep(30);
 
-                Game.graphics.GraphicsDevice.SetRenderTarget(0, this.MenuRenderTarget2);
-                Game.graphics.GraphicsDevice.DepthStencilBuffer = Game.MenuMan.MenuZBuffer;
+                Game.graphics.GraphicsDevice.SetRenderTarget(this.MenuRenderTarget2);
 
                 this.RenderIntro(gameTime);
 
-                Game.graphics.GraphicsDevice.DepthStencilBuffer = BackBuffer;
-                Game.graphics.GraphicsDevice.SetRenderTarget(0, null);
+                Game.graphics.GraphicsDevice.SetRenderTarget(null);
 
                 if ( this.mDisplayingIntro )
                 {
@@ -570,17 +565,16 @@ namespace Fitba
 
             if ( this.TransitionTimer > 0 )
             {
-                Game.graphics.GraphicsDevice.RenderState.DepthBufferEnable = false;
+                Game.graphics.GraphicsDevice.DepthStencilState = DepthStencilState.None;
 
                 var screen = this.LastScreenForRender;
                 this.TransitionTimer -= gameTime.ElapsedGameTime.Milliseconds;
 
-                Game.graphics.GraphicsDevice.SetRenderTarget(0, this.MenuRenderTarget);
-                Game.graphics.GraphicsDevice.DepthStencilBuffer = Game.MenuMan.MenuZBuffer;
+                Game.graphics.GraphicsDevice.SetRenderTarget(this.MenuRenderTarget);
                 Game.graphics.GraphicsDevice.Clear(screen.mBackGroundColour);
 
                 var MenuBranchRect = new Rectangle();
-                this.spriteBatch.Begin();
+                this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                 var sc = 1.5f * screen.mFrameScale.X;
 
@@ -596,34 +590,30 @@ namespace Fitba
                 MenuBranchRect.Width = ( int )this.GetRenderWidth();
                 MenuBranchRect.Height = ( int )this.GetRenderWidth();
 
-                this.spriteBatch.Draw(this.mFrameTex, MenuBranchRect, new Color(this.rc, this.gc, this.bc, this.ac));
+                this.spriteBatch.Draw(this.mFrameTex, MenuBranchRect, new Color(rc, gc, bc, ac));
 
                 this.spriteBatch.End();
 
                 screen.mRenderFunc(false);
 
-                Game.graphics.GraphicsDevice.RenderState.DepthBufferEnable = true;
-                Game.graphics.GraphicsDevice.DepthStencilBuffer = BackBuffer;
+                Game.graphics.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
             }
 
             if ( this.CurrentScreen.IsHidden )
             {
                 if ( this.TransitionTimer > 0 )
                 {
-                    Game.graphics.GraphicsDevice.SetRenderTarget(0, this.MenuRenderTarget2);
-                    Game.graphics.GraphicsDevice.DepthStencilBuffer = Game.MenuMan.MenuZBuffer;
+                    Game.graphics.GraphicsDevice.SetRenderTarget(this.MenuRenderTarget2);
                     Game.graphics.GraphicsDevice.Clear(new Color(255, 0, 0, 0));
-                    Game.graphics.GraphicsDevice.DepthStencilBuffer = BackBuffer;
                 }
 
                 return;
             }
 
-            Game.graphics.GraphicsDevice.SetRenderTarget(0, this.MenuRenderTarget2);
-            Game.graphics.GraphicsDevice.DepthStencilBuffer = Game.MenuMan.MenuZBuffer;
+            Game.graphics.GraphicsDevice.SetRenderTarget(this.MenuRenderTarget2);
             Game.graphics.GraphicsDevice.Clear(this.CurrentScreen.mBackGroundColour);
 
-            this.spriteBatch.Begin();
+            this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             var MenuFrameRect = new Rectangle();
             if ( this.CurrentScreen.ClearScreen )
@@ -633,12 +623,12 @@ namespace Fitba
                 MenuFrameRect.Width = ( int )this.GetRenderWidth();
                 MenuFrameRect.Height = ( int )this.GetRenderHeight();
 
-                this.spriteBatch.Draw(this.mFrameTex, MenuFrameRect, new Color(this.rc, this.gc, this.bc, this.ac));
+                this.spriteBatch.Draw(this.mFrameTex, MenuFrameRect, new Color(rc, gc, bc, ac));
             }
 
             this.spriteBatch.End();
 
-            this.spriteBatch.Begin();
+            this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             var tsc = 1.5f * this.CurrentScreen.mFrameScale.X;
 
@@ -665,8 +655,7 @@ namespace Fitba
                 RenderDialog();
             }
 
-            Game.graphics.GraphicsDevice.DepthStencilBuffer = BackBuffer;
-            Game.graphics.GraphicsDevice.SetRenderTarget(0, null);
+            Game.graphics.GraphicsDevice.SetRenderTarget(null);
         }
 
         public void RenderToFrameBuffer()
@@ -702,11 +691,11 @@ namespace Fitba
 
             if ( this.TransitionTimer > 0 )
             {
-                Game.graphics.GraphicsDevice.SetRenderTarget(0, null);
+                Game.graphics.GraphicsDevice.SetRenderTarget(null);
                 Alpha = this.TransitionTimer / ( float )this.mFullTransitionTime;
 
                 Game.graphics.GraphicsDevice.Clear(Color.Black);
-                this.spriteBatch.Begin();
+                this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                 if ( this.CurrentScreen.IsHidden )
                 {
@@ -715,28 +704,28 @@ namespace Fitba
                     temp1.Y = 0;
                     temp1.Width = Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth;
                     temp1.Height = Game.graphics.GraphicsDevice.PresentationParameters.BackBufferHeight;
-                    this.spriteBatch.Draw(this.GameRenderTarget2.GetTexture(), temp1, new Color(255, 255, 255, ( byte )( 255f - ( 255f * Alpha ) )));
-                    this.spriteBatch.Draw(this.MenuRenderTarget.GetTexture(), DisplayRectangle, new Color(255, 255, 255, ( byte )( 255f * Alpha )));
+                    this.spriteBatch.Draw(this.GameRenderTarget2, temp1, new Color(255, 255, 255, ( int )( 255f - ( 255f * Alpha ) )));
+                    this.spriteBatch.Draw(this.MenuRenderTarget, DisplayRectangle, new Color(255, 255, 255, ( int )( 255f * Alpha )));
                 }
                 else
                 {
-                    this.spriteBatch.Draw(this.MenuRenderTarget.GetTexture(), DisplayRectangle, new Color(255, 255, 255, ( byte )( 255f * Alpha )));
-                    this.spriteBatch.Draw(this.MenuRenderTarget2.GetTexture(), DisplayRectangle, new Color(255, 255, 255, ( byte )( 255f - ( 255f * Alpha ) )));
+                    this.spriteBatch.Draw(this.MenuRenderTarget, DisplayRectangle, new Color(255, 255, 255, ( int )( 255f * Alpha )));
+                    this.spriteBatch.Draw(this.MenuRenderTarget2, DisplayRectangle, new Color(255, 255, 255, ( int )( 255f - ( 255f * Alpha ) )));
                 }
                 this.spriteBatch.End();
                 return;
             }
             else if ( this.CurrentScreen.IsHidden == false )
             {
-                Game.graphics.GraphicsDevice.SetRenderTarget(0, null);
+                Game.graphics.GraphicsDevice.SetRenderTarget(null);
 
                 if ( this.CurrentScreen.ClearScreen )
                 {
                     Game.graphics.GraphicsDevice.Clear(Color.Black);
                 }
 
-                this.spriteBatch.Begin();
-                this.spriteBatch.Draw(this.MenuRenderTarget2.GetTexture(), DisplayRectangle, new Color(255, 255, 255, 255));
+                this.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
+                this.spriteBatch.Draw(this.MenuRenderTarget2, DisplayRectangle, new Color(255, 255, 255, 255));
                 this.spriteBatch.End();
             }
 

@@ -246,11 +246,11 @@ namespace Fitba
             Color[] mColArray = new Color[128 * 128];
 
             int No = P.Info.mSquadNo;
-            Game.graphics.GraphicsDevice.SetRenderTarget(0,Game.PlayerRend.mShirtRend);
+            Game.graphics.GraphicsDevice.SetRenderTarget(Game.PlayerRend.mShirtRend);
             Game.graphics.GraphicsDevice.Clear(new Color(0,0,0,0));
             Vector2 StringSize = new Vector2();
             StringSize = new Vector2();
-            mSprite.Begin();
+            mSprite.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             StringSize = Game.PlayerRend.StreetCredSml.MeasureString(Game.MenuMan.GetSafeString(Game.PlayerRend.StreetCredSml, P.Info.mName));
             StringSize.X = Game.PlayerRend.mShirtRend.Width * 0.5f - StringSize.X * 0.5f;
             StringSize.Y = 8;
@@ -261,17 +261,17 @@ namespace Fitba
             StringSize.Y = 14;
             mSprite.DrawString(Game.PlayerRend.StreetCred, No.ToString(), StringSize, Color.White);
             mSprite.End();
-            Game.graphics.GraphicsDevice.SetRenderTarget(0, null);
+            Game.graphics.GraphicsDevice.SetRenderTarget(null);
 
 
-            P.mShirtNumTex = new Texture2D(Game.graphics.GraphicsDevice, 128, 128,1,0,Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
-            Game.PlayerRend.mShirtRend.GetTexture().GetData<Color>(mColArray);
+            P.mShirtNumTex = new Texture2D(Game.graphics.GraphicsDevice, 128, 128, false, Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
+            Game.PlayerRend.mShirtRend.GetData<Color>(mColArray);
             P.mShirtNumTex.SetData<Color>(mColArray);
 
 
-            P.mNameTex = new Texture2D(Game.graphics.GraphicsDevice, 128, 32, 1, 0, Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
-            P.mNameTex.SetData<Color>(mColArray, 0, 128 * 32, SetDataOptions.None);
-            Game.graphics.GraphicsDevice.SetRenderTarget(0, null);
+            P.mNameTex = new Texture2D(Game.graphics.GraphicsDevice, 128, 32, false, Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
+            P.mNameTex.SetData<Color>(mColArray, 0, 128 * 32);
+            Game.graphics.GraphicsDevice.SetRenderTarget(null);
         }
 
         public void RenderShirtTexs()
@@ -286,10 +286,10 @@ namespace Fitba
                 {
                     P.Info = TeamDefinition.PlayerInfo[Index++];
                 }
-                Game.graphics.GraphicsDevice.SetRenderTarget(0,Game.PlayerRend.mShirtRend);
+                Game.graphics.GraphicsDevice.SetRenderTarget(Game.PlayerRend.mShirtRend);
                 Game.graphics.GraphicsDevice.Clear(new Color(0,0,0,0));
                 Vector2 StringSize = new Vector2();
-                mSprite.Begin();
+                mSprite.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 StringSize = Game.PlayerRend.StreetCredSml.MeasureString(Game.MenuMan.GetSafeString(Game.PlayerRend.StreetCredSml, P.Info.mName));
                 StringSize.X = Game.PlayerRend.mShirtRend.Width * 0.5f - StringSize.X * 0.5f;
                 StringSize.Y = 8;
@@ -300,18 +300,18 @@ namespace Fitba
                 StringSize.Y = 14;
                 mSprite.DrawString(Game.PlayerRend.StreetCred, P.Info.mSquadNo.ToString(), StringSize, Color.White);
                 mSprite.End();
-                Game.graphics.GraphicsDevice.SetRenderTarget(0, null);
+                Game.graphics.GraphicsDevice.SetRenderTarget(null);
 
 
-                P.mShirtNumTex = new Texture2D(Game.graphics.GraphicsDevice, 128, 128, 1, 0, Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
-                Game.PlayerRend.mShirtRend.GetTexture().GetData<Color>(mColArray);
+                P.mShirtNumTex = new Texture2D(Game.graphics.GraphicsDevice, 128, 128, false, Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
+                Game.PlayerRend.mShirtRend.GetData<Color>(mColArray);
                 P.mShirtNumTex.SetData<Color>(mColArray);
 
-                P.mNameTex = new Texture2D(Game.graphics.GraphicsDevice, 128, 32, 1, 0, Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
-                P.mNameTex.SetData<Color>(mColArray, 0, 128 * 32, SetDataOptions.None);
+                P.mNameTex = new Texture2D(Game.graphics.GraphicsDevice, 128, 32, false, Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat);
+                P.mNameTex.SetData<Color>(mColArray, 0, 128 * 32);
               
              }
-            Game.graphics.GraphicsDevice.SetRenderTarget(0, null);
+            Game.graphics.GraphicsDevice.SetRenderTarget(null);
         }
 
         public void UpdateFromDef(TeamDef td)
@@ -772,7 +772,7 @@ namespace Fitba
                 break;
             }
 
-            if(Game.GameMan.GameState == GameManager.eGameState.InPlay && NearestPlayer.mState == Player.PlayerState.ePlaying)
+            if(Game.GameMan.GameState == GameManager.eGameState.InPlay && NearestPlayer.mState == Player.PlayerState.eNormal)
             {
                 #region slide tackling
 
@@ -1839,7 +1839,7 @@ namespace Fitba
                             {
                                 Pl.mTimeToBall = 99999;
                             }
-                            if (Pl.mTimeToBall < MinTime && Pl.mTimeToBall > 0 && Pl.mState == Player.PlayerState.ePlaying)
+                            if (Pl.mTimeToBall < MinTime && Pl.mTimeToBall > 0 && Pl.mState == Player.PlayerState.eNormal)
                             {
                                 PlayerToUse = Pl;
                                 MinTime = Pl.mTimeToBall;
@@ -1916,7 +1916,7 @@ namespace Fitba
                 //check for forced change of players
                 foreach (Player P in mPlayers)
                 {
-                    if ((P.Actions & (int)Player.ActionControls.Fire2) > 0)
+                    if ((P.Actions & (int)Player.ActionBits.eChangePlayer) > 0)
                     {
                         CheckForPlayerChange(true, P.mPlayerControlled);
                     }

@@ -253,7 +253,7 @@ namespace Fitba
 
 
 
-            mShirtRend = new RenderTarget2D(Game.graphics.GraphicsDevice, 128, 128, 1, Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat, Game.graphics.GraphicsDevice.PresentationParameters.MultiSampleType, Game.graphics.GraphicsDevice.PresentationParameters.MultiSampleQuality, RenderTargetUsage.PreserveContents);
+            mShirtRend = new RenderTarget2D(Game.graphics.GraphicsDevice, 128, 128, false, Game.graphics.GraphicsDevice.PresentationParameters.BackBufferFormat, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PreserveContents);
 
 
             if (mActive)
@@ -325,7 +325,7 @@ namespace Fitba
             TLCli.X = tmp.X;
             TLCli.Y = tmp.Y;
 
-            Game.MenuMan.FontSpriteBatch.Begin();
+            Game.MenuMan.FontSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Text), TLCli, Col);
             Game.MenuMan.FontSpriteBatch.End();
         }
@@ -430,32 +430,25 @@ namespace Fitba
 
             // Render the skinned mesh.
 
-            Lighting.Begin();
-
                 Model Mod = mAnimWhole;
 
                 foreach (ModelMesh mesh in mAnimWhole.Meshes)
                 {
-                    Game.graphics.GraphicsDevice.Indices = mesh.IndexBuffer;
-
                     foreach (EffectPass pass in Lighting.CurrentTechnique.Passes)
                     {
-                        pass.Begin();
+                        pass.Apply();
                         
                         foreach (ModelMeshPart part in mesh.MeshParts)
                         {
-                            Game.graphics.GraphicsDevice.VertexDeclaration = part.VertexDeclaration;
-                            Game.graphics.GraphicsDevice.Vertices[0].SetSource(
-                                    mesh.VertexBuffer, part.StreamOffset, part.VertexStride);
+                            Game.graphics.GraphicsDevice.Indices = part.IndexBuffer;
+                            Game.graphics.GraphicsDevice.SetVertexBuffer(part.VertexBuffer);
 
 
                             // Draw the primitive.
 
-                            Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
+                            Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                             Game.GameRenderer.DIPCallCount++;
                         }
-
-                        pass.End();
                     }
                 }
 
@@ -464,31 +457,24 @@ namespace Fitba
                 {
                     foreach (ModelMesh mesh in hair.Meshes)
                     {
-                        Game.graphics.GraphicsDevice.Indices = mesh.IndexBuffer;
-
                         foreach (EffectPass pass in Lighting.CurrentTechnique.Passes)
                         {
-                            pass.Begin();
+                            pass.Apply();
 
                             foreach (ModelMeshPart part in mesh.MeshParts)
                             {
-                                Game.graphics.GraphicsDevice.VertexDeclaration = part.VertexDeclaration;
-                                Game.graphics.GraphicsDevice.Vertices[0].SetSource(
-                                        mesh.VertexBuffer, part.StreamOffset, part.VertexStride);
+                                Game.graphics.GraphicsDevice.Indices = part.IndexBuffer;
+                                Game.graphics.GraphicsDevice.SetVertexBuffer(part.VertexBuffer);
 
 
                                 // Draw the primitive.
 
-                                Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
+                                Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                                 Game.GameRenderer.DIPCallCount++;
                             }
-
-                            pass.End();
                         }
                     }
                 }
-
-            Lighting.End();
             
         }
 
@@ -530,25 +516,19 @@ namespace Fitba
                         Lighting.Parameters["WorldInsts"].SetValue(Worlds);
                         Lighting.Parameters["VertexCount"].SetValue(mAnimWhole.Meshes[0].MeshParts[0].NumVertices);
 
-                        Lighting.Begin();
                         Game.graphics.GraphicsDevice.Indices = WholeInstIndexBuffer;
-                        Game.graphics.GraphicsDevice.VertexDeclaration = mAnimWhole.Meshes[0].MeshParts[0].VertexDeclaration;
-                        Game.graphics.GraphicsDevice.Vertices[0].SetSource(mAnimWhole.Meshes[0].VertexBuffer, mAnimWhole.Meshes[0].MeshParts[0].StreamOffset, mAnimWhole.Meshes[0].MeshParts[0].VertexStride);
+                        Game.graphics.GraphicsDevice.SetVertexBuffer(mAnimWhole.Meshes[0].MeshParts[0].VertexBuffer);
 
                         foreach (EffectPass pass in Lighting.CurrentTechnique.Passes)
                         {
-                            pass.Begin();
+                            pass.Apply();
 
                             Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, mAnimWhole.Meshes[0].MeshParts[0].NumVertices * ModelsToRenderCount, 0, mAnimWhole.Meshes[0].MeshParts[0].PrimitiveCount * ModelsToRenderCount);
 
                             Game.GameRenderer.DIPCallCount++;
-
-                            pass.End();
                         }
 
                         ModelsToRenderCount = 0;
-
-                        Lighting.End();
                     }
                     
                 }
@@ -559,24 +539,18 @@ namespace Fitba
                     Lighting.Parameters["WorldInsts"].SetValue(Worlds);
                     Lighting.Parameters["VertexCount"].SetValue(mAnimWhole.Meshes[0].MeshParts[0].NumVertices);
 
-                    Lighting.Begin();
                     Game.graphics.GraphicsDevice.Indices = WholeInstIndexBuffer;
-                    Game.graphics.GraphicsDevice.VertexDeclaration = mAnimWhole.Meshes[0].MeshParts[0].VertexDeclaration;
-                    Game.graphics.GraphicsDevice.Vertices[0].SetSource(mAnimWhole.Meshes[0].VertexBuffer, mAnimWhole.Meshes[0].MeshParts[0].StreamOffset, mAnimWhole.Meshes[0].MeshParts[0].VertexStride);
+                    Game.graphics.GraphicsDevice.SetVertexBuffer(mAnimWhole.Meshes[0].MeshParts[0].VertexBuffer);
 
                     foreach (EffectPass pass in Lighting.CurrentTechnique.Passes)
                     {
-                        pass.Begin();
+                        pass.Apply();
 
                         Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, mAnimWhole.Meshes[0].MeshParts[0].NumVertices * ModelsToRenderCount, 0, mAnimWhole.Meshes[0].MeshParts[0].PrimitiveCount * ModelsToRenderCount );
                         Game.GameRenderer.DIPCallCount++;
-
-                        pass.End();
                     }
 
                     ModelsToRenderCount = 0;
-
-                    Lighting.End();
 
 
                 }
@@ -595,34 +569,25 @@ namespace Fitba
 
                     if (hair != null)
                     {
-                        Lighting.Begin();
-
                         foreach (ModelMesh mesh in hair.Meshes)
                         {
-                            Game.graphics.GraphicsDevice.Indices = mesh.IndexBuffer;
-
                             foreach (EffectPass pass in Lighting.CurrentTechnique.Passes)
                             {
-                                pass.Begin();
+                                pass.Apply();
 
                                 foreach (ModelMeshPart part in mesh.MeshParts)
                                 {
-                                    Game.graphics.GraphicsDevice.VertexDeclaration = part.VertexDeclaration;
-                                    Game.graphics.GraphicsDevice.Vertices[0].SetSource(
-                                            mesh.VertexBuffer, part.StreamOffset, part.VertexStride);
+                                    Game.graphics.GraphicsDevice.Indices = part.IndexBuffer;
+                                    Game.graphics.GraphicsDevice.SetVertexBuffer(part.VertexBuffer);
 
 
                                     // Draw the primitive.
 
-                                    Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
+                                    Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                                     Game.GameRenderer.DIPCallCount++;
                                 }
-
-                                pass.End();
                             }
                         }
-
-                        Lighting.End();
                     }
                 }
             
@@ -663,68 +628,54 @@ namespace Fitba
                     Lighting.Parameters["Texture"].SetValue(mStripTex[(int)Strip.ShirtStyle]);
 
                     // Render the skinned mesh.
-                    Lighting.Begin();
 
                     foreach (ModelMesh mesh in mAnimMesh.Meshes)
                     {
-                        Game.graphics.GraphicsDevice.Indices = mesh.IndexBuffer;
-
                         EffectPass pass = Lighting.CurrentTechnique.Passes[0];
                         {
-                            pass.Begin();
+                            pass.Apply();
 
                             foreach (ModelMeshPart part in mesh.MeshParts)
                             {
-                                Game.graphics.GraphicsDevice.VertexDeclaration = part.VertexDeclaration;
-                                Game.graphics.GraphicsDevice.Vertices[0].SetSource(mesh.VertexBuffer, part.StreamOffset, part.VertexStride);
+                                Game.graphics.GraphicsDevice.Indices = part.IndexBuffer;
+                                Game.graphics.GraphicsDevice.SetVertexBuffer(part.VertexBuffer);
 
 
                                 // Draw the primitive.
 
-                                Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
+                                Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                                 Game.GameRenderer.DIPCallCount++;
                             }
-
-                            pass.End();
                         }
 
                     }
-
-                    Lighting.End();
 
 
                     Lighting.Parameters["Texture"].SetValue(mShortTex[(int)Strip.ShortStyle]);
                     Lighting.CurrentTechnique = Lighting.Techniques["SkinnedModelPalTechnique2"];
 
                     // Render the skinned mesh.
-                    Lighting.Begin();
 
                     foreach (ModelMesh mesh in mAnimShortsMesh.Meshes)
                     {
-                        Game.graphics.GraphicsDevice.Indices = mesh.IndexBuffer;
-
                         EffectPass pass = Lighting.CurrentTechnique.Passes[0];
                         {
-                            pass.Begin();
+                            pass.Apply();
 
                             ModelMeshPart part = mesh.MeshParts[0];
                             {
-                                Game.graphics.GraphicsDevice.VertexDeclaration = part.VertexDeclaration;
-                                Game.graphics.GraphicsDevice.Vertices[0].SetSource(mesh.VertexBuffer, part.StreamOffset, part.VertexStride);
+                                Game.graphics.GraphicsDevice.Indices = part.IndexBuffer;
+                                Game.graphics.GraphicsDevice.SetVertexBuffer(part.VertexBuffer);
 
 
                                 // Draw the primitive.
 
-                                Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
+                                Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                                 Game.GameRenderer.DIPCallCount++;
                             }
-
-                            pass.End();
                         }
 
                     }
-
-                    Lighting.End();
 
 
                         if (Strip.NumberColor.A != 0)
@@ -733,34 +684,26 @@ namespace Fitba
                             Lighting.Parameters["Texture"].SetValue(P.mShirtNumTex);
                             Lighting.Parameters["ZOffset"].SetValue(0.0025f);
 
-                            Lighting.Begin();
-
                             foreach (ModelMesh mesh in mAnimShirtBack.Meshes)
                             {
-                                Game.graphics.GraphicsDevice.Indices = mesh.IndexBuffer;
-
                                 EffectPass pass = Lighting.CurrentTechnique.Passes[0];
                                 {
-                                    pass.Begin();
+                                    pass.Apply();
 
                                     ModelMeshPart part = mesh.MeshParts[0];
                                     {
-                                        Game.graphics.GraphicsDevice.VertexDeclaration = part.VertexDeclaration;
-                                        Game.graphics.GraphicsDevice.Vertices[0].SetSource(mesh.VertexBuffer, part.StreamOffset, part.VertexStride);
+                                        Game.graphics.GraphicsDevice.Indices = part.IndexBuffer;
+                                        Game.graphics.GraphicsDevice.SetVertexBuffer(part.VertexBuffer);
 
 
                                         // Draw the primitive.
 
-                                        Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
+                                        Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                                         Game.GameRenderer.DIPCallCount++;
                                     }
-
-                                    pass.End();
                                 }
 
                             }
-
-                            Lighting.End();
 
                             Lighting.Parameters["ZOffset"].SetValue(0f);
                         }
@@ -772,62 +715,50 @@ namespace Fitba
                     Lighting.Parameters["Texture"].SetValue(BootTex);
 
                     // Render the skinned mesh.
-                    Lighting.Begin();
 
                     foreach (ModelMesh mesh in mAnimFeetMesh.Meshes)
                     {
-                        Game.graphics.GraphicsDevice.Indices = mesh.IndexBuffer;
-
                         EffectPass pass = Lighting.CurrentTechnique.Passes[0];
                         {
-                            pass.Begin();
+                            pass.Apply();
 
                             foreach (ModelMeshPart part in mesh.MeshParts)
                             {
-                                Game.graphics.GraphicsDevice.VertexDeclaration = part.VertexDeclaration;
-                                Game.graphics.GraphicsDevice.Vertices[0].SetSource(mesh.VertexBuffer, part.StreamOffset, part.VertexStride);
+                                Game.graphics.GraphicsDevice.Indices = part.IndexBuffer;
+                                Game.graphics.GraphicsDevice.SetVertexBuffer(part.VertexBuffer);
 
 
                                 // Draw the primitive.
 
-                                Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
+                                Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                                 Game.GameRenderer.DIPCallCount++;
                             }
-
-                            pass.End();
                         }
 
                     }
 
                     Lighting.Parameters["Texture"].SetValue(mHeadTex[P.Info.mHeadTextureIndex % mHeadTex.Length]);
-                    Lighting.CommitChanges();
 
                     foreach (ModelMesh mesh in mAnimHeadMesh.Meshes)
                     {
-                        Game.graphics.GraphicsDevice.Indices = mesh.IndexBuffer;
-
                         EffectPass pass = Lighting.CurrentTechnique.Passes[0];
                         {
-                            pass.Begin();
+                            pass.Apply();
 
                             foreach (ModelMeshPart part in mesh.MeshParts)
                             {
-                                Game.graphics.GraphicsDevice.VertexDeclaration = part.VertexDeclaration;
-                                Game.graphics.GraphicsDevice.Vertices[0].SetSource(mesh.VertexBuffer, part.StreamOffset, part.VertexStride);
+                                Game.graphics.GraphicsDevice.Indices = part.IndexBuffer;
+                                Game.graphics.GraphicsDevice.SetVertexBuffer(part.VertexBuffer);
 
 
                                 // Draw the primitive.
 
-                                Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
+                                Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                                 Game.GameRenderer.DIPCallCount++;
                             }
-
-                            pass.End();
                         }
 
                     }
-
-                    Lighting.End();
 
             }
 
@@ -855,34 +786,25 @@ namespace Fitba
                     Lighting.Parameters["World"].SetValue(P.mLocation);
                     Lighting.Parameters["Texture"].SetValue(HI.HairTex);
 
-                    Lighting.Begin();
-
                     foreach (ModelMesh mesh in hair.Meshes)
                     {
-                        Game.graphics.GraphicsDevice.Indices = mesh.IndexBuffer;
-
                         foreach (EffectPass pass in Lighting.CurrentTechnique.Passes)
                         {
-                            pass.Begin();
+                            pass.Apply();
 
                             foreach (ModelMeshPart part in mesh.MeshParts)
                             {
-                                Game.graphics.GraphicsDevice.VertexDeclaration = part.VertexDeclaration;
-                                Game.graphics.GraphicsDevice.Vertices[0].SetSource(
-                                        mesh.VertexBuffer, part.StreamOffset, part.VertexStride);
+                                Game.graphics.GraphicsDevice.Indices = part.IndexBuffer;
+                                Game.graphics.GraphicsDevice.SetVertexBuffer(part.VertexBuffer);
 
 
                                 // Draw the primitive.
 
-                                Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
+                                Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                                 Game.GameRenderer.DIPCallCount++;
                             }
-
-                            pass.End();
                         }
                     }
-
-                    Lighting.End();
                 }
             }
 
@@ -967,7 +889,7 @@ namespace Fitba
 
             if ((Game.MenuMan.CurrentScreen.IsHidden == true && Game.MenuMan.TransitionTimer <= 0) || Game.MenuMan.CurrentScreen.ClearScreen == false)
             {
-                Game.graphics.GraphicsDevice.SetRenderTarget(0, Game.MenuMan.GameRenderTarget);
+                Game.graphics.GraphicsDevice.SetRenderTarget(Game.MenuMan.GameRenderTarget);
                 Game.graphics.GraphicsDevice.Clear(ClearOptions.DepthBuffer | ClearOptions.Target, Color.White, 1.0f, 0);
 
                 RenderAnimChars();
@@ -983,17 +905,17 @@ namespace Fitba
             }
             else if( !Game.MenuMan.CurrentScreen.IsHidden)
             {
-                Game.graphics.GraphicsDevice.SetRenderTarget(0, Game.MenuMan.GameRenderTarget);
+                Game.graphics.GraphicsDevice.SetRenderTarget(Game.MenuMan.GameRenderTarget);
                 Game.graphics.GraphicsDevice.Clear(ClearOptions.DepthBuffer | ClearOptions.Target, back, 1.0f, 0);
 
                 return;
             }
 
-            Game.graphics.GraphicsDevice.SetRenderTarget(0, Game.MenuMan.GameRenderTarget2);
+            Game.graphics.GraphicsDevice.SetRenderTarget(Game.MenuMan.GameRenderTarget2);
 
             if (Game.GameRenderer.CanUseMRT())
             {
-                Game.graphics.GraphicsDevice.SetRenderTarget(1, Game.MenuMan.DepthRenderTarget);
+                Game.graphics.GraphicsDevice.SetRenderTargets(Game.MenuMan.GameRenderTarget2, Game.MenuMan.DepthRenderTarget);
             }
             Game.graphics.GraphicsDevice.Clear(back);
         }
@@ -1073,10 +995,7 @@ namespace Fitba
 
             Matrix shadprojmat = Game.GameRenderer.CurrentShadProjMat();
 
-            Game.graphics.GraphicsDevice.RenderState.StencilEnable = true;
-            Game.graphics.GraphicsDevice.RenderState.ReferenceStencil = 0;
-            Game.graphics.GraphicsDevice.RenderState.StencilFunction = CompareFunction.Equal;
-            Game.graphics.GraphicsDevice.RenderState.StencilPass = StencilOperation.Invert;
+            Game.graphics.GraphicsDevice.DepthStencilState = ShadowStencil;
 
             // shadows
 
@@ -1089,7 +1008,7 @@ namespace Fitba
                 RenderAnimChar(ref World, P, true);
             }
 
-            Game.graphics.GraphicsDevice.RenderState.StencilEnable = false;
+            Game.graphics.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 
 
             mPlayersToRender.Clear();
@@ -1136,6 +1055,8 @@ namespace Fitba
         }
 
         private Stopwatch AnimRenderTimer = new Stopwatch();
+
+        private static readonly DepthStencilState ShadowStencil = new DepthStencilState() { StencilEnable = true, ReferenceStencil = 0, StencilFunction = CompareFunction.Equal, StencilPass = StencilOperation.Invert };
 
         
 

@@ -378,7 +378,7 @@ public void OptionsMenuRender(bool ignored)
 	//draw current
 	if (item.IsSelected)
 	{
-		if (Game.GameSettings.DifficultyLevel == GameDifficulty.Easy)
+		if (Game.GameSettings.DifficultyLevel == Settings.Difficulty.eEasy)
 		{
 		    Game.MenuMan.FontSpriteBatch.DrawString(
 				Game.MenuMan.MenuText,
@@ -399,7 +399,7 @@ public void OptionsMenuRender(bool ignored)
 	}
 	else
 	{
-		if (Game.GameSettings.DifficultyLevel == GameDifficulty.Easy)
+		if (Game.GameSettings.DifficultyLevel == Settings.Difficulty.eEasy)
 		{
 		    Game.MenuMan.FontSpriteBatch.DrawString(
 				Game.MenuMan.MenuText,
@@ -460,7 +460,7 @@ public void OptionsMenuRender(bool ignored)
 	}
 	
 
-	RenderPrompts(8320,false,Game.MenuMan.FontSpriteBatch);
+	RenderPrompts(8320,false,Game.MenuMan.FontSpriteBatch,0);
 			
 	Game.MenuMan.FontSpriteBatch.End();
 }

@@ -183,7 +183,7 @@ namespace Fitba
         public void UpdateSetPieceRand()
         {
             float chance = 3.0e-3f;
-            if (Game.GameMan.DifficultyLevel == GameManager.ComputerDifficulty.Easy)
+            if (Game.GameMan.DifficultyLevel == Settings.Difficulty.eEasy)
             {
                 chance *= 0.5f;
             }
@@ -322,7 +322,11 @@ namespace Fitba
             mState = BallStates.BallStateNormal;
         }
 
+#if XBOX
         bool RenderInstanced = true;
+#else
+        bool RenderInstanced = false;
+#endif
 
         private void RenderPredictedPositions(Vector3[] Posns, Color Col)
         {
@@ -337,7 +341,7 @@ namespace Fitba
                 Game.GameRenderer.SetForInstancing(
                     BallTex, Game.GameRenderer.BasicLitVFetch,
                     BallModel.Meshes[0].MeshParts[0].NumVertices, InstIndexBuffer,
-                    BallModel.Meshes[0].MeshParts[0].VertexDeclaration,
+                    BallModel.Meshes[0].MeshParts[0].VertexBuffer.VertexDeclaration,
                     BallModel.Meshes[0].MeshParts[0].PrimitiveCount,
                     BallModel.Meshes[0]);
 
@@ -351,8 +355,6 @@ namespace Fitba
 
                 Game.GameRenderer.KickFastInstances(Game.GameRenderer.BasicLitVFetch);
 
-                Game.GameRenderer.BasicLitVFetch.End();
-
                 Game.GameRenderer.BasicLitVFetch.Parameters["TintColor"].SetValue(Color.White.ToVector4());
             }
             else
@@ -363,8 +365,6 @@ namespace Fitba
 
                 foreach (ModelMesh M in BallModel.Meshes)
                 {
-                    Game.graphics.GraphicsDevice.Indices = M.IndexBuffer;
-
                     for (int i = 0; i < Posns.Length; i++)
                     {
                         trans.M41 = Posns[i].X;
@@ -373,26 +373,23 @@ namespace Fitba
 
                         TBASE.Parameters["World"].SetValue(trans);
 
-                        TBASE.Begin();
                         foreach (EffectPass Pass in TBASE.CurrentTechnique.Passes)
                         {
-                            Pass.Begin();
+                            Pass.Apply();
                             foreach (ModelMeshPart M2 in M.MeshParts)
                             {
-                                Game.graphics.GraphicsDevice.VertexDeclaration = M2.VertexDeclaration;
-                                Game.graphics.GraphicsDevice.Vertices[0].SetSource(M.VertexBuffer, M2.StreamOffset, M2.VertexStride);
+                                Game.graphics.GraphicsDevice.Indices = M2.IndexBuffer;
+                                Game.graphics.GraphicsDevice.SetVertexBuffer(M2.VertexBuffer);
 
                                 BasicEffect DIPBasicEffect = (BasicEffect)M2.Effect;
 
                                 Game.graphics.GraphicsDevice.Textures[0] = DIPBasicEffect.Texture;
 
-                                Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, M2.BaseVertex,
+                                Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, M2.VertexOffset,
                                                         0, M2.NumVertices, M2.StartIndex, M2.PrimitiveCount);
                                 Game.GameRenderer.DIPCallCount++;
                             }
-                            Pass.End();
                         }
-                        TBASE.End();
                     }
                 }
                 Game.GameRenderer.Basic.Parameters["TintColor"].SetValue(Color.White.ToVector4());
@@ -430,7 +427,7 @@ namespace Fitba
             WS.M42 = Pos1.Y;
             WS.M43 = 0.101f;
 
-            Color col = new Color(0, 0, 0, (byte)(Game.GameRenderer.CurrentShadowColour().A / 2));
+            Color col = new Color(0, 0, 0, (int)(Game.GameRenderer.CurrentShadowColour().A / 2));
             Game.GameRenderer.Basic.Parameters["TintColor"].SetValue(col.ToVector4());
             Game.GameRenderer.RenderSprite(ref WS, ShadTex, Game.GameRenderer.Basic);
             Game.GameRenderer.Basic.Parameters["TintColor"].SetValue(Color.White.ToVector4());
@@ -479,7 +476,7 @@ namespace Fitba
                 Game.GameRenderer.SetForInstancing(
                     BallTex, Game.GameRenderer.BasicLitVFetch,
                     BallModel.Meshes[0].MeshParts[0].NumVertices, InstIndexBuffer,
-                    BallModel.Meshes[0].MeshParts[0].VertexDeclaration,
+                    BallModel.Meshes[0].MeshParts[0].VertexBuffer.VertexDeclaration,
                     BallModel.Meshes[0].MeshParts[0].PrimitiveCount,
                     BallModel.Meshes[0]);
             }
@@ -503,33 +500,28 @@ namespace Fitba
                 if (!RenderInstanced)
                 {
                     TBASE.Parameters["World"].SetValue(WS);
-                    Color Col = new Color(255, 255, 255,(byte)(fac*255));
+                    Color Col = new Color(255, 255, 255,(int)(fac*255));
                     TBASE.Parameters["TintColor"].SetValue(Col.ToVector4());
 
-                    TBASE.Begin();
                     foreach (ModelMesh M in BallModel.Meshes)
                     {
-                        Game.graphics.GraphicsDevice.Indices = M.IndexBuffer;
-
                         foreach (EffectPass Pass in TBASE.CurrentTechnique.Passes)
                         {
-                            Pass.Begin();
+                            Pass.Apply();
                             foreach (ModelMeshPart M2 in M.MeshParts)
                             {
-                                Game.graphics.GraphicsDevice.VertexDeclaration = M2.VertexDeclaration;
-                                Game.graphics.GraphicsDevice.Vertices[0].SetSource(M.VertexBuffer, M2.StreamOffset, M2.VertexStride);
+                                Game.graphics.GraphicsDevice.Indices = M2.IndexBuffer;
+                                Game.graphics.GraphicsDevice.SetVertexBuffer(M2.VertexBuffer);
 
                                 BasicEffect DIPBasicEffect = (BasicEffect)M2.Effect;
                                 Game.graphics.GraphicsDevice.Textures[0] = DIPBasicEffect.Texture;
 
-                                Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, M2.BaseVertex,
+                                Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, M2.VertexOffset,
                                                         0, M2.NumVertices, M2.StartIndex, M2.PrimitiveCount);
                                 Game.GameRenderer.DIPCallCount++;
                             }
-                            Pass.End();
                         }
                     }
-                    TBASE.End();
                 }
                 else
                 {
@@ -540,7 +532,6 @@ namespace Fitba
             if (RenderInstanced)
             {
                 Game.GameRenderer.KickFastInstances(Game.GameRenderer.BasicLitVFetch);
-                Game.GameRenderer.BasicLitVFetch.End();
             }
 
             TBASE.Parameters["TintColor"].SetValue(Color.White.ToVector4());
@@ -675,7 +666,7 @@ namespace Fitba
             mPrevPos = mPos;
             mPrevVel = mVel;
 
-            if (Game.GameMan.GameState == GameManager.eGameState.InGameBall)
+            if (Game.GameMan.GameState == GameManager.eGameState.InPlay)
             {
                 mNetworkSmoothVector.X*=0.9f;
                 mNetworkSmoothVector.Y*=0.9f;

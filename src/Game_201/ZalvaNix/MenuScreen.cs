@@ -13,11 +13,11 @@ namespace Fitba
         {
             DefaultRender(false);
 
-            Microsoft.Xna.Framework.Graphics.Color TextColour = new Color(81, 78, 50);
-            Microsoft.Xna.Framework.Graphics.Color TextColourSelected = new Color(181, 178, 150);
-            Microsoft.Xna.Framework.Graphics.Color TextColourHighlied = Color.Wheat;
-            Microsoft.Xna.Framework.Graphics.Color ScrollBarColour = new Color(181, 178, 150, 150);
-            Microsoft.Xna.Framework.Graphics.Color TextColourCurrentSelected = new Microsoft.Xna.Framework.Graphics.Color();
+            Microsoft.Xna.Framework.Color TextColour = new Color(81, 78, 50);
+            Microsoft.Xna.Framework.Color TextColourSelected = new Color(181, 178, 150);
+            Microsoft.Xna.Framework.Color TextColourHighlied = Color.Wheat;
+            Microsoft.Xna.Framework.Color ScrollBarColour = new Color(181, 178, 150, 150);
+            Microsoft.Xna.Framework.Color TextColourCurrentSelected = new Microsoft.Xna.Framework.Color();
 
             Microsoft.Xna.Framework.Vector2 RenderPos = new Vector2((float)GetRenderWidth() * 0.5f - 300, 200) ;
             Microsoft.Xna.Framework.Vector2 TextOrigin = new Vector2(0, 0);
@@ -58,7 +58,7 @@ namespace Fitba
 
             Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.GameMan.DivisionNames[Game.MenuMan.CompTeamCurrentDivisionSelectIndex]), StringPos, TextColour, 0, TextOrigin, 1.4f, SpriteEffects.None, 0);
 
-            Microsoft.Xna.Framework.Graphics.Color PadColour = new Color(121, 118, 75);
+            Microsoft.Xna.Framework.Color PadColour = new Color(121, 118, 75);
 
             Rectangle RectPad;
             if (Game.GameMan.DivisionNames.Count > 1)

@@ -132,7 +132,7 @@ namespace Fitba
         {
             Game.MenuMan.CurrentScreen.IsHidden = false;
             Game.GameMan.EndGame();
-            if (Game.GameMan.GameType == GameManager.eGameTypes.TrainingGame)
+            if (Game.GameMan.GameType == GameManager.eGameTypes.Friendly)
             {
                 Game.MenuMan.ChangeToScreen(Game.MenuMan.TeamSelect);
             }

@@ -316,7 +316,7 @@ namespace Fitba
                             float Fractional = Game.GameMan.HomeTeam.TeamDefinition.PlayerInfo[i].mStarRating - j;
                             if (Fractional > 0.0f)
                             {
-                                Color TempColour = new Color(81, 78, 50, (byte)(Fractional * 255));
+                                Color TempColour = new Color(81, 78, 50, (int)(Fractional * 255));
                                 Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mEmptyStarTex, StarLoc, CurrentColour);
                                 Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mFilledStarTex, StarLoc, TempColour);
                             }
@@ -445,7 +445,7 @@ namespace Fitba
                     float Fractional = starrating - j;
                     if (Fractional > 0.0f)
                     {
-                        Color TempColour = new Color(81, 78, 50, (byte)(Fractional * 255));
+                        Color TempColour = new Color(81, 78, 50, (int)(Fractional * 255));
                         Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mEmptyStarTex, StarLoc, CurrentColour);
                         Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mFilledStarTex, StarLoc, TempColour);
                     }

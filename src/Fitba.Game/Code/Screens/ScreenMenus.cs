@@ -31,7 +31,7 @@ namespace Fitba
             Game.MenuMan.spriteBatch.End();
             Color col = new Color((byte)(Game.MenuMan.mBaseCols[(int)pointerInter].R + (pointerInter - Math.Floor(pointerInter)) * (Game.MenuMan.mBaseCols[(int)pointerInter + 1].R - Game.MenuMan.mBaseCols[(int)pointerInter].R)),
                                   (byte)(Game.MenuMan.mBaseCols[(int)pointerInter].G + (pointerInter - Math.Floor(pointerInter)) * (Game.MenuMan.mBaseCols[(int)pointerInter + 1].G - Game.MenuMan.mBaseCols[(int)pointerInter].G)),
-                                  (byte)(Game.MenuMan.mBaseCols[(int)pointerInter].B + (pointerInter - Math.Floor(pointerInter)) * (Game.MenuMan.mBaseCols[(int)pointerInter + 1].B - Game.MenuMan.mBaseCols[(int)pointerInter].B)), 0xff);
+                                  (byte)(Game.MenuMan.mBaseCols[(int)pointerInter].B + (pointerInter - Math.Floor(pointerInter)) * (Game.MenuMan.mBaseCols[(int)pointerInter + 1].B - Game.MenuMan.mBaseCols[(int)pointerInter].B)), (byte)0xff);
             Game.GameRenderer.SetParallelTransform();
             pic.X = (int)baseX;
             pic.Width = 400;

@@ -260,7 +260,7 @@ namespace Fitba
 
                     if (CanIGrab())
                     {
-                        if (Game.NetUsers[ControllerIndex] == true && p1.Buttons.Y == ButtonState.Pressed &&
+                        if (Game.GameMan.GameNet.NetSession.AllGamers[ControllerIndex].IsLocal && p1.Buttons.Y == ButtonState.Pressed &&
                             p2.Buttons.Y != ButtonState.Pressed && Game.GameMan.ControllerTeamArray[ControllerIndex] != -1)
                         {
                             

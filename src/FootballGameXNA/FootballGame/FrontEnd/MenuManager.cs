@@ -110,7 +110,7 @@ namespace Fitba
 
         public Formation PreSubForm;
 
-        private StripBeingEdited EditedStrip = StripBeingEdited.Shirt;
+        private StripBeingEdited EditedStrip = StripBeingEdited.eHomeKit;
 
         public bool CompletedTextDisplay;
 

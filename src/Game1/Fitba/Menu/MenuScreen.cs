@@ -171,51 +171,35 @@ namespace Fitba
             Strip tempk = ht.Kits[(int)Game.GameMan.HomeTeamKit];
             Strip tempk2 = at.Kits[(int)Game.GameMan.AwayTeamKit];
 
-            Game.MenuMan.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            Game.MenuMan.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, Game.MenuMan.Palletizer);
 
             Vector4[] mcolor1 = new Vector4[2] { tempk.ShirtColor.ToVector4(), tempk.BaseShirtColor.ToVector4() };
             Game.MenuMan.Palletizer.Parameters["Color"].SetValue(mcolor1);
-            Game.MenuMan.Palletizer.Begin();
-            Game.MenuMan.Palletizer.CurrentTechnique.Passes[0].Begin();
             Game.MenuMan.spriteBatch.Draw(Game.MenuMan.mStripTex[(int)tempk.ShirtStyle], rec, new Color(255, 255, 255, 255));
-            Game.MenuMan.Palletizer.CurrentTechnique.Passes[0].End();
-            Game.MenuMan.Palletizer.End();
             Game.MenuMan.spriteBatch.End();
 
             Vector4[] mcolor2 = new Vector4[2] { tempk2.ShirtColor.ToVector4(), tempk2.BaseShirtColor.ToVector4() };
             Game.MenuMan.Palletizer.Parameters["Color"].SetValue(mcolor2);
-            Game.MenuMan.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            Game.MenuMan.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, Game.MenuMan.Palletizer);
             rec.X = (int)(rightback + backwidth * 0.5f - stripwidth - stripsize);
-            Game.MenuMan.Palletizer.Begin();
-            Game.MenuMan.Palletizer.CurrentTechnique.Passes[0].Begin();
             Game.MenuMan.spriteBatch.Draw(Game.MenuMan.mStripTex[(int)tempk2.ShirtStyle], rec, new Color(255, 255, 255, 255));
-            Game.MenuMan.Palletizer.CurrentTechnique.Passes[0].End();
-            Game.MenuMan.Palletizer.End();
             Game.MenuMan.spriteBatch.End();
 
             Vector4[] mcolor3 = new Vector4[2] { tempk.SecondShortColor.ToVector4(), tempk.BaseShortColor.ToVector4() };
             Game.MenuMan.Palletizer.Parameters["Color"].SetValue(mcolor3);
-            Game.MenuMan.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
-            Game.MenuMan.Palletizer.Begin();
-            Game.MenuMan.Palletizer.CurrentTechnique.Passes[0].Begin();
+            Game.MenuMan.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, Game.MenuMan.Palletizer);
             rec.Width = (int)stripheight;
             rec.Height = 64;
             rec.X = (int)(leftback - backwidth * 0.5f + stripsize + stripwidth * 0.5f - stripheight * 0.5f);
             rec.Y += 110;
             Game.MenuMan.spriteBatch.Draw(Game.MenuMan.mShortTex[(int)tempk.ShortStyle], rec, new Color(255, 255, 255, 255));
-            Game.MenuMan.Palletizer.CurrentTechnique.Passes[0].End();
-            Game.MenuMan.Palletizer.End();
             Game.MenuMan.spriteBatch.End();
 
             Vector4[] mcolor4 = new Vector4[2] { tempk2.SecondShortColor.ToVector4(), tempk2.BaseShortColor.ToVector4() };
             Game.MenuMan.Palletizer.Parameters["Color"].SetValue(mcolor4);
-            Game.MenuMan.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
-            Game.MenuMan.Palletizer.Begin();
-            Game.MenuMan.Palletizer.CurrentTechnique.Passes[0].Begin();
+            Game.MenuMan.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, Game.MenuMan.Palletizer);
             rec.X = (int)(rightback + backwidth * 0.5f - stripwidth * 0.5f - stripheight * 0.5f - stripsize);
             Game.MenuMan.spriteBatch.Draw(Game.MenuMan.mShortTex[(int)tempk2.ShortStyle], rec, new Color(255, 255, 255, 255));
-            Game.MenuMan.Palletizer.CurrentTechnique.Passes[0].End();
-            Game.MenuMan.Palletizer.End();
             Game.MenuMan.spriteBatch.End();
 
             Game.MenuMan.spriteBatch.Begin();
@@ -373,7 +357,7 @@ namespace Fitba
 
                 Game.MenuMan.InfoMessageXPos -= InfoScrollSpeed * (scale + 0.5f) * (float)Game.CurrentGameTime.ElapsedGameTime.TotalMilliseconds / GetRenderWidth();
                 Vector2 pos2 = new Vector2(Game.MenuMan.InfoMessageXPos, GetRenderHeight() * ypos);
-                Color col = new Color(129, 140, 94, (byte)(255f * Game.MenuMan.InfoAlpha));
+                Color col = new Color(129, 140, 94, (int)(255f * Game.MenuMan.InfoAlpha));
 
                 Rectangle rec = new Rectangle();
                 rec.X = (int)Game.MenuMan.InfoMessageXPos;
@@ -381,7 +365,7 @@ namespace Fitba
                 rec.Width = (int)(meas.X + recbuffer * 2f);
                 rec.Height = (int)(Game.MenuMan.MenuText.LineSpacing * scale + 40f * scale);
 
-                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.Highlight, rec, new Color(255, 255, 255, (byte)(200 * Game.MenuMan.InfoAlpha)));
+                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.Highlight, rec, new Color(255, 255, 255, (int)(200 * Game.MenuMan.InfoAlpha)));
 
                 pos2.X += recbuffer;
 

@@ -108,7 +108,7 @@ namespace Fitba
             LoadThreadContent = new ContentManager(Services);
 
             graphics.ApplyChanges();
-            GraphicsAdapter adapter = graphics.GraphicsDevice.CreationParameters.Adapter;
+            GraphicsAdapter adapter = graphics.GraphicsDevice.Adapter;
 
             graphics.PreferredDepthStencilFormat = DepthFormat.Depth24Stencil8;
 
@@ -307,14 +307,14 @@ namespace Fitba
 
             RenderTimer.Start();
 
-            if (m_numframes == 0) m_FPSTime = gameTime.TotalRealTime.TotalSeconds;
+            if (m_numframes == 0) m_FPSTime = gameTime.TotalGameTime.TotalSeconds;
             m_numframes++;
             
             spewoutput = false;
             if ((m_numframes % 20) == 0)
             {
-                m_fps = (float)20.0f / (float)(gameTime.TotalRealTime.TotalSeconds - m_FPSTime);
-                m_FPSTime = (float)gameTime.TotalRealTime.TotalSeconds;
+                m_fps = (float)20.0f / (float)(gameTime.TotalGameTime.TotalSeconds - m_FPSTime);
+                m_FPSTime = (float)gameTime.TotalGameTime.TotalSeconds;
                 RenderTimer.Stop();
                 UpdateTimer.Reset();
                 RenderTimer.Reset();
@@ -369,11 +369,9 @@ namespace Fitba
                     RenderTimer.Start();
                 }
 
-                graphics.GraphicsDevice.SetRenderTarget(1, null);                
-
                 if ((MenuMan.CurrentScreen.IsHidden && MenuMan.TransitionTimer <= 0) || (MenuMan.CurrentScreen.ClearScreen == false))
                 {
-                    graphics.GraphicsDevice.SetRenderTarget(0, null);
+                    graphics.GraphicsDevice.SetRenderTarget(null);
 
                     Rectangle dst;
                     dst.X = 0;
@@ -383,8 +381,6 @@ namespace Fitba
 
 
                     SpriteBatch sb = OSDRend.FontSpriteBatch;
-                    sb.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
-
                     Effect sp = GameRenderer.EdgeDetect;
                     Vector2 presentSize = new Vector2(dst.Width, dst.Height);
                     Vector2 h = new Vector2(edgewidth / presentSize.X, edgewidth / presentSize.Y);
@@ -393,13 +389,10 @@ namespace Fitba
                         h *= 1.5f;
                     }
                     sp.Parameters["EdgeWidthByRes"].SetValue(h);
-                    sp.Parameters["NormalDepthTexture"].SetValue(MenuMan.GameRenderTarget.GetTexture());
-                    sp.Begin();
-                    sp.CurrentTechnique.Passes[0].Begin();
-                    sb.Draw(MenuMan.GameRenderTarget2.GetTexture(), dst, new Color(255, 255, 255, 255));
+                    sp.Parameters["NormalDepthTexture"].SetValue(MenuMan.GameRenderTarget);
+                    sb.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, sp);
+                    sb.Draw(MenuMan.GameRenderTarget2, dst, new Color(255, 255, 255, 255));
                     sb.End();
-                    sp.CurrentTechnique.Passes[0].End();
-                    sp.End();
                 }
 
                 if (spewoutput == true)
@@ -446,7 +439,7 @@ namespace Fitba
             }
             else
             {
-                GraphicsAdapter adapter = graphics.GraphicsDevice.CreationParameters.Adapter;
+                GraphicsAdapter adapter = graphics.GraphicsDevice.Adapter;
                 graphics.PreferredBackBufferWidth = adapter.CurrentDisplayMode.Width;
                 graphics.PreferredBackBufferHeight = adapter.CurrentDisplayMode.Height;
                 graphics.SynchronizeWithVerticalRetrace = true;

@@ -104,9 +104,9 @@ namespace Fitba
             int NumIndices = 0;
 
             // Only 16 bit indices are supported, other indices dont line up when we add the vert offsets.
-            if (OrigModel.Meshes[0].IndexBuffer.IndexElementSize == IndexElementSize.SixteenBits)
+            if (OrigModel.Meshes[0].MeshParts[0].IndexBuffer.IndexElementSize == IndexElementSize.SixteenBits)
             {
-                NumIndices = OrigModel.Meshes[0].IndexBuffer.SizeInBytes / 2;
+                NumIndices = OrigModel.Meshes[0].MeshParts[0].IndexBuffer.IndexCount;
             }
             else
             {
@@ -115,7 +115,7 @@ namespace Fitba
 
             OrigIndice = new ushort[NumIndices];
 
-            OrigModel.Meshes[0].IndexBuffer.GetData<ushort>(OrigIndice);
+            OrigModel.Meshes[0].MeshParts[0].IndexBuffer.GetData<ushort>(OrigIndice);
 
             int NumVerts = OrigModel.Meshes[0].MeshParts[0].NumVertices;
 
@@ -130,8 +130,8 @@ namespace Fitba
                 }
             }
 
-            IB = new IndexBuffer(Game.graphics.GraphicsDevice, sizeof(ushort) * MaxInstances *
-                                        NumIndices, BufferUsage.None, IndexElementSize.SixteenBits);
+            IB = new IndexBuffer(Game.graphics.GraphicsDevice, IndexElementSize.SixteenBits, MaxInstances *
+                                        NumIndices, BufferUsage.None);
             IB.SetData<ushort>(DupIndice);
         }
         #endregion
@@ -179,8 +179,8 @@ namespace Fitba
             Vector4 AmbientColor = new Vector4(HighDirect, HighDirect, HighDirect, 1);
 
             // Set render states that we always have as default 
-            Game.graphics.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
-            Game.graphics.GraphicsDevice.RenderState.AlphaBlendEnable = true;
+            Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
+            Game.graphics.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
 
             // Set lighting stuff that wont change during a render (or during the whole game)
             LightDir.Normalize();
@@ -247,9 +247,9 @@ namespace Fitba
         public void LoadGraphicsContent()
         {
             // Setup stuff
-            VertPosColTexDec = new VertexDeclaration(Game.graphics.GraphicsDevice, VertexPositionColorTexture.VertexElements);
-            VertPosTexDec = new VertexDeclaration(Game.graphics.GraphicsDevice, VertexPositionTexture.VertexElements);
-            VertPosNormTexDec = new VertexDeclaration(Game.graphics.GraphicsDevice, VertexPositionNormalTexture.VertexElements);
+            VertPosColTexDec = VertexPositionColorTexture.VertexDeclaration;
+            VertPosTexDec = VertexPositionTexture.VertexDeclaration;
+            VertPosNormTexDec = VertexPositionNormalTexture.VertexDeclaration;
 
             Basic = Game.content.Load<Effect>("Shaders/Basic");
             BasicLit = Game.content.Load<Effect>("Shaders/BasicLit");
@@ -478,7 +478,7 @@ namespace Fitba
         {
             float? Distance = -1;
 
-            Distance = TargRay.Intersects(ViewFrustum);
+            Distance = ViewFrustum.Intersects(TargRay);
             if (Distance == null)
                 return -1f;
 
@@ -496,16 +496,11 @@ namespace Fitba
             effect.Parameters["UserTexture"].SetValue(Tex);
             effect.Parameters["World"].SetValue(Transform);
 
-            Game.graphics.GraphicsDevice.VertexDeclaration = VertPosColTexDec;
-
-            effect.Begin();
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
                 Game.graphics.GraphicsDevice.DrawUserPrimitives<VertexPositionColorTexture>(PrimType, VertData, 0, numprims);
-                pass.End();
             }
-            effect.End();
         }
 
         /// <summary>
@@ -516,16 +511,11 @@ namespace Fitba
             effect.Parameters["UserTexture"].SetValue(Tex);
             effect.Parameters["World"].SetValue(Transform);
 
-            Game.graphics.GraphicsDevice.VertexDeclaration = VertPosTexDec;
-
-            effect.Begin();
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
                 Game.graphics.GraphicsDevice.DrawUserPrimitives<VertexPositionTexture>(PrimType, VertData, 0, numprims);
-                pass.End();
             }
-            effect.End();
         }
 
         /// <summary>
@@ -536,16 +526,11 @@ namespace Fitba
             effect.Parameters["UserTexture"].SetValue(Tex);
             effect.Parameters["World"].SetValue(Transform);
 
-            Game.graphics.GraphicsDevice.VertexDeclaration = VertPosNormTexDec;
-
-            effect.Begin();
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
                 Game.graphics.GraphicsDevice.DrawUserPrimitives<VertexPositionNormalTexture>(PrimType, VertData, 0, numprims);
-                pass.End();
             }
-            effect.End();
         }
 
         /// <summary>
@@ -585,19 +570,15 @@ namespace Fitba
             Color Tint = new Color(255, 255, 255, 160);
             effect.Parameters["DirtBlend"].SetValue(Tint.ToVector4());
 
-            Game.graphics.GraphicsDevice.VertexDeclaration = cubeVertexDeclaration;
             Game.graphics.GraphicsDevice.Indices = squishedindexBuffer;
-            Game.graphics.GraphicsDevice.Vertices[0].SetSource(squishedvertexBuffer, 0, VertexPositionNormalTexture.SizeInBytes);
+            Game.graphics.GraphicsDevice.SetVertexBuffer(squishedvertexBuffer);
 
-            effect.Begin();
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
                 Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, squishedcubeVertices.Length, 0, 2);
                 Game.GameRenderer.DIPCallCount++;
-                pass.End();
             }
-            effect.End();
         }
         #endregion
 
@@ -609,30 +590,26 @@ namespace Fitba
         public void RenderModel(ref Matrix Transform, Model Mod, Effect effect)
         {
             effect.Parameters["World"].SetValue(Transform);
-            effect.Begin();
             foreach (ModelMesh mesh in Mod.Meshes)
             {
-                Game.graphics.GraphicsDevice.Indices = mesh.IndexBuffer;
                 foreach (EffectPass pass in effect.CurrentTechnique.Passes)
                 {
-                    pass.Begin();
+                    pass.Apply();
                     foreach (ModelMeshPart meshpart in mesh.MeshParts)
                     {
-                        Game.graphics.GraphicsDevice.VertexDeclaration = meshpart.VertexDeclaration;
-                        Game.graphics.GraphicsDevice.Vertices[0].SetSource(mesh.VertexBuffer, meshpart.StreamOffset, meshpart.VertexStride);
+                        Game.graphics.GraphicsDevice.SetVertexBuffer(meshpart.VertexBuffer);
+                        Game.graphics.GraphicsDevice.Indices = meshpart.IndexBuffer;
 
                         BasicEffect BEffect = (BasicEffect)meshpart.Effect;
                         Game.graphics.GraphicsDevice.Textures[0] = BEffect.Texture;
 
                         Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList,
-                                                        meshpart.BaseVertex, 0, meshpart.NumVertices,
+                                                        meshpart.VertexOffset, 0, meshpart.NumVertices,
                                                         meshpart.StartIndex, meshpart.PrimitiveCount);
                         Game.GameRenderer.DIPCallCount++;
                     }
-                    pass.End();
                 }
             }
-            effect.End();
         }
 
         /// <summary>
@@ -641,29 +618,25 @@ namespace Fitba
         public void RenderModelOverrideTex(ref Matrix Transform, Model Mod, Effect effect, Texture2D Tex)
         {
             effect.Parameters["World"].SetValue(Transform);
-            effect.Begin();
             foreach (ModelMesh mesh in Mod.Meshes)
             {
-                Game.graphics.GraphicsDevice.Indices = mesh.IndexBuffer;
                 foreach (EffectPass pass in effect.CurrentTechnique.Passes)
                 {
-                    pass.Begin();
+                    pass.Apply();
                     foreach (ModelMeshPart meshpart in mesh.MeshParts)
                     {
-                        Game.graphics.GraphicsDevice.VertexDeclaration = meshpart.VertexDeclaration;
-                        Game.graphics.GraphicsDevice.Vertices[0].SetSource(mesh.VertexBuffer, meshpart.StreamOffset, meshpart.VertexStride);
+                        Game.graphics.GraphicsDevice.SetVertexBuffer(meshpart.VertexBuffer);
+                        Game.graphics.GraphicsDevice.Indices = meshpart.IndexBuffer;
 
                         Game.graphics.GraphicsDevice.Textures[0] = Tex;
 
                         Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList,
-                                                        meshpart.BaseVertex, 0, meshpart.NumVertices,
+                                                        meshpart.VertexOffset, 0, meshpart.NumVertices,
                                                         meshpart.StartIndex, meshpart.PrimitiveCount);
                         Game.GameRenderer.DIPCallCount++;
                     }
-                    pass.End();
                 }
             }
-            effect.End();
         }
         /// <summary>
         /// Cube method that overrides texture
@@ -674,22 +647,18 @@ namespace Fitba
             effect.Parameters["UserTexture"].SetValue(Tex);
             effect.Parameters["World"].SetValue(Transform);
 
-            Game.graphics.GraphicsDevice.VertexDeclaration = cubeVertexDeclaration;
             Game.graphics.GraphicsDevice.Indices = indexBuffer;
-            Game.graphics.GraphicsDevice.Vertices[0].SetSource(vertexBuffer, 0, VertexPositionNormalTexture.SizeInBytes);
+            Game.graphics.GraphicsDevice.SetVertexBuffer(vertexBuffer);
 
-            effect.Begin();
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
                 Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList,
                                                     0, 0,
                                                     cubeVertices.Length,
                                                     0, 12);
                 Game.GameRenderer.DIPCallCount++;
-                pass.End();
             }
-            effect.End();
         }
         #endregion
 
@@ -700,13 +669,11 @@ namespace Fitba
             effect.Parameters["UserTexture"].SetValue(Tex);
             effect.Parameters["VertexCount"].SetValue(NumVerts);
 
-            Game.graphics.GraphicsDevice.VertexDeclaration = VDec;
             Game.graphics.GraphicsDevice.Indices = IBuffer;
             InstanceNumVerts = NumVerts;
             InstancePrimCount = NumPrims;
 
-            Game.graphics.GraphicsDevice.Vertices[0].SetSource(Mesh.VertexBuffer, 0, Mesh.MeshParts[0].VertexStride);
-            effect.Begin();
+            Game.graphics.GraphicsDevice.SetVertexBuffer(Mesh.MeshParts[0].VertexBuffer);
         }
 
         public void SetForFastSkinning(Effect effect, int NumVerts)
@@ -719,11 +686,8 @@ namespace Fitba
             effect.Parameters["UserTexture"].SetValue(Tex);
             effect.Parameters["TexMat"].SetValue(TextureMatrix);
             effect.Parameters["VertexCount"].SetValue(NumVerts);
-            Game.graphics.GraphicsDevice.VertexDeclaration = cubeVertexDeclaration;
             Game.graphics.GraphicsDevice.Indices = squishedindexBuffer;
-            Game.graphics.GraphicsDevice.Vertices[0].SetSource(squishedvertexBuffer, 0, VertexPositionNormalTexture.SizeInBytes);
-
-            effect.Begin();
+            Game.graphics.GraphicsDevice.SetVertexBuffer(squishedvertexBuffer);
         }
 
         public void SetForFastCube(Texture2D Tex, Effect effect)
@@ -731,11 +695,8 @@ namespace Fitba
             effect.Parameters["UserTexture"].SetValue(Tex);
             effect.Parameters["VertexCount"].SetValue(cubeVertices.Length);
 
-            Game.graphics.GraphicsDevice.VertexDeclaration = cubeVertexDeclaration;
             Game.graphics.GraphicsDevice.Indices = indexBuffer;
-            Game.graphics.GraphicsDevice.Vertices[0].SetSource(vertexBuffer, 0, VertexPositionNormalTexture.SizeInBytes);
-
-            effect.Begin();
+            Game.graphics.GraphicsDevice.SetVertexBuffer(vertexBuffer);
         }
 
         public void FastRenderInstance(ref Matrix Transform, Effect effect)
@@ -760,15 +721,13 @@ namespace Fitba
                 return;
 
             effect.Parameters["InstanceTransforms"].SetValue(InstanceMats);
-            effect.CommitChanges();
 
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
                 Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList,
                                                                0, 0, InstanceNumVerts * CurInstanceMatIndex, 0, InstancePrimCount * CurInstanceMatIndex);
                 Game.GameRenderer.DIPCallCount++;
-                pass.End();
             }
 
             CurInstanceMatIndex = 0;
@@ -780,15 +739,13 @@ namespace Fitba
                 return;
 
             effect.Parameters["InstanceTransforms"].SetValue(InstanceMats);
-            effect.CommitChanges();
 
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
                 Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList,
                                                               0, 0, cubeVertices.Length * CurInstanceMatIndex, 0, 12 * CurInstanceMatIndex);
                 Game.GameRenderer.DIPCallCount++;
-                pass.End();
             }
             CurInstanceMatIndex = 0;
         }
@@ -799,16 +756,14 @@ namespace Fitba
                 return;
             effect.Parameters["InstanceTransforms"].SetValue(InstanceMatsParams);
             effect.Parameters["InstanceParams"].SetValue(InstanceParams);
-            effect.CommitChanges();
 
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
                 Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList,
                                                               0, 0, CurInstanceMatIndex * 4, 0,
                                                               2 * CurInstanceMatIndex);
                 Game.GameRenderer.DIPCallCount++;
-                pass.End();
             }
             CurInstanceMatIndex = 0;
         }
@@ -818,15 +773,13 @@ namespace Fitba
             if (CurInstanceMatIndex == 0)
                 return;
             effect.Parameters["InstanceTransforms"].SetValue(InstanceMats);
-            effect.CommitChanges();
 
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
                 Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList,
                                                               0, 0, CurInstanceMatIndex * 4, 0, 2 * CurInstanceMatIndex);
                 Game.GameRenderer.DIPCallCount++;
-                pass.End();
             }
             CurInstanceMatIndex = 0;
         }
@@ -854,20 +807,16 @@ namespace Fitba
             effect.Parameters["UserTexture"].SetValue(Tex);
             effect.Parameters["World"].SetValue(Transform);
 
-            Game.graphics.GraphicsDevice.VertexDeclaration = cubeVertexDeclaration;
             Game.graphics.GraphicsDevice.Indices = squishedindexBuffer;
-            Game.graphics.GraphicsDevice.Vertices[0].SetSource(squishedvertexBuffer, 0, VertexPositionNormalTexture.SizeInBytes);
+            Game.graphics.GraphicsDevice.SetVertexBuffer(squishedvertexBuffer);
 
-            effect.Begin();
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
                 Game.graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList,
                                                                 0, 0, squishedcubeVertices.Length, 0, 2);
                 Game.GameRenderer.DIPCallCount++;
-                pass.End();
             }
-            effect.End();
         }
 
         /// <summary>
@@ -875,7 +824,7 @@ namespace Fitba
         /// </summary>
         private void InitializeCube()
         {
-            cubeVertexDeclaration = new VertexDeclaration(Game.graphics.GraphicsDevice, VertexPositionNormalTexture.VertexElements);
+            cubeVertexDeclaration = VertexPositionNormalTexture.VertexDeclaration;
             cubeVertices = new VertexPositionNormalTexture[24];
             squishedcubeVertices = new VertexPositionNormalTexture[4];
 
@@ -983,16 +932,16 @@ namespace Fitba
             }
 
             // Setup mem buffers for cube
-            vertexBuffer = new VertexBuffer(Game.graphics.GraphicsDevice, cubeVertices.Length * VertexPositionNormalTexture.SizeInBytes, BufferUsage.WriteOnly);
+            vertexBuffer = new VertexBuffer(Game.graphics.GraphicsDevice, typeof(VertexPositionNormalTexture), cubeVertices.Length, BufferUsage.WriteOnly);
             vertexBuffer.SetData<VertexPositionNormalTexture>(cubeVertices);
 
-            squishedvertexBuffer = new VertexBuffer(Game.graphics.GraphicsDevice, squishedcubeVertices.Length * VertexPositionNormalTexture.SizeInBytes, BufferUsage.WriteOnly);
+            squishedvertexBuffer = new VertexBuffer(Game.graphics.GraphicsDevice, typeof(VertexPositionNormalTexture), squishedcubeVertices.Length, BufferUsage.WriteOnly);
             squishedvertexBuffer.SetData<VertexPositionNormalTexture>(squishedcubeVertices);
 
-            indexBuffer = new IndexBuffer(Game.graphics.GraphicsDevice, sizeof(ushort) * cubeIndices.Length, BufferUsage.None, IndexElementSize.SixteenBits);
+            indexBuffer = new IndexBuffer(Game.graphics.GraphicsDevice, IndexElementSize.SixteenBits, cubeIndices.Length, BufferUsage.None);
             indexBuffer.SetData<ushort>(cubeIndices);
 
-            squishedindexBuffer = new IndexBuffer(Game.graphics.GraphicsDevice, sizeof(ushort) * squishedcubeIndices.Length, BufferUsage.None, IndexElementSize.SixteenBits);
+            squishedindexBuffer = new IndexBuffer(Game.graphics.GraphicsDevice, IndexElementSize.SixteenBits, squishedcubeIndices.Length, BufferUsage.None);
             squishedindexBuffer.SetData<ushort>(squishedcubeIndices);
         }
     }

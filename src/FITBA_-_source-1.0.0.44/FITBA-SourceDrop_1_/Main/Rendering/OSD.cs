@@ -170,7 +170,7 @@ namespace Fitba
             rect.Height = (int)(NameMeasure.Y * 0.9f);
 
 
-            if(Game.GameMan.mOfficials.mCard == Officials.CardToGive.eYellow)
+            if(Game.GameMan.mOfficials.mCard == Officials.CardToGive.eFirstYellow)
             {
                 FontSpriteBatch.Draw(CardTex, rect,  Color.Yellow);
             }
@@ -395,7 +395,7 @@ namespace Fitba
             Rectangle rect = new Rectangle();   rect = new Rectangle();   
             Rectangle player_rect = new Rectangle();   player_rect = new Rectangle();
 
-            if(Game.GameSettings.CameraMode == (int)Camera.CameraMode.FollowPlayer)// if follow player do following minimap
+            if(Game.GameSettings.CameraMode == 2)// if follow player do following minimap
             {
                   Rectangle RotatedPitchRect = new Rectangle();   RotatedPitchRect = new Rectangle();
                 // the graphical pitch is oriented west-east which makes it very awkward to turn around when you play the game
@@ -631,7 +631,7 @@ namespace Fitba
             bool PenaltiesShootOutActive = Game.GameMan.IsPenaltyShootOut();
 
             Vector2 Pos = new Vector2();
-            FontSpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            FontSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             Color ScoreColour = new Color((byte)81, (byte)78, (byte)50);
             Rectangle rect = new Rectangle();
             Vector2 Off = new Vector2(0, 0);
