@@ -112,7 +112,7 @@ namespace Fitba
             MatchBall.LoadGraphicsContent(true, Game.LoadThreadContent);
             Game.MenuMan.LoadStatusString = "Finished";
             LoadingCompleted = true;
-            if (LoadRenderThread != null)
+            if (LoadRenderThread != null && LoadRenderThread.IsAlive)
             {
                 LoadThreadExit.Set();
                 LoadRenderThread.Join();
@@ -152,7 +152,7 @@ namespace Fitba
                 StorageContainer container = Game.SaveDevice.OpenContainer("Fitba");
 
                 // Get the path of the team definitions.
-                string filename = Path.Combine(container.Path, "TeamDefs\\");
+                string filename = Path.Combine(container.Path, "TeamDefs/");
 
                 RemoveUserTeams();
 
@@ -169,7 +169,7 @@ namespace Fitba
                 foreach (string Div in Divisions)
                 {
                     string DivName = Div;
-                    int index = DivName.LastIndexOf("TeamDefs\\");
+                    int index = DivName.LastIndexOf("TeamDefs/");
                     DivName = DivName.Remove(0, index + 9);
                     DivisionNames.Add(DivName);
 
@@ -192,7 +192,7 @@ namespace Fitba
 
         private void LoadAndCreateOfficialDivision(string DivName)
         {
-            string[] Files = Directory.GetFiles("TeamDefs\\" + DivName);
+            string[] Files = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "TeamDefs", DivName));
             DivisionNames.Add(DivName);
             foreach (string DefFile in Files)
             {

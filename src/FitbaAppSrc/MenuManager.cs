@@ -1058,7 +1058,7 @@ namespace Fitba
                 StorageContainer container = Game.SaveDevice.OpenContainer( "Fitba" );
 
 
-                string filename = Path.Combine( container.Path, "TeamDefs\\" + FileName );
+                string filename = Path.Combine( container.Path, "TeamDefs/" + FileName );
 
 
                 if ( NoOverwrite )

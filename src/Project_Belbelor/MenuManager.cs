@@ -205,8 +205,7 @@ namespace Fitba
 
                     Game.LoadingTimer.Start();
 
-                    Game.GameMan.LoadRenderThread.Start();
-                    Game.GameMan.LoadThreadUpdate();
+                    Game.GameMan.LoadingThread.Start();
                 }
 
                 if ( Game.AudioEnabled && IntroCue.IsPrepared )
@@ -227,6 +226,26 @@ namespace Fitba
 
         private void UpdateString()
         {
+            var shift = Game.CurrentKeyboardState.IsKeyDown(Keys.LeftShift) || Game.CurrentKeyboardState.IsKeyDown(Keys.RightShift);
+            foreach ( var key in Game.CurrentKeyboardState.GetPressedKeys() )
+            {
+                if ( Game.LastKeyboardState.IsKeyDown(key) )
+                {
+                    continue;
+                }
+                if ( key >= Keys.A && key <= Keys.Z )
+                {
+                    mDialogString += shift ? key.ToString() : key.ToString().ToLower();
+                }
+                else if ( key >= Keys.D0 && key <= Keys.D9 )
+                {
+                    mDialogString += ( char )( '0' + ( key - Keys.D0 ) );
+                }
+                else if ( key == Keys.Space )
+                {
+                    mDialogString += " ";
+                }
+            }
         }
 
         public void UpdateDialog()

@@ -463,7 +463,7 @@ namespace Fitba
             }
             StorageContainer container = Game.SaveDevice.OpenContainer("Fitba");
 
-            string filePath = Path.Combine(container.Path, "TeamDefs\\");
+            string filePath = Path.Combine(container.Path, "TeamDefs/");
             if (!Directory.Exists(filePath + DirName))
             {
                 Directory.CreateDirectory(filePath + DirName);
@@ -485,7 +485,7 @@ namespace Fitba
                 return;
             }
             StorageContainer container = Game.SaveDevice.OpenContainer("Fitba");
-            string filePath = Path.Combine(container.Path, "TeamDefs\\");
+            string filePath = Path.Combine(container.Path, "TeamDefs/");
             Directory.CreateDirectory(filePath + mDialogString);
             Game.GameMan.DivisionNames.Add(mDialogString);
             Game.MenuMan.CompTeamCurrentDivisionSelectIndex = Game.GameMan.DivisionNames.Count - 1;
@@ -511,7 +511,7 @@ namespace Fitba
                 return;
             }
             StorageContainer container = Game.SaveDevice.OpenContainer("Fitba");
-            string filePath = Path.Combine(container.Path, "TeamDefs\\");
+            string filePath = Path.Combine(container.Path, "TeamDefs/");
             Directory.Delete(filePath + Game.GameMan.DivisionNames[Game.MenuMan.CompTeamCurrentDivisionSelectIndex]);
             Game.GameMan.DivisionNames.Remove(Game.GameMan.DivisionNames[Game.MenuMan.CompTeamCurrentDivisionSelectIndex]);
             Game.MenuMan.CompTeamCurrentDivisionSelectIndex--;
@@ -528,7 +528,7 @@ namespace Fitba
                 return;
             }
             StorageContainer container = Game.SaveDevice.OpenContainer("Fitba");
-            string filePath = Path.Combine(container.Path, "TeamDefs\\" + Game.GameMan.TeamDefinitions[CompTeamSelectIndex].FileName);
+            string filePath = Path.Combine(container.Path, "TeamDefs/" + Game.GameMan.TeamDefinitions[CompTeamSelectIndex].FileName);
 
             File.Delete(filePath);
 
@@ -745,12 +745,12 @@ namespace Fitba
                 return;
             }
             StorageContainer container = Game.SaveDevice.OpenContainer("Fitba");
-            string filePath = Path.Combine(container.Path, "TeamDefs\\");
+            string filePath = Path.Combine(container.Path, "TeamDefs/");
             container.Dispose();
 
             TeamDef NewTeam = new TeamDef();
             NewTeam.TeamName = mDialogString;
-            NewTeam.FileName = Game.GameMan.DivisionNames[Game.MenuMan.CompTeamCurrentDivisionSelectIndex] + "\\" + NewTeam.TeamName + ".xml";
+            NewTeam.FileName = Game.GameMan.DivisionNames[Game.MenuMan.CompTeamCurrentDivisionSelectIndex] + "/" + NewTeam.TeamName + ".xml";
             NewTeam.LeagueName = Game.GameMan.DivisionNames[Game.MenuMan.CompTeamCurrentDivisionSelectIndex];
             if (NewTeam.Save(true) == true)
             {

@@ -474,6 +474,20 @@ namespace Fitba
                 }
             }
 
+            #region select keyboard code
+            if (Game.CurrentKeyboardState.IsKeyDown(Keys.Enter) &&
+                !Game.LastKeyboardState.IsKeyDown(Keys.Enter))
+            {
+                foreach (MenuItem item in this.Items)
+                {
+                    if (item.IsSelected)
+                    {
+                        item.SelectedFunction();
+                    }
+                }
+            }
+            #endregion
+
             #region back keyboard code
             // only return on keydown
             if ((Game.CurrentKeyboardState.IsKeyDown(Keys.Back) &&
