@@ -680,7 +680,7 @@ namespace Fitba
                 }
                 
                 // Need the ads
-                string[] AdFileList = System.IO.Directory.GetFiles("Gfx/Ads/");
+                string[] AdFileList = System.IO.Directory.GetFiles(System.IO.Path.Combine(AppContext.BaseDirectory, ContentMan.RootDirectory, "Gfx/Ads/"));
 
                 Texture2D tempTexture;
                 foreach (string f in AdFileList)
@@ -688,7 +688,7 @@ namespace Fitba
                     int posn = f.LastIndexOf('.');
                     int rposn = f.Length - posn;
 
-                    string cleanName = f.Remove(posn, rposn);
+                    string cleanName = "Gfx/Ads/" + System.IO.Path.GetFileNameWithoutExtension(f);
 
                     tempTexture = ContentMan.Load<Texture2D>(cleanName);
 

@@ -112,7 +112,7 @@ namespace Fitba
             this.mStartButtonTex = Game.content.Load<Texture2D>("Gfx/Pads/button_start");
             this.mUpAndDownTex = Game.content.Load<Texture2D>("Gfx/Pads/UpAndDown");
 
-            this.mTornPaperBack = Game.content.Load<Texture2D>("Gfx/FE/back");
+            this.mTornPaperBack = Game.content.Load<Texture2D>("Gfx/FE/Back");
             this.mColPicker = Game.content.Load<Texture2D>("Gfx/FE/ColPicker");
             this.mPointer = Game.content.Load<Texture2D>("Gfx/FE/Pointer");
             this.mBallMarker = Game.content.Load<Texture2D>("Gfx/FE/ball");

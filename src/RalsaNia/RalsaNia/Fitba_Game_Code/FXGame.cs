@@ -106,6 +106,7 @@ namespace Fitba
             graphics = new GraphicsDeviceManager(this);
             content = new ContentManager(Services);
             LoadThreadContent = new ContentManager(Services);
+            content.RootDirectory = LoadThreadContent.RootDirectory = "Content";
 
             graphics.ApplyChanges();
             GraphicsAdapter adapter = graphics.GraphicsDevice.Adapter;
@@ -146,7 +147,7 @@ namespace Fitba
 
 
             audioEngine = new AudioEngine("XActProjectFile.xgs");
-            waveBank = new WaveBank(audioEngine, "FrontEndSounds.xwb", 0, 16);
+            waveBank = new WaveBank(audioEngine, "FrontEndSounds.xwb");
             GameWaveBank = new WaveBank(audioEngine, "InGameSounds.xwb");
             soundBank = new SoundBank(audioEngine, "FrontEndBank.xsb");
             GameSoundBank = new SoundBank(audioEngine, "InGameBank.xsb");
