@@ -2850,6 +2850,35 @@ namespace Fitba
                 }
             }
 
+            if (padIndex < 0)
+            {
+                // the keyboard: arrows move, space kicks the way they point, ctrl and shift are the trigger and shoulder
+                RecordKickDirs();
+                mMoveVec = KeyboardKickDirs[(CurKickIndex + numStoredDirs - 1) % numStoredDirs] * SprintBoostMultiplier * 0.9f;
+                if (Game.CurrentKeyboardState.IsKeyDown(Keys.Space))
+                {
+                    FillKickVecFromRecordedDirs();
+                    if (mKickVec == Vector2.Zero)
+                    {
+                        mKickVec.X = mLocation.M21;
+                        mKickVec.Y = mLocation.M22;
+                    }
+                    if (!Game.LastKeyboardState.IsKeyDown(Keys.Space))
+                    {
+                        Actions |= (byte)ActionBits.eNumptyButton;
+                    }
+                }
+                if (Game.CurrentKeyboardState.IsKeyDown(Keys.LeftControl) && !Game.LastKeyboardState.IsKeyDown(Keys.LeftControl))
+                {
+                    Actions |= (byte)ActionBits.eAction;
+                }
+                if (Game.CurrentKeyboardState.IsKeyDown(Keys.LeftShift) && !Game.LastKeyboardState.IsKeyDown(Keys.LeftShift))
+                {
+                    Actions |= (byte)ActionBits.eChangePlayer;
+                }
+                return;
+            }
+
             bool rotatedCamera = (Game.GameSettings.CameraMode == 2) && (Game.GameCamera.mMode == Camera.CameraMode.Normal);
 
             if (Game.CurrentPadState[padIndex].ThumbSticks.Left.LengthSquared() > 0.1f)

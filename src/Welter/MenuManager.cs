@@ -20,7 +20,7 @@ namespace Fitba
             if (Game.MenuMan.TeamSelectForceAChoice && Game.GameMan.KeyboardTeamSelected == -1 && TotCont == -Game.GameMan.ControllerTeamArray.Length)
                 return;
             //Not in GameMan as is needed for all controllers
-            if (TotCont == -Game.GameMan.ControllerTeamArray.Length && !Game.GameMan.NetworkGame)
+            if (TotCont == -Game.GameMan.ControllerTeamArray.Length && Game.GameMan.KeyboardTeamSelected == -1 && !Game.GameMan.NetworkGame)
             {
                 mDialogActive = Dialog.eActive;
                 mHideDialog = false;

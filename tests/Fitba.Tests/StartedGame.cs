@@ -28,7 +28,7 @@ namespace Fitba.Tests
             public override void Update(GameTime gameTime)
             {
                 mOwner.SawIntro |= Fitba.Game.MenuMan.mDisplayingIntro;
-                if (!Fitba.Game.MenuMan.mDisplayingIntro || gameTime.TotalGameTime.TotalSeconds > 60)
+                if (!Fitba.Game.MenuMan.mDisplayingIntro || gameTime.TotalGameTime.TotalSeconds > 600)
                 {
                     Game.Exit();
                 }

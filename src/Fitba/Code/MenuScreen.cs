@@ -286,7 +286,7 @@ namespace Fitba
 
 
                 // Cancel pending subs and restore the formation
-                if ( Game.CurrentPadState[index].Buttons.Y == ButtonState.Pressed && Game.LastPadState[index].Buttons.Y != ButtonState.Pressed )
+                if ( Game.CurrentPadState[index].Buttons.Y == ButtonState.Pressed && Game.LastPadState[index].Buttons.Y != ButtonState.Pressed || ( index == 0 && Game.CurrentKeyboardState.IsKeyDown( Keys.Y ) && !Game.LastKeyboardState.IsKeyDown( Keys.Y ) ) )
                 {
                     if ( false == Game.GameMan.NetworkGame )
                     {
@@ -300,7 +300,7 @@ namespace Fitba
                 }
 
                 // Show Next tactic
-                if ( Game.CurrentPadState[index].Buttons.X == ButtonState.Pressed && Game.LastPadState[index].Buttons.X != ButtonState.Pressed )
+                if ( Game.CurrentPadState[index].Buttons.X == ButtonState.Pressed && Game.LastPadState[index].Buttons.X != ButtonState.Pressed || ( index == 0 && Game.CurrentKeyboardState.IsKeyDown( Keys.X ) && !Game.LastKeyboardState.IsKeyDown( Keys.X ) ) )
                 {
                     NextFormation( 1 );
 
@@ -315,7 +315,7 @@ namespace Fitba
 
 
                 // Pick players to swap or substitute
-                if ( Game.CurrentPadState[index].Buttons.A == ButtonState.Pressed && Game.LastPadState[index].Buttons.A != ButtonState.Pressed  )
+                if ( Game.CurrentPadState[index].Buttons.A == ButtonState.Pressed && Game.LastPadState[index].Buttons.A != ButtonState.Pressed || ( index == 0 && Game.CurrentKeyboardState.IsKeyDown( Keys.Enter ) && !Game.LastKeyboardState.IsKeyDown( Keys.Enter ) )  )
                 {
                     // Check Count
                     if( t.NumSubstitutesMade+t.NumSubstitutesAskedFor >= 3 )

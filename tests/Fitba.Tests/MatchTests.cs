@@ -1,0 +1,211 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Fitba.Tests
+{
+    [Collection("Game")]
+    public class MatchTests
+    {
+        private static TimeSpan mTotal = TimeSpan.Zero;
+
+        public MatchTests(StartedGame started)
+        {
+            if (Game.MenuMan.CurrentScreen == Game.MenuMan.RantScreen)
+            {
+                StartedGame.Press(Keys.Enter);
+            }
+            Game.MenuMan.mDialogActive = MenuManager.Dialog.eInActive;
+            Game.MenuMan.ChangeToScreen(Game.MenuMan.MainMenu);
+            Game.MenuMan.Update();
+        }
+
+        // One 33 ms frame of the game's update, as Game.Update runs it, with these keys held.
+        private static void Frame(params Keys[] keys)
+        {
+            mTotal += TimeSpan.FromMilliseconds(33);
+            Game.CurrentGameTime = new GameTime(mTotal, TimeSpan.FromMilliseconds(33));
+            Game.LastKeyboardState = Game.CurrentKeyboardState;
+            Game.CurrentKeyboardState = new KeyboardState(keys);
+            Game.GameMan.Update();
+            Game.MenuMan.Update();
+            Game.GameCamera.Update();
+            Game.PlayerRend.Update();
+        }
+
+        private static void Choose(string item)
+        {
+            while (!Game.MenuMan.CurrentScreen.Items.Find(i => i.IsSelected).Description.Equals(item))
+            {
+                Frame(Keys.Down);
+                Frame();
+            }
+            Frame(Keys.Enter);
+        }
+
+        private static void StartMatch()
+        {
+            Game.GameMan.KeyboardTeamSelected = 0;
+            Game.MenuMan.StartGameP(false);
+            Frame();
+            Game.GameMan.GameState = GameManager.eGameState.InPlay;
+        }
+
+        private static void EndMatch()
+        {
+            Game.GameMan.EndGame();
+            Game.MenuMan.CurrentScreen.IsHidden = false;
+            Game.MenuMan.ChangeToScreen(Game.MenuMan.MainMenu);
+        }
+
+        [Fact]
+        public void FriendlyPlayedOnTheKeyboardToFullTimeAndBackToTheFrontEnd()
+        {
+            Game.GameSettings.HalfLength = 60;
+            StartedGame.Press(Keys.Enter);                      // Local Game
+            StartedGame.Press(Keys.Enter);                      // Play Friendly
+            StartedGame.Press(Keys.Left);                       // the keyboard takes the home side
+            StartedGame.Press(Keys.Enter);                      // to the controller screen
+            StartedGame.Press(Keys.Enter);                      // kick off
+            Assert.True(Game.GameMan.GameActive);
+            Assert.True(Game.GameMan.HomeTeam.mPlayers.Exists(p => p.mPlayerControlled == 0));
+
+            bool halfTime = false;
+            int homeGoals = 0, awayGoals = 0;
+            GameManager.eGameState last = Game.GameMan.GameState;
+            for (int f = 0; f < 12000 && Game.GameMan.GameState != GameManager.eGameState.FullTime; f++)
+            {
+                Frame(f % 60 == 0 ? new[] { Keys.Space } : new Keys[0]);
+                if (Game.GameMan.GameState != last)
+                {
+                    last = Game.GameMan.GameState;
+                    halfTime |= last == GameManager.eGameState.HalfTime;
+                    homeGoals += last == GameManager.eGameState.HomeCelebration ? 1 : 0;
+                    awayGoals += last == GameManager.eGameState.AwayCelebration ? 1 : 0;
+                }
+            }
+
+            Assert.Equal(GameManager.eGameState.FullTime, Game.GameMan.GameState);
+            Assert.True(halfTime);
+            Assert.True(Game.GameMan.GameClockMS >= 2 * 60 * 1000);
+            Assert.Equal(homeGoals, Game.GameMan.HomeTeam.TeamScore);
+            Assert.Equal(awayGoals, Game.GameMan.AwayTeam.TeamScore);
+
+            Frame(Keys.Enter);
+            Assert.False(Game.GameMan.GameActive);
+            Assert.Same(Game.MenuMan.TeamSelect, Game.MenuMan.CurrentScreen);
+            Assert.Equal(MenuManager.Dialog.eActive, Game.MenuMan.mDialogActive);   // the trial's buy prompt
+            Frame(Keys.Escape);
+            Assert.Equal(MenuManager.Dialog.eInActive, Game.MenuMan.mDialogActive);
+        }
+
+        [Fact]
+        public void InGameMenuPausesManagesTheTeamAndAbandons()
+        {
+            StartMatch();
+            Frame(Keys.Escape);
+            Assert.Same(Game.MenuMan.InGameMenu, Game.MenuMan.CurrentScreen);
+            Assert.False(Game.MenuMan.CurrentScreen.IsHidden);
+            double clock = Game.GameMan.GameClockMS;
+            Frame();
+            Assert.Equal(clock, Game.GameMan.GameClockMS);
+
+            Choose("Manage Team");
+            Assert.Same(Game.MenuMan.SubstitutesMenu, Game.MenuMan.CurrentScreen);
+            Team home = Game.GameMan.HomeTeam;
+            Formation before = home.mFormation;
+            Frame(Keys.X);
+            Assert.NotSame(before, home.mFormation);
+            Frame(Keys.Enter);                                   // a player on the pitch...
+            for (int i = 0; i < home.mPlayers.Count; i++)
+            {
+                Frame(Keys.Down);
+                Frame();
+            }
+            Frame(Keys.Enter);                                   // ...for one on the bench
+            Assert.Equal(1, home.NumSubstitutesAskedFor);
+            Frame(Keys.Y);                                       // cancel changes
+            Assert.Equal(0, home.NumSubstitutesAskedFor);
+            Assert.Same(before, home.mFormation);
+
+            Frame(Keys.Escape);
+            Assert.Same(Game.MenuMan.InGameMenu, Game.MenuMan.CurrentScreen);
+            Choose("Continue Game");
+            Assert.True(Game.MenuMan.CurrentScreen.IsHidden);
+
+            Frame(Keys.Escape);
+            Choose("Abandon Game");
+            Assert.False(Game.GameMan.GameActive);
+            EndMatch();
+        }
+
+        [Fact]
+        public void BallOverTheLinesGivesGoalsThrowInsCornersAndGoalKicks()
+        {
+            StartMatch();
+            GameManager gm = Game.GameMan;
+            Vector2 dims = Game.PitchRend.WorldDims;
+            Team attackers = gm.AwayTeam.mShootingUp ? gm.HomeTeam : gm.AwayTeam;   // the side shooting at the goal at y = 0
+            Team defenders = attackers.mHome ? gm.AwayTeam : gm.HomeTeam;
+
+            gm.MatchBall.LastKickedBy = gm.MatchBall.LastTouchedBy = attackers.mPlayers[9];
+            gm.MatchBall.mPrevPos = new Vector3(dims.X * 0.5f, 1.0f, 0.5f);
+            gm.MatchBall.mPos = new Vector3(dims.X * 0.5f, -0.5f, 0.5f);
+            gm.CheckForOutOfPlay();
+            Assert.Equal(1, attackers.TeamScore);
+            Assert.Equal(attackers.mHome ? GameManager.eGameState.HomeCelebration : GameManager.eGameState.AwayCelebration, gm.GameState);
+
+            gm.GameState = GameManager.eGameState.InPlay;
+            gm.MatchBall.mPrevPos = new Vector3(dims.X * 0.5f + 6.0f, 1.0f, 0.5f);
+            gm.MatchBall.mPos = new Vector3(dims.X * 0.5f + 6.0f, -0.5f, 0.5f);
+            gm.CheckForOutOfPlay();
+            Assert.Equal(1, attackers.TeamScore);
+            Assert.Equal(GameManager.eGameState.DelayBeforeSetPiece, gm.GameState);
+            Assert.Equal(defenders.mHome ? GameManager.eGameState.HomeGoalKick : GameManager.eGameState.AwayGoalKick, gm.mSetPiece);
+
+            gm.GameState = GameManager.eGameState.InPlay;
+            gm.MatchBall.LastTouchedBy = defenders.mPlayers[3];
+            gm.CheckForOutOfPlay();
+            Assert.Equal(attackers.mHome ? GameManager.eGameState.HomeCorner : GameManager.eGameState.AwayCorner, gm.mSetPiece);
+
+            gm.GameState = GameManager.eGameState.InPlay;
+            gm.MatchBall.LastTouchedBy = gm.HomeTeam.mPlayers[5];
+            gm.MatchBall.mPrevPos = new Vector3(0.5f, dims.Y * 0.5f, 0.0f);
+            gm.MatchBall.mPos = new Vector3(-0.5f, dims.Y * 0.5f, 0.0f);
+            gm.CheckForOutOfPlay();
+            Assert.Equal(GameManager.eGameState.AwayThrow, gm.mSetPiece);
+            EndMatch();
+        }
+
+        [Fact]
+        public void FoulsBookThePlayerAndASecondYellowIsARed()
+        {
+            StartMatch();
+            GameManager gm = Game.GameMan;
+            gm.DifficultyLevel = Settings.Difficulty.eEasy;
+            gm.mOfficials.mRefSeverity = 10.0f;
+            Player human = gm.HomeTeam.mPlayers[6];
+            Player ai = gm.AwayTeam.mPlayers[6];
+            human.mPlayerControlled = 0;
+            gm.MatchBall.LastTouchedBy = gm.HomeTeam.mPlayers[1];
+
+            gm.CheckForFreeKick(human, ai);
+            Assert.Equal(Officials.CardToGive.eFirstYellow, gm.mOfficials.mCard);
+            Assert.Equal(1, gm.HomeTeam.NumYellows);
+
+            gm.GameState = GameManager.eGameState.InPlay;
+            gm.CheckForFreeKick(human, ai);
+            Assert.Equal(Officials.CardToGive.eSecondYellow, gm.mOfficials.mCard);
+            Assert.Equal(1, gm.HomeTeam.NumReds);
+
+            gm.GameState = GameManager.eGameState.InPlay;
+            gm.MatchBall.LastTouchedBy = gm.AwayTeam.mPlayers[1];
+            gm.CheckForFreeKick(ai, human);
+            Assert.Equal(Officials.CardToGive.eRed, gm.mOfficials.mCard);
+            Assert.Equal(1, gm.AwayTeam.NumReds);
+            gm.mOfficials.mRefSeverity = 0.3f;
+            EndMatch();
+        }
+    }
+}
