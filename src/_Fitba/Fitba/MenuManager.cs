@@ -441,6 +441,7 @@ namespace Fitba
 			Game.MenuMan.HomeController = true;
             theTeam.TeamDefinition.CopyTo(Game.MenuMan.PreLineUpDef);
             Game.MenuMan.PlayerToBeSubbedIndex = -1;
+            Game.MenuMan.PlayerSelectIndex = 0;
             ChangeToScreen(LineUpMenu);
         }
 
@@ -459,6 +460,7 @@ namespace Fitba
         void EditPlayersFunc()
         {
             Game.MenuMan.PotentialUnsavedChanges = true;
+            Game.MenuMan.PlayerSelectIndex = 0;
             ChangeToScreen(PlayerSelectScreen);
         }
 
@@ -647,6 +649,7 @@ namespace Fitba
         {
             mDialogString = "";
             mDialogActive = Dialog.eActiveWithStringInput;
+            mHideDialog = false;
             mDialogContinueString = " Continue";
         }
 

@@ -273,6 +273,39 @@ namespace Fitba
             Game.MenuMan.EditBody.mLocation = Matrix.CreateTranslation(Game.PitchRend.WorldDims.X * 0.5f,Game.PitchRend.WorldDims.Y*0.5f,0.0f);
             if (Game.MenuMan.mColorPickerActive)
             {
+                // Keyboard: arrows move the pointer (clamped in the pad loop below), Enter switches control, Y copies a colour, Escape or Backspace returns
+                float KeyStep = (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds;
+                if (Game.MenuMan.mColPickActive)
+                {
+                    if (Game.CurrentKeyboardState.IsKeyDown(Keys.Left))
+                        Game.MenuMan.PointerXFrac -= KeyStep;
+                    if (Game.CurrentKeyboardState.IsKeyDown(Keys.Right))
+                        Game.MenuMan.PointerXFrac += KeyStep;
+                }
+                else
+                {
+                    if (Game.CurrentKeyboardState.IsKeyDown(Keys.Left))
+                        Game.MenuMan.FinePointerXFrac -= KeyStep;
+                    if (Game.CurrentKeyboardState.IsKeyDown(Keys.Right))
+                        Game.MenuMan.FinePointerXFrac += KeyStep;
+                    if (Game.CurrentKeyboardState.IsKeyDown(Keys.Up))
+                        Game.MenuMan.FinePointerYFrac -= KeyStep;
+                    if (Game.CurrentKeyboardState.IsKeyDown(Keys.Down))
+                        Game.MenuMan.FinePointerYFrac += KeyStep;
+                }
+                if (Game.CurrentKeyboardState.IsKeyDown(Keys.Enter) && !Game.LastKeyboardState.IsKeyDown(Keys.Enter))
+                {
+                    Game.MenuMan.mColPickActive = !Game.MenuMan.mColPickActive;
+                }
+                if (Game.CurrentKeyboardState.IsKeyDown(Keys.Y) && !Game.LastKeyboardState.IsKeyDown(Keys.Y))
+                {
+                    SwapEditColour();
+                }
+                if ((Game.CurrentKeyboardState.IsKeyDown(Keys.Escape) && !Game.LastKeyboardState.IsKeyDown(Keys.Escape)) ||
+                    (Game.CurrentKeyboardState.IsKeyDown(Keys.Back) && !Game.LastKeyboardState.IsKeyDown(Keys.Back)))
+                {
+                    Game.MenuMan.mColorPickerActive = false;
+                }
                 for (int s = 0; s < Game.CurrentPadState.Length; s++)
                 {
                     if (Game.MenuMan.mColPickActive)

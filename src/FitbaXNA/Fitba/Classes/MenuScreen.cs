@@ -22,6 +22,9 @@ namespace Fitba
 
             TeamDef CurrentTeamDef = Game.GameMan.HomeTeam.TeamDefinition;
 
+            // Enter picks players to swap as A does (X and Y keys as the X and Y buttons); the keyboard is taken once, with the first pad
+            bool EnterPressed = Game.CurrentKeyboardState.IsKeyDown(Keys.Enter) && Game.LastKeyboardState.IsKeyDown(Keys.Enter) == false;
+
             // Controller changes
             for (int i = 0; i < Game.CurrentPadState.Length; i++)
             {
@@ -41,7 +44,7 @@ namespace Fitba
                     Game.MenuMan.MenuSoundCue.Play();
                 }
 
-                if (Game.CurrentPadState[i].Buttons.Y == ButtonState.Pressed && Game.LastPadState[i].Buttons.Y != ButtonState.Pressed)
+                if (Game.CurrentPadState[i].Buttons.Y == ButtonState.Pressed && Game.LastPadState[i].Buttons.Y != ButtonState.Pressed || (i == 0 && Game.CurrentKeyboardState.IsKeyDown(Keys.Y) && Game.LastKeyboardState.IsKeyDown(Keys.Y) == false))
                 {
                     //Restore the line-up from before the changes so play sound
                     Game.MenuMan.MenuSoundCue = Game.GameSoundBank.GetCue("MenuChange");
@@ -51,16 +54,16 @@ namespace Fitba
                     CurrentTeamDef = Game.GameMan.HomeTeam.TeamDefinition;
                 }
 
-                if (Game.CurrentPadState[i].Buttons.X == ButtonState.Pressed && Game.LastPadState[i].Buttons.X != ButtonState.Pressed)
+                if (Game.CurrentPadState[i].Buttons.X == ButtonState.Pressed && Game.LastPadState[i].Buttons.X != ButtonState.Pressed || (i == 0 && Game.CurrentKeyboardState.IsKeyDown(Keys.X) && Game.LastKeyboardState.IsKeyDown(Keys.X) == false))
                 {
                     this.NextFormation(1, CurrentTeamDef);
                     Game.MenuMan.MenuSoundCue = Game.GameSoundBank.GetCue("MenuChange");
                     Game.MenuMan.MenuSoundCue.Play();
                 }
 
-                if (Game.CurrentPadState[i].Buttons.A == ButtonState.Pressed)
+                if (Game.CurrentPadState[i].Buttons.A == ButtonState.Pressed || (EnterPressed && i == 0))
                 {
-                    if (Game.LastPadState[i].Buttons.A != ButtonState.Pressed)
+                    if (Game.LastPadState[i].Buttons.A != ButtonState.Pressed || (EnterPressed && i == 0))
                     {
                         if (Game.MenuMan.PlayerToBeSubbedIndex == -1)
                         {

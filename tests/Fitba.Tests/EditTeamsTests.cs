@@ -1,0 +1,160 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Fitba.Tests
+{
+    [Collection("Game")]
+    public class EditTeamsTests
+    {
+        public EditTeamsTests(StartedGame started)
+        {
+            if (Game.MenuMan.CurrentScreen == Game.MenuMan.RantScreen)
+            {
+                StartedGame.Press(Keys.Enter);
+            }
+            Game.MenuMan.mDialogActive = MenuManager.Dialog.eInActive;
+            Game.MenuMan.ChangeToScreen(Game.MenuMan.MainMenu);
+            Game.MenuMan.Update();                              // the main menu picks the storage device
+            Game.MenuMan.Update();
+            Game.CurrentGameTime = new GameTime(TimeSpan.FromSeconds(1), TimeSpan.FromMilliseconds(100));
+        }
+
+        private static void Select(string item)
+        {
+            while (!Game.MenuMan.CurrentScreen.Items.Find(i => i.IsSelected).Description.Equals(item))
+            {
+                StartedGame.Press(Keys.Down);
+            }
+            StartedGame.Press(Keys.Enter);
+        }
+
+        // Typed into the game's own string dialog, which shows on the desktop (no Guide keyboard here), then Enter.
+        private static void Type(string text)
+        {
+            Assert.Equal(MenuManager.Dialog.eActiveWithStringInput, Game.MenuMan.mDialogActive);
+            Assert.False(Game.MenuMan.mHideDialog);
+            foreach (char c in text)
+            {
+                Keys key = (Keys)char.ToUpper(c);
+                if (char.IsUpper(c))
+                {
+                    StartedGame.Press(Keys.LeftShift, key);
+                }
+                else
+                {
+                    StartedGame.Press(key);
+                }
+            }
+            StartedGame.Press(Keys.Enter);
+        }
+
+        [Fact]
+        public void EditTeamsInTheTrialGivesTheBuyDialogAndNoEditor()
+        {
+            Select("Edit Teams");
+
+            Assert.Equal(MenuManager.Dialog.eActive, Game.MenuMan.mDialogActive);
+            Assert.Equal("In order to create your own teams", Game.MenuMan.mDialogText[0]);
+            Assert.Same(Game.MenuMan.DummyBuyScreen, Game.MenuMan.ScreenToProgressTo);
+            Assert.Same(Game.MenuMan.MainMenu, Game.MenuMan.CurrentScreen);
+            StartedGame.Press(Keys.Escape);
+            Assert.Same(Game.MenuMan.MainMenu, Game.MenuMan.CurrentScreen);
+        }
+
+        [Fact]
+        public void TeamEditedBehindTheGateIsSavedLoadedAtTheNextStartAndDeleted()
+        {
+            TeamDef before = new TeamDef();
+            Guide.IsTrialMode = false;
+            try
+            {
+                Select("Edit Teams");
+                Assert.Same(Game.MenuMan.EditTeamSelect, Game.MenuMan.CurrentScreen);
+                StartedGame.Press(Keys.P);                      // a new league
+                Type("Tests");
+                StartedGame.Press(Keys.S);                      // a new team in it
+                Type("Rovers");
+                StartedGame.Press(Keys.Enter);                  // "Save Successful"
+                StartedGame.Press(Keys.Enter);
+                Assert.Same(Game.MenuMan.EditMenu, Game.MenuMan.CurrentScreen);
+                TeamDef team = Game.GameMan.HomeTeam.TeamDefinition;
+                Assert.Equal("Rovers", team.TeamName);
+
+                Select("Edit Players");
+                StartedGame.Press(Keys.S);                      // two new players
+                StartedGame.Press(Keys.S);
+                StartedGame.Press(Keys.Enter);
+                Assert.Same(Game.MenuMan.PlayerEditScreen, Game.MenuMan.CurrentScreen);
+                Select("Change Name");
+                Type("Bob");
+                Select("Role");
+                Formation.ePlayerRoles role = team.PlayerInfo[0].mRole;
+                StartedGame.Press(Keys.Right);
+                StartedGame.Press(Keys.Escape);
+                StartedGame.Press(Keys.Escape);
+
+                Select("Edit Line Up");
+                StartedGame.Press(Keys.X);                      // the next formation
+                StartedGame.Press(Keys.Enter);                  // Bob swapped with the second player
+                StartedGame.Press(Keys.Down);
+                StartedGame.Press(Keys.Enter);
+                StartedGame.Press(Keys.Escape);
+
+                Select("Edit Stadium");
+                Select("Stand Size");
+                StartedGame.Press(Keys.Right);
+                StartedGame.Press(Keys.Escape);
+
+                Select("Edit Home Kit");
+                Select("Change Shirt Style");
+                Select("Edit Shirt Colour");
+                Assert.True(Game.MenuMan.mColorPickerActive);
+                StartedGame.Press(Keys.Right);                  // along the colour slider
+                StartedGame.Press(Keys.Escape);
+                Assert.False(Game.MenuMan.mColorPickerActive);
+                StartedGame.Press(Keys.Escape);
+
+                Select("Save Changes");
+                StartedGame.Press(Keys.Enter);                  // "Save Successful"
+                StartedGame.Press(Keys.Escape);
+                Assert.Same(Game.MenuMan.EditTeamSelect, Game.MenuMan.CurrentScreen);
+
+                StartedGame.Press(Keys.Escape);                 // the storage device chosen again loads the teams as at the start
+                Select("Options");
+                Select("Change Storage Device");
+                StartedGame.Press();
+                TeamDef loaded = Game.GameMan.TeamDefinitions.Find(t => t.TeamName == "Rovers");
+                Assert.NotSame(team, loaded);
+                Assert.Equal("Tests", loaded.LeagueName);
+                Assert.Equal("Bob", loaded.PlayerInfo[1].mName);
+                Assert.NotEqual(role, loaded.PlayerInfo[1].mRole);
+                Assert.NotEqual(before.FormationName, loaded.FormationName);
+                Assert.True(loaded.StandDefs[0].standheight > before.StandDefs[0].standheight);
+                Assert.NotEqual(before.Kits[0].ShirtStyle, loaded.Kits[0].ShirtStyle);
+                Assert.NotEqual(before.Kits[0].BaseShirtColor, loaded.Kits[0].BaseShirtColor);
+                Assert.Equal(team.Kits[0].BaseShirtColor, loaded.Kits[0].BaseShirtColor);
+
+                Select("Edit Teams");
+                string folder = Path.Combine(Game.SaveDevice.OpenContainer("Fitba").Path, "TeamDefs", "Tests");
+                StartedGame.Press(Keys.Delete);                 // the team, confirmed
+                StartedGame.Press(Keys.Enter);
+                Assert.False(File.Exists(Path.Combine(folder, "Rovers.xml")));
+                StartedGame.Press(Keys.Delete);                 // then its empty league
+                StartedGame.Press(Keys.Enter);
+                Assert.False(Directory.Exists(folder));
+                Assert.DoesNotContain("Tests", Game.GameMan.DivisionNames);
+                StartedGame.Press(Keys.Escape);
+                Assert.Same(Game.MenuMan.MainMenu, Game.MenuMan.CurrentScreen);
+            }
+            finally
+            {
+                Guide.IsTrialMode = true;
+                Game.GameMan.HomeTeam.UpdateFromDef(Game.GameMan.TeamDefinitions[0]);
+            }
+        }
+    }
+}
