@@ -669,6 +669,7 @@ namespace Fitba
             if (!CupInProgress())
             {
                 TeamsInComp.Clear();
+                NumTeamsInComp = 4;
                 ChangeToScreen(QuickCupTeamSelect);
             }
             else
@@ -831,6 +832,7 @@ namespace Fitba
             LeagueInfoScreen.Title = "League Fixtures - Week " + (CurrLeagueCompInfo.WeekNo + 1).ToString();
             CurrLeagueCompInfo.NumTeams = TeamsInComp.Count;
             Game.GameMan.GameType = GameManager.eGameTypes.LeagueGame;
+            LeagueInfoScreen.mScreenToReturnTo = MainMenu;
             ChangeToScreen(LeagueInfoScreen);
         }
         #endregion

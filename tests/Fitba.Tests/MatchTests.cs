@@ -44,6 +44,15 @@ namespace Fitba.Tests
             Frame(Keys.Enter);
         }
 
+        private static void MoveTo(int player)
+        {
+            while (Game.MenuMan.PlayerSelectIndex != player)
+            {
+                Frame(Keys.Down);
+                Frame();
+            }
+        }
+
         private static void StartMatch()
         {
             Game.GameMan.KeyboardTeamSelected = 0;
@@ -117,12 +126,9 @@ namespace Fitba.Tests
             Formation before = home.mFormation;
             Frame(Keys.X);
             Assert.NotSame(before, home.mFormation);
+            MoveTo(0);
             Frame(Keys.Enter);                                   // a player on the pitch...
-            for (int i = 0; i < home.mPlayers.Count; i++)
-            {
-                Frame(Keys.Down);
-                Frame();
-            }
+            MoveTo(home.mPlayers.Count);
             Frame(Keys.Enter);                                   // ...for one on the bench
             Assert.Equal(1, home.NumSubstitutesAskedFor);
             Frame(Keys.Y);                                       // cancel changes
