@@ -13,28 +13,12 @@ namespace Fitba.Tests
     {
         public CompetitionTests(StartedGame started)
         {
-            if (Game.MenuMan.CurrentScreen == Game.MenuMan.RantScreen)
-            {
-                StartedGame.Press(Keys.Enter);
-            }
-            Game.MenuMan.mDialogActive = MenuManager.Dialog.eInActive;
-            Game.MenuMan.ChangeToScreen(Game.MenuMan.MainMenu);
-            Game.MenuMan.Update();                              // the main menu picks the storage device
-            Game.MenuMan.Update();
+            StartedGame.ToMainMenu();
             string folder = Game.SaveDevice.OpenContainer("Fitba").Path;       // each test starts with no competition
             File.Delete(Path.Combine(folder, "CupProgress.dat"));
             File.Delete(Path.Combine(folder, "LeagueProgress.dat"));
             Game.MenuMan.CurrLeagueCompInfo = new MenuManager.LeagueCompInfo();
-            Select("Local Game");
-        }
-
-        private static void Select(string item)
-        {
-            while (!Game.MenuMan.CurrentScreen.Items.Find(i => i.IsSelected).Description.Equals(item))
-            {
-                StartedGame.Press(Keys.Down);
-            }
-            StartedGame.Press(Keys.Enter);
+            StartedGame.Select("Local Game");
         }
 
         // The human's match of the round: the keyboard takes the human's side and kicks off; at full time with
@@ -76,12 +60,12 @@ namespace Fitba.Tests
         {
             MenuManager mm = Game.MenuMan;
             mm.NumTeamsInComp = 6;                              // as a league of 6 leaves it
-            Select("Cup Competition");
+            StartedGame.Select("Cup Competition");
             Assert.Same(mm.QuickCupTeamSelect, mm.CurrentScreen);
             StartedGame.Press(Keys.Enter);                      // the human's team
             StartedGame.Press(Keys.Right);                      // 4 teams to 8
             Assert.Equal(8, mm.NumTeamsInComp);
-            Select("Proceed");
+            StartedGame.Select("Proceed");
             Assert.Same(mm.QuickCupAITeamSelect, mm.CurrentScreen);
             StartedGame.Press(Keys.P);                          // the other 7 picked at random
             Assert.Same(mm.CupInfoScreen, mm.CurrentScreen);
@@ -112,10 +96,10 @@ namespace Fitba.Tests
             mm.TeamsInComp.Clear();
             mm.NumTeamsInComp = 4;
             mm.ChangeToScreen(mm.SPMenu);
-            Select("Cup Competition");
+            StartedGame.Select("Cup Competition");
             Assert.Same(mm.CupChoiceScreen, mm.CurrentScreen);
             Assert.Equal(4, mm.SavedCupCompInfo.NumTeamsLeft);
-            Select("Contine Cup In Progress");
+            StartedGame.Select("Contine Cup In Progress");
             Assert.Same(mm.CupInfoScreen, mm.CurrentScreen);
             Assert.Equal("Cup - Semi-Final", mm.CupInfoScreen.Title);
             Assert.Equal(8, mm.NumTeamsInComp);
@@ -137,9 +121,9 @@ namespace Fitba.Tests
             mm.TeamsInComp.Clear();
             mm.LeagueStandings.Clear();
             mm.ChangeToScreen(mm.SPMenu);
-            Select("League Competition");
+            StartedGame.Select("League Competition");
             Assert.Same(mm.LeagueChoiceScreen, mm.CurrentScreen);
-            Select("Contine League In Progress");
+            StartedGame.Select("Contine League In Progress");
             Assert.Same(mm.LeagueInfoScreen, mm.CurrentScreen);
         }
 
@@ -147,7 +131,7 @@ namespace Fitba.Tests
         public void LeagueWeekIsPlayedTabledSavedAndContinued()
         {
             MenuManager mm = Game.MenuMan;
-            Select("League Competition");
+            StartedGame.Select("League Competition");
             Assert.Same(mm.LeagueTeamSelect, mm.CurrentScreen);
             StartedGame.Press(Keys.Enter);                      // the human's team
             while (mm.NumTeamsInComp > 4)
@@ -156,7 +140,7 @@ namespace Fitba.Tests
             }
             StartedGame.Press(Keys.Right);                      // 6 teams
             Assert.Equal(6, mm.NumTeamsInComp);
-            Select("Proceed");
+            StartedGame.Select("Proceed");
             Assert.Same(mm.LeagueAITeamSelect, mm.CurrentScreen);
             StartedGame.Press(Keys.P);
             Assert.Same(mm.LeagueInfoScreen, mm.CurrentScreen);
@@ -169,9 +153,9 @@ namespace Fitba.Tests
             Assert.Equal(teams, mm.TeamsInComp);
             StartedGame.Press(Keys.Escape);
             Assert.Same(mm.MainMenu, mm.CurrentScreen);
-            Select("Local Game");
-            Select("League Competition");
-            Select("Contine League In Progress");
+            StartedGame.Select("Local Game");
+            StartedGame.Select("League Competition");
+            StartedGame.Select("Contine League In Progress");
 
             PlayHumansMatch(3, 0);
             Assert.Same(mm.LeagueResultsScreen, mm.CurrentScreen);

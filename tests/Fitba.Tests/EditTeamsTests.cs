@@ -12,24 +12,8 @@ namespace Fitba.Tests
     {
         public EditTeamsTests(StartedGame started)
         {
-            if (Game.MenuMan.CurrentScreen == Game.MenuMan.RantScreen)
-            {
-                StartedGame.Press(Keys.Enter);
-            }
-            Game.MenuMan.mDialogActive = MenuManager.Dialog.eInActive;
-            Game.MenuMan.ChangeToScreen(Game.MenuMan.MainMenu);
-            Game.MenuMan.Update();                              // the main menu picks the storage device
-            Game.MenuMan.Update();
+            StartedGame.ToMainMenu();
             Game.CurrentGameTime = new GameTime(TimeSpan.FromSeconds(1), TimeSpan.FromMilliseconds(100));
-        }
-
-        private static void Select(string item)
-        {
-            while (!Game.MenuMan.CurrentScreen.Items.Find(i => i.IsSelected).Description.Equals(item))
-            {
-                StartedGame.Press(Keys.Down);
-            }
-            StartedGame.Press(Keys.Enter);
         }
 
         // Typed into the game's own string dialog, which shows on the desktop (no Guide keyboard here), then Enter.
@@ -55,7 +39,7 @@ namespace Fitba.Tests
         [Fact]
         public void EditTeamsInTheTrialGivesTheBuyDialogAndNoEditor()
         {
-            Select("Edit Teams");
+            StartedGame.Select("Edit Teams");
 
             Assert.Equal(MenuManager.Dialog.eActive, Game.MenuMan.mDialogActive);
             Assert.Equal("In order to create your own teams", Game.MenuMan.mDialogText[0]);
@@ -72,7 +56,7 @@ namespace Fitba.Tests
             Guide.IsTrialMode = false;
             try
             {
-                Select("Edit Teams");
+                StartedGame.Select("Edit Teams");
                 Assert.Same(Game.MenuMan.EditTeamSelect, Game.MenuMan.CurrentScreen);
                 StartedGame.Press(Keys.P);                      // a new league
                 Type("Tests");
@@ -84,48 +68,48 @@ namespace Fitba.Tests
                 TeamDef team = Game.GameMan.HomeTeam.TeamDefinition;
                 Assert.Equal("Rovers", team.TeamName);
 
-                Select("Edit Players");
+                StartedGame.Select("Edit Players");
                 StartedGame.Press(Keys.S);                      // two new players
                 StartedGame.Press(Keys.S);
                 StartedGame.Press(Keys.Enter);
                 Assert.Same(Game.MenuMan.PlayerEditScreen, Game.MenuMan.CurrentScreen);
-                Select("Change Name");
+                StartedGame.Select("Change Name");
                 Type("Bob");
-                Select("Role");
+                StartedGame.Select("Role");
                 Formation.ePlayerRoles role = team.PlayerInfo[0].mRole;
                 StartedGame.Press(Keys.Right);
                 StartedGame.Press(Keys.Escape);
                 StartedGame.Press(Keys.Escape);
 
-                Select("Edit Line Up");
+                StartedGame.Select("Edit Line Up");
                 StartedGame.Press(Keys.X);                      // the next formation
                 StartedGame.Press(Keys.Enter);                  // Bob swapped with the second player
                 StartedGame.Press(Keys.Down);
                 StartedGame.Press(Keys.Enter);
                 StartedGame.Press(Keys.Escape);
 
-                Select("Edit Stadium");
-                Select("Stand Size");
+                StartedGame.Select("Edit Stadium");
+                StartedGame.Select("Stand Size");
                 StartedGame.Press(Keys.Right);
                 StartedGame.Press(Keys.Escape);
 
-                Select("Edit Home Kit");
-                Select("Change Shirt Style");
-                Select("Edit Shirt Colour");
+                StartedGame.Select("Edit Home Kit");
+                StartedGame.Select("Change Shirt Style");
+                StartedGame.Select("Edit Shirt Colour");
                 Assert.True(Game.MenuMan.mColorPickerActive);
                 StartedGame.Press(Keys.Right);                  // along the colour slider
                 StartedGame.Press(Keys.Escape);
                 Assert.False(Game.MenuMan.mColorPickerActive);
                 StartedGame.Press(Keys.Escape);
 
-                Select("Save Changes");
+                StartedGame.Select("Save Changes");
                 StartedGame.Press(Keys.Enter);                  // "Save Successful"
                 StartedGame.Press(Keys.Escape);
                 Assert.Same(Game.MenuMan.EditTeamSelect, Game.MenuMan.CurrentScreen);
 
                 StartedGame.Press(Keys.Escape);                 // the storage device chosen again loads the teams as at the start
-                Select("Options");
-                Select("Change Storage Device");
+                StartedGame.Select("Options");
+                StartedGame.Select("Change Storage Device");
                 StartedGame.Press();
                 TeamDef loaded = Game.GameMan.TeamDefinitions.Find(t => t.TeamName == "Rovers");
                 Assert.NotSame(team, loaded);
@@ -138,7 +122,7 @@ namespace Fitba.Tests
                 Assert.NotEqual(before.Kits[0].BaseShirtColor, loaded.Kits[0].BaseShirtColor);
                 Assert.Equal(team.Kits[0].BaseShirtColor, loaded.Kits[0].BaseShirtColor);
 
-                Select("Edit Teams");
+                StartedGame.Select("Edit Teams");
                 string folder = Path.Combine(Game.SaveDevice.OpenContainer("Fitba").Path, "TeamDefs", "Tests");
                 StartedGame.Press(Keys.Delete);                 // the team, confirmed
                 StartedGame.Press(Keys.Enter);

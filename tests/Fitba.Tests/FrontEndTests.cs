@@ -8,33 +8,19 @@ namespace Fitba.Tests
     {
         public FrontEndTests(StartedGame started)
         {
-            if (Game.MenuMan.CurrentScreen == Game.MenuMan.RantScreen)
-            {
-                StartedGame.Press(Keys.Enter);
-            }
-            Game.MenuMan.ChangeToScreen(Game.MenuMan.MainMenu);
-            Game.MenuMan.Update();
-        }
-
-        private static void Select(string item)
-        {
-            while (!Game.MenuMan.CurrentScreen.Items.Find(i => i.IsSelected).Description.Equals(item))
-            {
-                StartedGame.Press(Keys.Down);
-            }
-            StartedGame.Press(Keys.Enter);
+            StartedGame.ToMainMenu();
         }
 
         [Fact]
         public void KeyboardMovesSelectsAndGoesBack()
         {
-            Select("Options");
+            StartedGame.Select("Options");
             Assert.Same(Game.MenuMan.OptionsMenu, Game.MenuMan.CurrentScreen);
 
             StartedGame.Press(Keys.Escape);
             Assert.Same(Game.MenuMan.MainMenu, Game.MenuMan.CurrentScreen);
 
-            Select("Credits");
+            StartedGame.Select("Credits");
             Assert.Same(Game.MenuMan.CreditMenu, Game.MenuMan.CurrentScreen);
             StartedGame.Press(Keys.Back);
             Assert.Same(Game.MenuMan.MainMenu, Game.MenuMan.CurrentScreen);
@@ -43,8 +29,8 @@ namespace Fitba.Tests
         [Fact]
         public void OptionChangedWithTheKeyboardIsSavedAndLoadedBack()
         {
-            Select("Options");
-            Select("Half Length");
+            StartedGame.Select("Options");
+            StartedGame.Select("Half Length");
             int before = Game.GameSettings.HalfLength;
 
             StartedGame.Press(Keys.Right);

@@ -12,13 +12,7 @@ namespace Fitba.Tests
 
         public MatchTests(StartedGame started)
         {
-            if (Game.MenuMan.CurrentScreen == Game.MenuMan.RantScreen)
-            {
-                StartedGame.Press(Keys.Enter);
-            }
-            Game.MenuMan.mDialogActive = MenuManager.Dialog.eInActive;
-            Game.MenuMan.ChangeToScreen(Game.MenuMan.MainMenu);
-            Game.MenuMan.Update();
+            StartedGame.ToMainMenu();
         }
 
         // One 33 ms frame of the game's update, as Game.Update runs it, with these keys held.
@@ -36,7 +30,7 @@ namespace Fitba.Tests
 
         private static void Choose(string item)
         {
-            while (!Game.MenuMan.CurrentScreen.Items.Find(i => i.IsSelected).Description.Equals(item))
+            for (int n = 0; n < 20 && !Game.MenuMan.CurrentScreen.Items.Find(i => i.IsSelected).Description.Equals(item); n++)
             {
                 Frame(Keys.Down);
                 Frame();
@@ -46,7 +40,7 @@ namespace Fitba.Tests
 
         private static void MoveTo(int player)
         {
-            while (Game.MenuMan.PlayerSelectIndex != player)
+            for (int n = 0; n < 40 && Game.MenuMan.PlayerSelectIndex != player; n++)
             {
                 Frame(Keys.Down);
                 Frame();
@@ -72,10 +66,12 @@ namespace Fitba.Tests
         public void FriendlyPlayedOnTheKeyboardToFullTimeAndBackToTheFrontEnd()
         {
             Game.GameSettings.HalfLength = 60;
-            StartedGame.Press(Keys.Enter);                      // Local Game
-            StartedGame.Press(Keys.Enter);                      // Play Friendly
+            StartedGame.Select("Local Game");
+            StartedGame.Select("Play Friendly");
             StartedGame.Press(Keys.Left);                       // the keyboard takes the home side
+            Assert.Equal(0, Game.GameMan.KeyboardTeamSelected);
             StartedGame.Press(Keys.Enter);                      // to the controller screen
+            Assert.Same(Game.MenuMan.ControllerScreen, Game.MenuMan.CurrentScreen);
             StartedGame.Press(Keys.Enter);                      // kick off
             Assert.True(Game.GameMan.GameActive);
             Assert.True(Game.GameMan.HomeTeam.mPlayers.Exists(p => p.mPlayerControlled == 0));

@@ -44,6 +44,34 @@ namespace Fitba.Tests
         }
 
         /// <summary>
+        /// Past the first screen to the main menu, which picks the storage device and loads the settings.
+        /// </summary>
+        public static void ToMainMenu()
+        {
+            Fitba.Game.LastKeyboardState = Fitba.Game.CurrentKeyboardState = new KeyboardState();
+            if (Fitba.Game.MenuMan.CurrentScreen == Fitba.Game.MenuMan.RantScreen)
+            {
+                Press(Keys.Enter);
+            }
+            Fitba.Game.MenuMan.mDialogActive = MenuManager.Dialog.eInActive;
+            Fitba.Game.MenuMan.ChangeToScreen(Fitba.Game.MenuMan.MainMenu);
+            Fitba.Game.MenuMan.Update();
+            Fitba.Game.MenuMan.Update();
+        }
+
+        /// <summary>
+        /// Down to the item, then Enter.
+        /// </summary>
+        public static void Select(string item)
+        {
+            for (int n = 0; n < 20 && !Fitba.Game.MenuMan.CurrentScreen.Items.Find(i => i.IsSelected).Description.Equals(item); n++)
+            {
+                Press(Keys.Down);
+            }
+            Press(Keys.Enter);
+        }
+
+        /// <summary>
         /// One frame of the menus with these keys held, after a frame with the keys held before.
         /// </summary>
         public static void Press(params Keys[] keys)
