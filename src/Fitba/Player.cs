@@ -2848,6 +2848,11 @@ namespace Fitba
                         padIndex = (int)localGamer.SignedInGamer.PlayerIndex;
                     }
                 }
+                // the keyboard drives the first local gamer when it has picked a side and no pad is connected
+                if (gamer == Game.GameMan.GameNet.NetSession.LocalGamers[0] && Game.GameMan.KeyboardTeamSelected != -1 && !Game.CurrentPadState[padIndex].IsConnected)
+                {
+                    padIndex = -1;
+                }
             }
 
             if (padIndex < 0)

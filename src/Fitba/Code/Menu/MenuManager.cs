@@ -391,12 +391,14 @@ namespace Fitba
         {
             Game.GameMan.GameNet.UpdateServerSelectMenuItems();
             DefaultUpdate();
+            // the Y key refreshes as Y does, with the first pad
+            bool YPressed = Game.CurrentKeyboardState.IsKeyDown(Keys.Y) && !Game.LastKeyboardState.IsKeyDown(Keys.Y);
             for (int j = 0; j < Game.CurrentPadState.Length; j++)
             {
                 GamePadButtons index = Game.CurrentPadState[j].Buttons;
-                if (index.Y == ButtonState.Pressed)
+                if (index.Y == ButtonState.Pressed || (j == 0 && YPressed))
                 {
-                    if (Game.LastPadState[j].Buttons.Y != ButtonState.Pressed)
+                    if (Game.LastPadState[j].Buttons.Y != ButtonState.Pressed || (j == 0 && YPressed))
                     {
                         Game.GameMan.GameNet.InitializeClientConnection();
                     }
@@ -409,13 +411,16 @@ namespace Fitba
             {
                 Game.GameMan.GameNet.NetSession.Update();
 
+                // Enter and Escape as A and B, for the first local gamer
+                bool EnterPressed = Game.CurrentKeyboardState.IsKeyDown(Keys.Enter) && !Game.LastKeyboardState.IsKeyDown(Keys.Enter);
+                bool EscapePressed = Game.CurrentKeyboardState.IsKeyDown(Keys.Escape) && !Game.LastKeyboardState.IsKeyDown(Keys.Escape);
                 foreach (LocalNetworkGamer g in Game.GameMan.GameNet.NetSession.LocalGamers)
                 {
                     int i = (int)(g.SignedInGamer.PlayerIndex);
-                    if (Game.CurrentPadState[i].Buttons.A == ButtonState.Pressed)
+                    if (Game.CurrentPadState[i].Buttons.A == ButtonState.Pressed || (i == 0 && EnterPressed))
                     {
 
-                        if (Game.LastPadState[i].Buttons.A != ButtonState.Pressed)
+                        if (Game.LastPadState[i].Buttons.A != ButtonState.Pressed || (i == 0 && EnterPressed))
                         {
                             if (!g.IsReady)
                             {
@@ -423,10 +428,10 @@ namespace Fitba
                             }
                         }
                     }
-                    if (Game.CurrentPadState[i].Buttons.B == ButtonState.Pressed)
+                    if (Game.CurrentPadState[i].Buttons.B == ButtonState.Pressed || (i == 0 && EscapePressed))
                     {
 
-                        if (Game.LastPadState[i].Buttons.B != ButtonState.Pressed)
+                        if (Game.LastPadState[i].Buttons.B != ButtonState.Pressed || (i == 0 && EscapePressed))
                         {
                             if (g.IsReady)
                             {//if pressing B again, and were ready, universal cancel
