@@ -228,9 +228,9 @@ namespace Fitba
 
         void EndServerFindCallback(IAsyncResult ar)
         {
+            SearchingForServers = false;
             AvailableSessions = NetworkSession.EndFind (ar);
             UpdateServerSelectMenuItems();
-            SearchingForServers = false;
         }
 
 
@@ -279,10 +279,12 @@ namespace Fitba
             catch (NetworkException E)
             {
                 Console.WriteLine(E.ToString());
+                SearchingForServers = false;
             }
             catch (GamerPrivilegeException E)
             {
                 Console.WriteLine(E.ToString());
+                SearchingForServers = false;
             }
         }
 

@@ -156,7 +156,7 @@ namespace Fitba
         {
             Vector3 BallVel = Game.GameMan.MatchBall.mVel;
             Vector3 RelPos = Game.GameMan.MatchBall.mPos - GetPos();
-            float a = (speed * speed) - (BallVel.Y * BallVel.Y) - (RelPos.X * RelPos.X);
+            float a = (speed * speed) - (BallVel.Y * BallVel.Y) - (BallVel.X * BallVel.X);
             float b = -2 * RelPos.Y * BallVel.Y - 2 * RelPos.X * BallVel.X;
             float c = -RelPos.X * RelPos.X - RelPos.Y * RelPos.Y;
             float d = b * b - 4 * a * c;

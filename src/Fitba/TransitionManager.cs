@@ -115,7 +115,6 @@ namespace Fitba
                             float y2 = (progress - r2) / 0.2f;
                             rx = (float)(y2 * Math.PI);
                         }
-                        rx =  (float) Math.PI;
                     }
                     else
                     {

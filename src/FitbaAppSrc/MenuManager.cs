@@ -365,7 +365,7 @@ namespace Fitba
 
             CompResults.Clear();
 
-            for ( int ii = 0; ii < Game.MenuMan.NumTeamsInComp / 2; ii++ )
+            for ( int ii = 0; ii < TeamsInComp.Count / 2; ii++ )
             {
                 GameResult Result = new GameResult();
                 if ( ii == 0 )  // player playing in first match

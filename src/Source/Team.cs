@@ -70,6 +70,8 @@ namespace Fitba
                     {
                         mPlayersToComeOn.Remove(mPlayersToComeOn[j]);
                         mPlayersToTakeOff.Remove(mPlayersToTakeOff[j]);
+                        NumSubstitutesAskedFor--;
+                        break;
                     }
                 }
             }
@@ -81,6 +83,8 @@ namespace Fitba
                     {
                         mPlayersToComeOn.Remove(mPlayersToComeOn[j]);
                         mPlayersToTakeOff.Remove(mPlayersToTakeOff[j]);
+                        NumSubstitutesAskedFor--;
+                        break;
                     }
                 }
             }
@@ -95,7 +99,6 @@ namespace Fitba
                 {
                     mPlayersToComeOn.Remove(mPlayersToComeOn[0]);
                     mPlayersToTakeOff.Remove(mPlayersToTakeOff[0]);
-                    NumSubstitutesAskedFor--;
                 }
                 else
                 {

@@ -122,7 +122,7 @@ namespace Fitba
             SaveCupProgress();
             ShuffleTeamsInCompExceptFirst();
             CompResults.Clear();
-            for (int a = 0; a < Game.MenuMan.NumTeamsInComp / 2; a++)
+            for (int a = 0; a < TeamsInComp.Count / 2; a++)
             {
                 GameResult res = new GameResult();
                 if (a == 0)

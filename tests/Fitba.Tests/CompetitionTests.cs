@@ -44,6 +44,7 @@ namespace Fitba.Tests
         {
             MenuManager mm = Game.MenuMan;
             List<int> drawn = new List<int>();
+            Assert.Equal(ties, mm.CompResults.Count);
             for (int a = 0; a < ties; a++)
             {
                 drawn.Add(mm.CompResults[a].HomeTeamIndex);

@@ -89,14 +89,21 @@ namespace Fitba.Tests
                 StartedGame.Press(Keys.Escape);
 
                 StartedGame.Select("Edit Stadium");
+                float camY = Game.MenuMan.CamRot.Y;
+                Game.CurrentPadState[0] = new GamePadState(new GamePadThumbSticks(Vector2.Zero, Vector2.UnitY), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
+                StartedGame.Press();                            // the right stick up turns the view as W does
+                Game.CurrentPadState[0] = new GamePadState();
+                Assert.True(Game.MenuMan.CamRot.Y < camY);
                 StartedGame.Select("Stand Size");
                 StartedGame.Press(Keys.Right);
                 StartedGame.Press(Keys.Escape);
 
                 StartedGame.Select("Edit Home Kit");
                 StartedGame.Select("Change Shirt Style");
+                Game.MenuMan.EditStrip.BaseShirtColor = new Color(200, 40, 120);   // red the most, then blue
                 StartedGame.Select("Edit Shirt Colour");
                 Assert.True(Game.MenuMan.mColorPickerActive);
+                Assert.InRange(Game.MenuMan.EditStrip.BaseShirtColor.B, 115, 125); // the picker starts at the kit's colour
                 StartedGame.Press(Keys.Right);                  // along the colour slider
                 StartedGame.Press(Keys.Escape);
                 Assert.False(Game.MenuMan.mColorPickerActive);

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -130,11 +131,23 @@ namespace Fitba.Tests
             Frame(Keys.Y);                                       // cancel changes
             Assert.Equal(0, home.NumSubstitutesAskedFor);
             Assert.Same(before, home.mFormation);
+            int bench = home.mPlayers.Count;
+            foreach (int[] sub in new[] { new[] { 0, bench + 1 }, new[] { 1, bench }, new[] { 2, bench } })
+            {
+                MoveTo(sub[0]);                                  // the last bench player asked for twice
+                Frame(Keys.Enter);
+                MoveTo(sub[1]);
+                Frame(Keys.Enter);
+            }
 
             Frame(Keys.Escape);
             Assert.Same(Game.MenuMan.InGameMenu, Game.MenuMan.CurrentScreen);
+            Game.GameMan.GameState = GameManager.eGameState.HomeKickOff;   // the sub is made at the stoppage
             Choose("Continue Game");
             Assert.True(Game.MenuMan.CurrentScreen.IsHidden);
+            Frame();
+            Assert.Equal(2, home.NumSubstitutesMade);
+            Assert.Equal(0, home.NumSubstitutesAskedFor);
 
             Frame(Keys.Escape);
             Choose("Abandon Game");
@@ -177,6 +190,22 @@ namespace Fitba.Tests
             gm.MatchBall.mPos = new Vector3(-0.5f, dims.Y * 0.5f, 0.0f);
             gm.CheckForOutOfPlay();
             Assert.Equal(GameManager.eGameState.AwayThrow, gm.mSetPiece);
+            EndMatch();
+        }
+
+        [Fact]
+        public void KeeperMeetsABallCrossingInFrontOfHimWhereItWillBe()
+        {
+            StartMatch();
+            Player keeper = Game.GameMan.HomeTeam.mPlayers[0];
+            keeper.mLocation.M41 = 30;
+            keeper.mLocation.M42 = 10;
+            Game.GameMan.MatchBall.mPos = new Vector3(34, 16, 0);
+            Game.GameMan.MatchBall.mVel = new Vector3(-5, -2, 0);
+            float t = (float)typeof(Player).GetMethod("origFindTimeToIntercept", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(keeper, new object[] { 5.0f });
+            Vector3 met = Game.GameMan.MatchBall.mPos + t * Game.GameMan.MatchBall.mVel - keeper.GetPos();
+            Assert.True(t > 0);
+            Assert.Equal(5.0f * t, met.Length(), 3);
             EndMatch();
         }
 

@@ -202,6 +202,18 @@ namespace Fitba.Tests
         }
 
         [Fact]
+        public void SearchingAgainWithNoServerSaysNoneWasFound()
+        {
+            StartedGame.Select("Network Game");
+            StartedGame.Select("System Link (LAN) Game");
+            StartedGame.Select("Join As Client");
+            Game.LastKeyboardState = new KeyboardState();
+            Game.CurrentKeyboardState = new KeyboardState(Keys.Y);     // one frame of Y: search again
+            Game.MenuMan.Update();
+            Assert.Equal("No Servers Found", Game.MenuMan.ServerSelectMenu.Items[0].Description);
+        }
+
+        [Fact]
         public void XboxLiveStaysBehindTheTrialGate()
         {
             StartedGame.Select("Network Game");

@@ -358,6 +358,8 @@ namespace Fitba
             if (temp.X == Max)
             {
                 Game.MenuMan.PointerXFrac = (temp.Y - temp.Z) / diff;
+                if (Game.MenuMan.PointerXFrac < 0.0f)
+                    Game.MenuMan.PointerXFrac += 6.0f;
             }
             else if (temp.Y == Max)
             {
@@ -830,7 +832,7 @@ namespace Fitba
             {
                 if (Game.CurrentPadState[i].IsConnected == true)
                 {
-                    if (Game.CurrentPadState[i].ThumbSticks.Right.Y < -0.3f)
+                    if (Game.CurrentPadState[i].ThumbSticks.Right.Y > 0.3f)
                     {
                         return true;
                     }
@@ -851,7 +853,7 @@ namespace Fitba
             {
                 if (Game.CurrentPadState[i].IsConnected == true)
                 {
-                    if (Game.CurrentPadState[i].ThumbSticks.Right.Y > 0.3f)
+                    if (Game.CurrentPadState[i].ThumbSticks.Right.Y < -0.3f)
                     {
                         return true;
                     }

@@ -334,6 +334,7 @@ namespace Fitba
             SaveOptionScreen.Items[SaveOptionScreen.Items.Count - 1].UpdateFunction = ShowSaveOptionDialog;
             SaveOptionScreen.mFrameScale.X = 0f;
             SaveOptionScreen.mFrameScale.Y = 0f;
+            EditMenu.mScreenToReturnTo = SaveOptionScreen;
 
             DeleteLeague = new MenuScreen("", null, MenuScreen.Justification.eCentre, MainMenu);
             DeleteLeague.Items.Add(new MenuItem("", TestMenuFunc, null));
@@ -419,7 +420,7 @@ namespace Fitba
             PlayerEditScreen.mBackGroundColour = transparent;
             PlayerEditScreen.mFrameScale.X = 2.2f;
             PlayerEditScreen.mFrameScale.Y = 2f;
-            MenuScreens.Add(PlayerSelectScreen);
+            MenuScreens.Add(PlayerEditScreen);
 
             // Kit editor
             ShirtEditMenu = new MenuScreen("", null, MenuScreen.Justification.eLeft, EditMenu);

@@ -175,8 +175,8 @@ namespace Fitba
             float LowAmbient = 0.25f + (0.5f * lightdimmer);
             float HighDirect = 0.5f + (0.2f * lightdimmer);
 
-            Vector4 LightColor = new Vector4(LowAmbient, LowAmbient, LowAmbient, 1);
-            Vector4 AmbientColor = new Vector4(HighDirect, HighDirect, HighDirect, 1);
+            Vector4 LightColor = new Vector4(HighDirect, HighDirect, HighDirect, 1);
+            Vector4 AmbientColor = new Vector4(LowAmbient, LowAmbient, LowAmbient, 1);
 
             // Set render states that we always have as default 
             Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
