@@ -1,432 +1,587 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Net;
+using Microsoft.Xna.Framework.Storage;
+using System.Collections.Generic;
+
 namespace Fitba
 {
-    using Microsoft.Xna.Framework;
-    using Microsoft.Xna.Framework.Graphics;
-    using System;
-
-    public partial class MenuScreen
+    public partial class MenuScreen // screen for menu
     {
-        // Methods
-        public void CupResultsRender(bool ignored)
+        #region Fields
+
+        public List<MenuItem> Items = new List<MenuItem>();
+
+        public MenuScreen.Justification mJust;
+        public string Title;
+        public bool IsHidden;
+        public Color mBackGroundColour;
+        public Texture2D mBackTex;
+        public Vector2 mFrameScale = new Vector2(1.0f, 1.0f);
+        public Vector2 mFrameOffset = new Vector2(0.0f, 0.0f);
+        public Vector2 mTextOffset = new Vector2(0.0f, 0.0f);
+        public MenuScreen.UpdateScreenFunc mUpdateFunc;
+        public MenuScreen.RenderScreenFunc mRenderFunc;
+        public bool ClearScreen = true;
+        public MenuScreen mScreenToReturnTo;
+
+        private String BuyIdea = "Why not unlock the full game?";
+        private String BuyIdea2 = "Unlocking the full game allows you to ";
+        private String BuyIdea3 = "play without time limits, play online";
+        private String BuyIdea4 = "and create your own custom teams.";
+        private String BuyIdea5 = "...and it's as cheap as chips...";
+        private String BuyIdea6 = "";
+
+        private String[][] HintMenuStrings =
         {
-            this.DefaultRender(false);
-            int num = Game.MenuMan.TeamsInComp.Count / 2;
-            Vector2 position = new Vector2((((float)this.GetRenderWidth()) * 0.5f) - 300f, 200f);
-            float num2 = (((float)this.GetRenderWidth()) * 0.5f) + 300f;
-            Vector2 v = new Vector2();
-            Vector2 vector4 = new Vector2(((float)this.GetRenderWidth()) * 0.5f, 200f);
-            Game.MenuMan.FontSpriteBatch.Begin();
-            Color color = new Color(0x51, 0x4e, 50);
-            int num4 = 8;
-            int num5 = 0;
-            int num6 = 0;
-            if (Game.MenuMan.ScrollPos < 0f)
+            new String[]
+            {"Got a problem?",
+            "E-mail support@samplestudio.example"},
+            new String[]
+            {"Tell us what you think.",
+            "E-mail feedback@samplestudio.example"},
+            new String[]
+            {"Sign up on our mailing list at",
+             "samplestudio.example to find out",
+             "all the latest."},
+            new String[]
+            {"How much control your player has of the ball",
+              "is shown by his highlight - if it's",
+              "solid he'll be able to turn with the ball,",
+              "if it's just an outline he will most likely lose control."},
+            new String[]
+            {"Hold a direction on the kick stick as you run up",
+             "to the ball to kick the ball first time in that direction."},
+             new String[]
+            {"Pull back on the kick stick to loft the ball,",
+             "or left/right to bend the ball."}
+        };
+
+        private String[][] CreditMenuStrings =
+        {
+            new String[]{
+                 "Fitba is a game by",
+                 "Alex \"Ace\" Morgan",
+                 "",
+                 "Thanks to:",
+                 "My family without whom this game",
+                 "would not have been possible.",
+			     "Tom, Ben & all the lads at Sample Works, Sam D, Ned E,",
+                 " Kim, Pip, Max, Lee J, Nightowl, Carl, Dot, Frank B",
+                 "and everybody else who has played the game and given ",
+                 "support, feedback, encouragement and\\or sustenance.",
+                 "Microsoft for XNA and allowing access to the 360.",
+                 "Blender for the awesome, free modeller.",
+                 "Gimp for the image editing.",
+                 "All the creators who took the time to peer review the game.",
+                 "",
+                 "Fonts used:",
+                 "Dirty Ego - Font Designer One",
+                 "Mom's Typewriter - Font Designer Two",
+                 "Street Cred - Font Designer Three",
+                 "Typo Negative - Font Designer Four",
+                 "",
+                 "Fitba is Copyright (C) 2009 Sample Studio"},
+            };
+
+        private String[] DemoCompoStrings =
+        {
+            "Congratulations on winning the Cup!",
+            ""
+        };
+
+        private String[] DemoCompInfoStrings =
+        {
+            "Unlucky! You're out."
+        };
+
+        object GuideCallbackObject = new object();
+
+        float InfoScrollSpeed = 280.0f;
+        float FadeSpeed = 0.01f;
+        #endregion
+
+        public MenuScreen(String sTitle, Texture2D BackTex, Justification Just, MenuScreen ReturnScreen)
+        {
+            mJust = Just;
+            Title = sTitle;
+            IsHidden = false;
+            mBackGroundColour = Color.White;
+            mBackTex = BackTex;
+            mScreenToReturnTo = ReturnScreen;
+            mUpdateFunc = new UpdateScreenFunc(DefaultUpdate);
+            mRenderFunc = new RenderScreenFunc(DefaultRender);
+        }
+
+        private float GetRenderWidth()
+        {
+            return Game.MenuMan.GetRenderWidth();
+        }
+
+        private float GetRenderHeight()
+        {
+            return Game.MenuMan.GetRenderHeight();
+        }
+
+        private void ReturnToFE()
+        {
+            Game.MenuMan.CurrentScreen.IsHidden = false;
+            Game.GameMan.EndGame();
+            if (Game.GameMan.GameType == GameManager.eGameTypes.Friendly)
             {
-                Game.MenuMan.ScrollPos = 0f;
-            }
-            int num7 = num - num4;
-            if ((Game.MenuMan.ScrollPos * 6f) > (num7 + 1))
-            {
-                num6 = num7;
-                Game.MenuMan.ScrollPos = ((float)num7) / 6f;
+                Game.MenuMan.ChangeToScreen(Game.MenuMan.TeamSelect);
             }
             else
             {
-                num6 = (int)(Game.MenuMan.ScrollPos * 6f);
-            }
-            if (num > num4)
-            {
-                Color wheat = Color.Wheat;
-                Color color3 = new Color(0xb5, 0xb2, 150, 150);
-                Rectangle rectangle = new Rectangle();
-                rectangle.Width = Game.MenuMan.DirtyEgo.LineSpacing;
-                rectangle.Height = (int)((Game.MenuMan.DirtyEgo.LineSpacing * 1.8f) * num4);
-                rectangle.X = (int)(num2 + 16f);
-                rectangle.Y = (int)position.Y;
-                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.ScrollBar, rectangle, color3);
-                rectangle.Width = (int)(rectangle.Width * 0.8f);
-                rectangle.Height = (int)((rectangle.Height * ((float)num4)) / ((float)num));
-                rectangle.X += (int)(rectangle.Width / 8);
-                float num8 = ((float)num6) / ((float)num);
-                rectangle.Y += (int)(((num8 * Game.MenuMan.DirtyEgo.LineSpacing) * 1.8f) * num4);
-                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.ScrollBar, rectangle, wheat);
-            }
-            for (int i = 0; i < num; i++)
-            {
-                if (num6 > 0)
+                if (Game.GameMan.GameType == GameManager.eGameTypes.LeagueGame)
                 {
-                    num6--;
-                }
-                else if (num5 < num4)
-                {
-                    num5++;
-                    vector4.Y = position.Y;
-                    v.Y = position.Y;
-                    Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].HomeTeamIndex].TeamName), position, color);
-                    if (((i * 2) + 1) >= Game.MenuMan.TeamsInComp.Count)
+                    Game.MenuMan.CompResults[0].FillFromGame();
+                    for (int j = 1; j < Game.MenuMan.CompResults.Count; j++)
                     {
-                        Vector2 vector5 = Game.MenuMan.DirtyEgo.MeasureString("Bye");
-                        v.X = num2 - vector5.X;
-                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "Bye", v, color);
+                        Game.MenuMan.CompResults[j].GenRandResult(Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[j].HomeTeamIndex],
+                                                                  Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[j].AwayTeamIndex],
+                                                                  false);
                     }
-                    else
+                    // update league standings list
+
+                    for (int k = 0; k < Game.MenuMan.CompResults.Count; k++)
                     {
-                        Vector2 vector6;
-                        if (Game.MenuMan.CompResults[i].ExtraTimePlayed)
+                        Game.MenuMan.LeagueStandings[Game.MenuMan.CompResults[k].HomeTeamIndex].HomeGoalsFor += Game.MenuMan.CompResults[k].HomeScore;
+                        Game.MenuMan.LeagueStandings[Game.MenuMan.CompResults[k].HomeTeamIndex].HomeGoalsAgainst += Game.MenuMan.CompResults[k].AwayScore;
+                        Game.MenuMan.LeagueStandings[Game.MenuMan.CompResults[k].AwayTeamIndex].AwayGoalsFor += Game.MenuMan.CompResults[k].AwayScore;
+                        Game.MenuMan.LeagueStandings[Game.MenuMan.CompResults[k].AwayTeamIndex].AwayGoalsAgainst += Game.MenuMan.CompResults[k].HomeScore;
+                        if (Game.MenuMan.CompResults[k].HomeScore > Game.MenuMan.CompResults[k].AwayScore)
                         {
-                            vector6 = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.CompResults[i].HomeScore.ToString() + "-" + Game.MenuMan.CompResults[i].AwayScore.ToString() + " (AET)");
+                            Game.MenuMan.LeagueStandings[Game.MenuMan.CompResults[k].HomeTeamIndex].HomeWins++;
+                            Game.MenuMan.LeagueStandings[Game.MenuMan.CompResults[k].AwayTeamIndex].AwayLosses++;
                         }
                         else
                         {
-                            vector6 = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.CompResults[i].HomeScore.ToString() + "-" + Game.MenuMan.CompResults[i].AwayScore.ToString());
+                            if (Game.MenuMan.CompResults[k].HomeScore < Game.MenuMan.CompResults[k].AwayScore)
+                            {
+                                Game.MenuMan.LeagueStandings[Game.MenuMan.CompResults[k].HomeTeamIndex].HomeLosses++;
+                                Game.MenuMan.LeagueStandings[Game.MenuMan.CompResults[k].AwayTeamIndex].AwayWins++;
+                            }
+                            else
+                            {
+                                Game.MenuMan.LeagueStandings[Game.MenuMan.CompResults[k].HomeTeamIndex].HomeDraws++;
+                                Game.MenuMan.LeagueStandings[Game.MenuMan.CompResults[k].AwayTeamIndex].AwayDraws++;
+                            }
                         }
-                        vector4.X = (((float)this.GetRenderWidth()) * 0.5f) - (vector6.X * 0.5f);
-                        if (Game.MenuMan.CompResults[i].ExtraTimePlayed)
+                    }
+
+                    Game.MenuMan.CurrLeagueStandings.Clear();
+                    for (int l = 0; l < Game.MenuMan.TeamsInComp.Count; l++)
+                    {
+                        Game.MenuMan.CurrLeagueStandings.Add(Game.MenuMan.LeagueStandings[l]);
+                    }
+
+                    Game.MenuMan.CurrLeagueStandings.Sort(new Fitba.MenuScreen.LeagueStandingComparer());
+                    
+                    Game.MenuMan.CurrLeagueCompInfo.WeekNo++;
+                    Game.MenuMan.ChangeToScreen(Game.MenuMan.LeagueResultsScreen);
+                }
+                else
+                {
+                    Game.MenuMan.CompResults[0].FillFromGame();
+                    for (int i = 2; i < Game.MenuMan.TeamsInComp.Count - 1; i += 2)
+                    {
+                        Game.MenuMan.CompResults[i / 2].GenRandResult(Game.MenuMan.TeamsInComp[i],
+                                                                      Game.MenuMan.TeamsInComp[i+1],
+                                                                      true);
+                    }
+                    Game.MenuMan.ChangeToScreen(Game.MenuMan.CupResultsScreen);
+                }
+            }
+
+            if (Guide.IsTrialMode)
+            {
+                Game.MenuMan.mDialogActive = MenuManager.Dialog.eActive;
+                Game.MenuMan.mHideDialog = false;
+
+                Game.MenuMan.mDialogText.Clear();
+                Game.MenuMan.mDialogContinueString = " Buy full game";
+
+                Game.MenuMan.mDialogText.Add(BuyIdea);
+                Game.MenuMan.mDialogText.Add(BuyIdea2);
+                Game.MenuMan.mDialogText.Add(BuyIdea3);
+                Game.MenuMan.mDialogText.Add(BuyIdea4);
+                Game.MenuMan.mDialogText.Add(BuyIdea5);
+                Game.MenuMan.mDialogText.Add(BuyIdea6);
+
+                Game.MenuMan.ScreenToProgressTo = Game.MenuMan.DummyBuyScreen;
+            }
+        }
+
+        #region Update Methods
+        public void DefaultUpdate()
+        {
+            Game.MenuMan.mScreenTimer += (float)Game.CurrentGameTime.ElapsedGameTime.TotalMilliseconds;
+
+            #region Pause Menus
+            // if pausing a game
+            if (Game.MenuMan.CurrentScreen.IsHidden)
+            {
+                for (int i = 0; i < Game.CurrentPadState.Length; i++)
+                {
+                    #region Pause
+                    if (Game.CurrentPadState[i].Buttons.Start == ButtonState.Pressed &&
+                        Game.LastPadState[i].Buttons.Start != ButtonState.Pressed)
+                    {
+                        Game.MenuMan.mLastMenuController = (PlayerIndex)i;
+                        if (Game.GameMan.NetworkGame)
                         {
-                            Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.CompResults[i].HomeScore.ToString() + "-" + Game.MenuMan.CompResults[i].AwayScore.ToString() + " (AET)", vector4, color);
+                            // check if we are this controller
+                            foreach (LocalNetworkGamer LocalGamer in Game.GameMan.GameNet.NetSession.LocalGamers)
+                            {
+                                // check for my tag
+                                if ((int)LocalGamer.SignedInGamer.PlayerIndex == i)
+                                {
+                                    // ok, this is the player that paused so we will set the home/away controller
+                                    // based on their team selection
+                                    int NetIndex = 0;
+                                    foreach (NetworkGamer netgamer in Game.GameMan.GameNet.NetSession.AllGamers)
+                                    {
+                                        if (netgamer.Gamertag == LocalGamer.Gamertag)
+                                        {
+                                            if (Game.GameMan.ControllerTeamArray[NetIndex] == 0)
+                                            {
+                                                Game.MenuMan.HomeController = true;
+                                            }
+                                            else
+                                            {
+                                                Game.MenuMan.HomeController = false;
+                                            }
+                                        }
+                                        NetIndex++;
+                                    }
+                                }
+                            }
                         }
                         else
                         {
-                            Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.CompResults[i].HomeScore.ToString() + "-" + Game.MenuMan.CompResults[i].AwayScore.ToString(), vector4, color);
+                            if (Game.GameMan.ControllerTeamArray[i] == 0)
+                            {
+                                Game.MenuMan.HomeController = true;
+                            }
+                            else
+                            {
+                                Game.MenuMan.HomeController = false;
+                            }
                         }
-                        Vector2 vector7 = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].AwayTeamIndex].TeamName));
-                        v.X = num2 - vector7.X;
-                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].AwayTeamIndex].TeamName), v, color);
+                        Game.MenuMan.CurrentScreen.IsHidden = false;
+                        Game.GameMan.StopRumble();
                     }
-                    if ((Game.MenuMan.CompResults[i].HomePensScored > 0) || (Game.MenuMan.CompResults[i].AwayPensScored > 0))
+                    #endregion
+                    
+                }
+
+                if (Game.CurrentKeyboardState.IsKeyDown(Keys.Escape) &&
+                    !Game.LastKeyboardState.IsKeyDown(Keys.Escape))
+                {
+                    if (Game.GameMan.KeyboardTeamSelected == 0)
                     {
-                        position.Y += Game.MenuMan.DirtyEgo.LineSpacing * 0.8f;
-                        vector4.Y = position.Y;
-                        Vector2 vector8 = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.CompResults[i].HomePensScored.ToString() + "-" + Game.MenuMan.CompResults[i].AwayPensScored.ToString() + " (On Pens)");
-                        vector4.X = (((float)this.GetRenderWidth()) * 0.5f) - (((vector8.X * 0.8f) * 0.5f));
-                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.CompResults[i].HomePensScored.ToString() + "-" + Game.MenuMan.CompResults[i].AwayPensScored.ToString() + " (On Pens)", vector4, color, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0f);
+                        Game.MenuMan.HomeController = true;
                     }
                     else
                     {
-                        position.Y += Game.MenuMan.DirtyEgo.LineSpacing * 0.8f;
+                        Game.MenuMan.HomeController = false;
                     }
-                    position.Y += Game.MenuMan.DirtyEgo.LineSpacing;
+                    Game.MenuMan.CurrentScreen.IsHidden = false;
+                    Game.GameMan.StopRumble();
                 }
-            }
-            vector4.Y += 70f;
-            bool woncompo = true;
-            bool flag2 = true;
-            if ((Game.MenuMan.CompResults[0].HomePensScored + Game.MenuMan.CompResults[0].HomeScore) > (Game.MenuMan.CompResults[0].AwayPensScored + Game.MenuMan.CompResults[0].AwayScore))
-            {
-                if (Game.MenuMan.TeamSelectAllowHomeTeamChoice)
-                {
-                    flag2 = true;
-                }
-                else
-                {
-                    flag2 = false;
-                    woncompo = false;
-                }
-            }
-            else if (Game.MenuMan.TeamSelectAllowAwayTeamChoice)
-            {
-                flag2 = true;
-            }
-            else
-            {
-                flag2 = false;
-                woncompo = false;
-            }
-            float num9 = 0.8f;
-            position.Y += Game.MenuMan.MenuText.LineSpacing;
-            if ((!flag2 && (this != Game.MenuMan.LeagueResultsScreen)))
-            {
-                foreach (string str in this.DemoCompInfoStrings)
-                {
-                    Vector2 vector3 = Game.MenuMan.MenuText.MeasureString(str);
-                    position.X = (((float)this.GetRenderWidth()) * 0.5f) - (((vector3.X * 0.5f) * num9));
-                    Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, str, position, color, 0f, Vector2.Zero, num9, SpriteEffects.None, 0f);
-                    position.Y += Game.MenuMan.MenuText.LineSpacing * num9;
-                }
-            }
-            if (Game.MenuMan.TeamsInComp.Count <= 2)
-            {
-                woncompo = false;
-                if (flag2)
-                {
-                    foreach (string str2 in this.DemoCompoStrings)
-                    {
-                        Vector2 vector9 = Game.MenuMan.MenuText.MeasureString(str2);
-                        position.X = (((float)this.GetRenderWidth()) * 0.5f) - ((((vector9.X * 0.5f) * num9)));
-                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, str2, position, color, 0f, Vector2.Zero, num9, SpriteEffects.None, 0f);
-                        position.Y += Game.MenuMan.MenuText.LineSpacing * num9;
-                    }
-                }
-            }
-            vector4.Y = position.Y;
-            Vector2 vector10 = Game.MenuMan.DirtyEgo.MeasureString("Next Round");
-            vector4.X = (((float)this.GetRenderWidth()) * 0.5f) - (vector10.X * 0.5f);
-            Rectangle destinationRectangle = new Rectangle();
-            destinationRectangle.X = (int)(vector4.X - (Game.MenuMan.BigDirtyEgo.LineSpacing + 8));
-            destinationRectangle.Y = (int)vector4.Y;
-            destinationRectangle.Height = Game.MenuMan.BigDirtyEgo.LineSpacing;
-            destinationRectangle.Width = destinationRectangle.Height;
-            if (Game.GameMan.NumPadsConnected() > 0)
-            {
-                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mAButtonTex, destinationRectangle, Color.White);
-                destinationRectangle.X -= Game.MenuMan.BigDirtyEgo.LineSpacing + 8;
-            }
-            if (woncompo || (this == Game.MenuMan.LeagueResultsScreen))
-            {
-                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.BigDirtyEgo, "Next Round", vector4, color);
-            }
-            else
-            {
-                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.BigDirtyEgo, "Main Menu", vector4, color);
-            }
-            Game.MenuMan.FontSpriteBatch.End();
-        }
 
-        public void CupOptionsRender(bool ignored)
-        {
-            this.DefaultRender(false);
-            Vector2 position = new Vector2((((float)this.GetRenderWidth()) * 0.5f) + 100f, 190f);
-            Game.MenuMan.FontSpriteBatch.Begin();
-            int num = 0;
-            MenuItem item = Game.MenuMan.CurrentScreen.Items[num++];
-            if (item.IsSelected)
-            {
-                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.NumTeamsInComp.ToString(), position, new Color(0x51, 0x4e, 50));
-            }
-            else
-            {
-                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.NumTeamsInComp.ToString(), position, new Color(0x81, 140, 0x5e));
-            }
-            position.Y += 40f;
-            Game.MenuMan.FontSpriteBatch.End();
-        }
-
-        public void CupInfoRender(bool ignored)
-        {
-            this.DefaultRender(false);
-            int num = Game.MenuMan.TeamsInComp.Count / 2;
-            Vector2 position = new Vector2((((float)this.GetRenderWidth()) * 0.5f) - 300f, 200f);
-            float num2 = (((float)this.GetRenderWidth()) * 0.5f) + 300f;
-            Vector2 v = new Vector2();
-            Vector2 vector4 = new Vector2(((float)this.GetRenderWidth()) * 0.5f, 200f);
-            Game.MenuMan.FontSpriteBatch.Begin();
-            Rectangle rectangle = new Rectangle();
-            float num4 = 20f;
-            rectangle.Width = rectangle.Height = (int)num4;
-            Color color = new Color(0x51, 0x4e, 50);
-            int num5 = 14;
-            int num6 = 0;
-            int num7 = 0;
-            if (Game.MenuMan.ScrollPos < 0f)
-            {
-                Game.MenuMan.ScrollPos = 0f;
-            }
-            int num8 = num - num5;
-            if ((Game.MenuMan.ScrollPos * 6f) > (num8 + 1))
-            {
-                num7 = num8;
-                Game.MenuMan.ScrollPos = ((float)num8) / 6f;
-            }
-            else
-            {
-                num7 = (int)(Game.MenuMan.ScrollPos * 6f);
-            }
-            if (num > num5)
-            {
-                Color wheat = Color.Wheat;
-                Color color3 = new Color(0xb5, 0xb2, 150, 150);
-                Rectangle rectangle3 = new Rectangle();
-                rectangle3.Width = Game.MenuMan.DirtyEgo.LineSpacing;
-                rectangle3.Height = Game.MenuMan.DirtyEgo.LineSpacing * num5;
-                rectangle3.X = (int)(num2 + 16f);
-                rectangle3.Y = (int)position.Y;
-                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.ScrollBar, rectangle3, color3);
-                rectangle3.Width = (int)(rectangle3.Width * 0.8f);
-                rectangle3.Height = (int)((rectangle3.Height * ((float)num5)) / ((float)num));
-                rectangle3.X += (int)(rectangle3.Width / 8);
-                float num9 = ((float)num7) / ((float)num);
-                rectangle3.Y += (int)((num9 * Game.MenuMan.DirtyEgo.LineSpacing) * num5);
-                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.ScrollBar, rectangle3, wheat);
-            }
-            for (int i = 0; i < num; i++)
-            {
-                if (num7 > 0)
+                if (Game.GameMan.GameActive)
                 {
-                    num7--;
-                }
-                else if (num6 < num5)
-                {
-                    num6++;
-                    vector4.Y = position.Y;
-                    v.Y = position.Y;
-                    if (Game.MenuMan.CompResults[i].HomeTeamIndex == 0)
+                    if (Game.GameMan.GameState == GameManager.eGameState.FullTime)
                     {
-                        Vector2 vector5 = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].HomeTeamIndex].TeamName));
-                        rectangle.X = (int)((position.X + vector5.X) + num4);
-                        rectangle.Y = (int)position.Y;
-                        Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mPadTex, rectangle, color);
-                    }
-                    Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].HomeTeamIndex].TeamName), position, color);
-                    Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "Vs", vector4, color);
-                    if (((i * 2) + 1) >= Game.MenuMan.TeamsInComp.Count)
-                    {
-                        Vector2 vector6 = Game.MenuMan.DirtyEgo.MeasureString("Bye");
-                        v.X = num2 - vector6.X;
-                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "Bye", v, color);
-                    }
-                    else
-                    {
-                        Vector2 vector7 = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].AwayTeamIndex].TeamName));
-                        v.X = num2 - vector7.X;
-                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].AwayTeamIndex].TeamName), v, color);
-                        if (Game.MenuMan.CompResults[i].AwayTeamIndex == 0)
+                        for (int i = 0; i < Game.CurrentPadState.Length; i++)
                         {
-                            rectangle.X = (int)((num2 - vector7.X) - (num4 * 2f));
-                            rectangle.Y = (int)position.Y;
-                            Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mPadTex, rectangle, color);
+                            if (Game.CurrentPadState[i].Buttons.A == ButtonState.Pressed &&
+                               Game.LastPadState[i].Buttons.A != ButtonState.Pressed)
+                            {
+                                if (Game.GameMan.NetworkGame)
+                                {
+                                    // only server can finish network game
+                                    if (Game.GameMan.GameNet.IAmServer)
+                                    {
+                                        Game.MenuMan.ReturnToLobby();
+                                    }
+                                }
+                                else
+                                {
+                                    // normal game
+                                    ReturnToFE();
+                                    return;
+                                }
+                            }
+                        }
+
+                        if (Game.CurrentKeyboardState.IsKeyDown(Keys.Enter) &&
+                            !Game.LastKeyboardState.IsKeyDown(Keys.Enter))
+                        {
+                            if (Game.GameMan.NetworkGame)
+                            {
+                                // only server can finish network game
+                                if (Game.GameMan.GameNet.IAmServer)
+                                {
+                                    Game.MenuMan.ReturnToLobby();
+                                }
+                            }
+                            else
+                            {
+                                ReturnToFE();
+                                return;
+                            }
                         }
                     }
-                    position.Y += Game.MenuMan.DirtyEgo.LineSpacing;
                 }
             }
-            Game.MenuMan.FontSpriteBatch.End();
-        }
+            #endregion
 
-        public bool IsAlreadySelected(TeamDef TD)
-        {
-            for (int i = 0; i < Game.MenuMan.TeamsInComp.Count; i++)
+            if (Guide.IsVisible)
             {
-                if (Game.MenuMan.TeamsInComp[i] == TD)
+                if (Game.MenuMan.CurrentScreen.IsHidden)
                 {
-                    return true;
+                    // get the team of the contoller that paused
+                    if (Game.GameMan.ControllerTeamArray[0] == 0)
+                    {
+                        Game.MenuMan.HomeController = true;
+                    }
+                    else
+                    {
+                        Game.MenuMan.HomeController = false;
+                    }
+                    Game.MenuMan.CurrentScreen.IsHidden = false;
+                    Game.GameMan.StopRumble();
                 }
+                return;
             }
-            return false;
-        }
 
-        private int GetDivIndexForTeam(int Index)
-        {
-            int num = 0;
-            if (Index >= Game.GameMan.TeamDefinitions.Count)
+            if (IsHidden)
             {
-                return 0;
+                return;
             }
-            for (int i = 0; i < Game.GameMan.TeamDefinitions.Count; i++)
+            for (int i = 0; i < Game.CurrentPadState.Length; i++)
             {
-                if (i == Index)
+                if (Game.CurrentPadState[i].Buttons.A == ButtonState.Pressed &&
+                    Game.LastPadState[i].Buttons.A != ButtonState.Pressed)
                 {
-                    return num;
+                    Game.MenuMan.mLastMenuController = (PlayerIndex)i;
+                    foreach (MenuItem item in this.Items)
+                    {
+                        if (item.IsSelected)
+                        {
+                            item.SelectedFunction();
+                        }
+                    }
                 }
-                if (Game.GameMan.TeamDefinitions[i].LeagueName == Game.GameMan.TeamDefinitions[Index].LeagueName)
-                {
-                    num++;
-                }
-            }
-            return num;
-        }
 
-        public void ChoiceScreenRender(bool ignored)
-        {
-            if (!this.IsHidden)
+                #region Back Controller Code
+                // allow backing out via the main controller only if the screen has an
+                // associated return screen
+                if (Game.CurrentPadState[i].Buttons.B == ButtonState.Pressed)
+                {
+                    if (Game.LastPadState[i].Buttons.B != ButtonState.Pressed)
+                    {
+                        Game.MenuMan.mLastMenuController = (PlayerIndex)i;
+                        if (Game.MenuMan.CurrentScreen.mScreenToReturnTo != null)
+                        {
+                            Game.MenuMan.LastScreenForRender = Game.MenuMan.CurrentScreen;
+                            Game.MenuMan.TransitionTimer = Game.MenuMan.mFullTransitionTime;
+                            foreach (MenuItem item in Game.MenuMan.CurrentScreen.Items)
+                            {
+                                item.IsSelected = false;
+                            }
+
+                            Game.MenuMan.CurrentScreen = Game.MenuMan.CurrentScreen.mScreenToReturnTo;
+                            if ((Game.MenuMan.CurrentScreen.Items != null) &&
+                                (Game.MenuMan.CurrentScreen.Items.Count > 0))
+                            {
+                                Game.MenuMan.CurrentScreen.Items[0].IsSelected = true;
+                            }
+                            if (Game.AudioEnabled)
+                            {
+                                Game.MenuMan.MenuSoundCue = Game.GameSoundBank.GetCue("MenuBack");
+                                Game.MenuMan.MenuSoundCue.Play();
+                            }
+                        }
+                        else
+                        {
+                            // unpause if this is the pause menu
+                            if (Game.MenuMan.CurrentScreen == Game.MenuMan.InGameMenu)
+                            {
+                                Game.MenuMan.CurrentScreen.IsHidden = true;
+                            }
+                        }
+                    }
+                }
+                #endregion
+
+                #region Scroll Text Controller Code
+
+                // scroll info down
+                if (Game.CurrentPadState[i].DPad.Down == ButtonState.Pressed &&
+                    Game.LastPadState[i].DPad.Down != ButtonState.Pressed ||
+                    (Game.CurrentPadState[i].ThumbSticks.Left.Y < -0.5f &&
+                     Game.LastPadState[i].ThumbSticks.Left.Y > -0.5f))
+                {
+                    Game.MenuMan.MoveSelection(1);
+                    if (Game.AudioEnabled)
+                    {
+                        Game.MenuMan.MenuSoundCue = Game.GameSoundBank.GetCue("MenuChange");
+                        Game.MenuMan.MenuSoundCue.Play();
+                    }
+                }
+
+                if (Game.CurrentPadState[i].DPad.Down == ButtonState.Pressed ||
+                   (Game.CurrentPadState[i].ThumbSticks.Left.Y < -0.5f))
+                {
+                    Game.MenuMan.ScrollPos += (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds;
+                }
+
+                // scroll info up
+                if (Game.CurrentPadState[i].DPad.Up == ButtonState.Pressed &&
+                     Game.LastPadState[i].DPad.Up != ButtonState.Pressed ||
+                     (Game.CurrentPadState[i].ThumbSticks.Left.Y > 0.5f &&
+                     Game.LastPadState[i].ThumbSticks.Left.Y < 0.5f))
+                {
+                    Game.MenuMan.MoveSelection(-1);
+                    if (Game.AudioEnabled)
+                    {
+                        Game.MenuMan.MenuSoundCue = Game.GameSoundBank.GetCue("MenuChange");
+                        Game.MenuMan.MenuSoundCue.Play();
+                    }
+                }
+                if (Game.CurrentPadState[i].DPad.Up == ButtonState.Pressed ||
+                    (Game.CurrentPadState[i].ThumbSticks.Left.Y > 0.5f))
+                {
+                    Game.MenuMan.ScrollPos -= (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds;
+                }
+            }
+                #endregion
+
+            foreach (MenuItem item in this.Items)
             {
-                Justification mJust = this.mJust;
-                Rectangle rectangle = new Rectangle();
-                rectangle.X = 300;
-                rectangle.Y = 100;
-                rectangle.Width = 500;
-                rectangle.Height = 500;
-                Game.MenuMan.FontSpriteBatch.Begin();
-                Vector2 position = new Vector2();
-                if (mJust == Justification.eCentre)
+                if (item.IsSelected && item.UpdateFunction != null)
                 {
-                    position.X = ((float)this.GetRenderWidth()) / 2f;
+                    item.UpdateFunction();
                 }
-                else if (mJust == Justification.eLeft)
-                {
-                    position.X = rectangle.X + 30;
-                }
-                else
-                {
-                    position.X = (rectangle.X + rectangle.Width) - 30;
-                }
-                position.Y = 120f;
-                Vector2 origin = new Vector2();
-                origin.X = 0f;
-                origin.Y = 0f;
-                Vector2 vector4 = new Vector2();
-                vector4.X = 0f;
-                vector4.Y = -0.2f * Game.MenuMan.BigDirtyEgo.LineSpacing;
-                Vector2 vector5 = Game.MenuMan.BigDirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.BigDirtyEgo, this.Title));
-                Vector2 vector6 = position;
-                if (mJust == Justification.eCentre)
-                {
-                    vector6.X -= vector5.X * 0.5f;
-                }
-                else if (mJust == Justification.eRight)
-                {
-                    vector6.X -= vector5.X;
-                }
-                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.BigDirtyEgo, this.Title, vector6, new Color(0x51, 0x4e, 50));
-                position.Y += 70f;
-                int num = 0;
+            }
+
+            #region select keyboard code
+            if (Game.CurrentKeyboardState.IsKeyDown(Keys.Enter) &&
+                !Game.LastKeyboardState.IsKeyDown(Keys.Enter))
+            {
                 foreach (MenuItem item in this.Items)
                 {
-                    vector5 = Game.MenuMan.MenuText.MeasureString(item.Description);
-                    vector6 = position;
                     if (item.IsSelected)
                     {
-                        if (mJust == Justification.eCentre)
-                        {
-                            vector6.X -= vector5.X * 0.5f;
-                        }
-                        else if (mJust == Justification.eRight)
-                        {
-                            vector6.X -= vector5.X;
-                        }
-                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, item.Description, vector6, new Color(0x51, 0x4e, 50), 0f, origin, 1f, SpriteEffects.None, 0f);
+                        item.SelectedFunction();
                     }
-                    else
-                    {
-                        if (mJust == Justification.eCentre)
-                        {
-                            vector6.X -= vector5.X * 0.4f;
-                        }
-                        else if (mJust == Justification.eRight)
-                        {
-                            vector6.X -= vector5.X;
-                        }
-                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, item.Description, vector6, new Color(0x81, 140, 0x5e), 0f, vector4, 0.8f, SpriteEffects.None, 0f);
-                    }
-                    if (num == 0)
-                    {
-                        position.Y += 30f;
-                        vector6 = position;
-                        if (this == Game.MenuMan.LeagueChoiceScreen)
-                        {
-                            string text = "Week " + (Game.MenuMan.CurrLeagueCompInfo.WeekNo + 1).ToString() + " Playing as " + Game.MenuMan.CurrLeagueCompInfo.LeagueTeamInfo[0].TeamName;
-                            vector5 = Game.MenuMan.MenuText.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, text));
-                            vector6.X = position.X - (vector5.X * 0.3f);
-                            Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, text), vector6, new Color(0x81, 140, 0x5e), 0f, vector4, 0.6f, SpriteEffects.None, 0f);
-                        }
-                        else
-                        {
-                            string text2 = Game.MenuMan.GetRoundName2(Game.MenuMan.SavedCupCompInfo.NumTeamsLeft, Game.MenuMan.SavedCupCompInfo.NumTeams) + " Playing as " + Game.MenuMan.SavedCupCompInfo.CupTeamInfo[0].TeamName;
-                            vector5 = Game.MenuMan.MenuText.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, text2));
-                            vector6.X = position.X - (vector5.X * 0.3f);
-                            Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, text2), vector6, new Color(0x81, 140, 0x5e), 0f, vector4, 0.6f, SpriteEffects.None, 0f);
-                        }
-                    }
-                    position.Y += 40f;
-                    num++;
                 }
-                vector5 = Game.MenuMan.MenuText.MeasureString(Game.GameVersion.ToString());
-                vector5.X *= 0.5f;
-                position.X = (this.GetRenderWidth() - 10) - vector5.X;
-                position.Y = (this.GetRenderHeight() - 10) - (vector5.Y * 0.5f);
-                position.Y -= 50f;
-                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, Game.GameVersion.ToString()), position, new Color(0x81, 140, 0x5e), 0f, vector4, 0.5f, SpriteEffects.None, 0f);
-                Game.MenuMan.FontSpriteBatch.End();
             }
+            #endregion
+
+            #region back keyboard code
+            // only return on keydown
+            if ((Game.CurrentKeyboardState.IsKeyDown(Keys.Back) &&
+                !Game.LastKeyboardState.IsKeyDown(Keys.Back)) ||
+                (Game.CurrentKeyboardState.IsKeyDown(Keys.Escape) &&
+                !Game.LastKeyboardState.IsKeyDown(Keys.Escape)))
+            {
+                if (Game.MenuMan.CurrentScreen.mScreenToReturnTo != null)
+                {
+                    Game.MenuMan.LastScreenForRender = Game.MenuMan.CurrentScreen;
+                    Game.MenuMan.TransitionTimer = Game.MenuMan.mFullTransitionTime;
+                    foreach (MenuItem item in Game.MenuMan.CurrentScreen.Items)
+                    {
+                        item.IsSelected = false;
+                    }
+
+                    Game.MenuMan.CurrentScreen = Game.MenuMan.CurrentScreen.mScreenToReturnTo;
+                    if ((Game.MenuMan.CurrentScreen.Items != null) &&
+                        (Game.MenuMan.CurrentScreen.Items.Count > 0))
+                    {
+                        Game.MenuMan.CurrentScreen.Items[0].IsSelected = true;
+                    }
+                    if (Game.AudioEnabled)
+                    {
+                        Game.MenuMan.MenuSoundCue = Game.GameSoundBank.GetCue("MenuBack");
+                        Game.MenuMan.MenuSoundCue.Play();
+                    }
+                }
+                else
+                {
+                    // unpause if this is the pause menu
+                    if (Game.MenuMan.CurrentScreen == Game.MenuMan.InGameMenu)
+                    {
+                        Game.MenuMan.CurrentScreen.IsHidden = true;
+                    }
+                }
+            }
+            #endregion
+
+            #region keyboard scrolling text controls
+
+            // scroll down
+            if ((Game.CurrentKeyboardState.IsKeyDown(Keys.Down) &&
+                !Game.LastKeyboardState.IsKeyDown(Keys.Down)) ||
+                (Game.CurrentKeyboardState.IsKeyDown(Keys.S) &&
+                !Game.LastKeyboardState.IsKeyDown(Keys.S)))
+            {
+                Game.MenuMan.MoveSelection(1);
+                if (Game.AudioEnabled)
+                {
+                    Game.MenuMan.MenuSoundCue = Game.GameSoundBank.GetCue("MenuChange");
+                    Game.MenuMan.MenuSoundCue.Play();
+                }
+            }
+
+            if (Game.CurrentKeyboardState.IsKeyDown(Keys.Down) ||
+                Game.CurrentKeyboardState.IsKeyDown(Keys.S))
+            {
+                Game.MenuMan.ScrollPos += (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds;
+            }
+
+            // scroll up
+            if ((Game.CurrentKeyboardState.IsKeyDown(Keys.Up) &&
+                 !Game.LastKeyboardState.IsKeyDown(Keys.Up)) ||
+                 (Game.CurrentKeyboardState.IsKeyDown(Keys.W) &&
+                 !Game.LastKeyboardState.IsKeyDown(Keys.W)))
+            {
+                Game.MenuMan.MoveSelection(-1);
+                if (Game.AudioEnabled)
+                {
+                    Game.MenuMan.MenuSoundCue = Game.GameSoundBank.GetCue("MenuChange");
+                    Game.MenuMan.MenuSoundCue.Play();
+                }
+                Game.MenuMan.ScrollPos += (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds;
+            }
+
+            if (Game.CurrentKeyboardState.IsKeyDown(Keys.Up) ||
+                Game.CurrentKeyboardState.IsKeyDown(Keys.W))
+            {
+                Game.MenuMan.ScrollPos -= (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds;
+            }
+
+            // special one-off case to unpause
+            if (Game.CurrentKeyboardState.IsKeyDown(Keys.Escape) &&
+                !Game.LastKeyboardState.IsKeyDown(Keys.Escape))
+            {
+                if (Game.MenuMan.CurrentScreen.IsHidden)
+                {
+                    Game.MenuMan.CurrentScreen.IsHidden = false;
+                    Game.GameMan.StopRumble();
+                }
+            }
+            #endregion
         }
+        #endregion
     }
 }
