@@ -1373,7 +1373,7 @@ namespace Fitba
             Random rand = new Random();
             float rot = (((float)rand.NextDouble() - 0.5f) * (2.0f - Info.mPassAccuracy) * 30.0f) * 3.1415926f / 180;
             // super relaxed level gets easier...
-            if ((int)Game.GameMan.DifficultyLevel == 0) rot *= 1.5f;
+            if (Game.GameMan.DifficultyLevel == Settings.Difficulty.eEasy) rot *= 1.5f;
             Matrix ShotRot = Matrix.CreateRotationZ(rot);
             mKickVec = Vector2.Transform(mKickVec, ShotRot);
             Game.GameMan.MatchBall.mVel.X = mKickVec.X * KickStrength;
@@ -1757,7 +1757,7 @@ namespace Fitba
                 Game.GameMan.MatchBall.mVel.Z *= 0.9f;
             }
 
-            if ((int)Game.GameMan.DifficultyLevel == 0)
+            if (Game.GameMan.DifficultyLevel == Settings.Difficulty.eEasy)
             {
                 Game.GameMan.MatchBall.mVel.X *= 0.7f;
                 Game.GameMan.MatchBall.mVel.Y *= 0.7f;
@@ -1804,7 +1804,7 @@ namespace Fitba
             {
                 boost += 0.004f * mBumpedTimer;
                 boost = (float)Math.Sqrt(boost);
-                if ((int)Game.GameMan.DifficultyLevel == 0)
+                if (Game.GameMan.DifficultyLevel == Settings.Difficulty.eEasy)
                 {
                     boost = (float)Math.Sqrt(boost);
                 }
@@ -1818,7 +1818,7 @@ namespace Fitba
                 dir.Normalize();
                 float conf = 2.0f - Info.mControl;
                 float NewVel = mVel.Length() * (1 + conf * 0.55f);
-                if ((int)Game.GameMan.DifficultyLevel == 0)
+                if (Game.GameMan.DifficultyLevel == Settings.Difficulty.eEasy)
                 {
                     NewVel = mVel.Length() * (1 + conf * 0.25f);
                 }
@@ -2922,7 +2922,7 @@ namespace Fitba
                 }
             }
 
-            if ((int)Game.GameMan.DifficultyLevel == 0)
+            if (Game.GameMan.DifficultyLevel == Settings.Difficulty.eEasy)
             {
                 mMoveVec *= SprintBoostMultiplier * 0.9f;
             }
@@ -3306,7 +3306,7 @@ namespace Fitba
                     hasInput = true;
                 }
                 float autoRunTime = 1.5f;
-                if ((int)Game.GameMan.DifficultyLevel != 0)
+                if (Game.GameMan.DifficultyLevel != Settings.Difficulty.eEasy)
                 {
                     autoRunTime = 0.5f;
                 }
@@ -3342,7 +3342,7 @@ namespace Fitba
                             mMoveVec.Normalize();
                             if (hasInput)
                             {
-                                if ((int)Game.GameMan.DifficultyLevel == 0)
+                                if (Game.GameMan.DifficultyLevel == Settings.Difficulty.eEasy)
                                 {
                                     mMoveVec *= SprintBoostMultiplier * 0.9f;
                                 }
