@@ -856,7 +856,7 @@ namespace Fitba
             }
             else
             {
-                mLocation = Matrix.CreateRotationZ((float)Math.Atan2(mVel.Y, mVel.X) - 1.5707964f);
+                mLocation = Matrix.CreateRotationZ((float)Math.Atan2(mVel.Y, mVel.X) - MathHelper.PiOver2);
             }
 
             RefPos.X += mVel.X * (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds;
@@ -1018,7 +1018,7 @@ namespace Fitba
             {
                 if (mState == PlayerState.eSlideTackling)
                 {
-                    float angle = (float)Math.Atan2(mVel.Y, mVel.X) - 1.5707964f;
+                    float angle = (float)Math.Atan2(mVel.Y, mVel.X) - MathHelper.PiOver2;
                     mLocation = Matrix.CreateRotationZ(angle);
 
                 }
@@ -1093,7 +1093,7 @@ namespace Fitba
                     && (mState != PlayerState.eSlideRecover)
                     && (mState != PlayerState.eKeeperHoldingBall))
                 {
-                    mLocation = Matrix.CreateRotationZ((float)Math.Atan2(mVel.Y, mVel.X) - 1.5707964f);
+                    mLocation = Matrix.CreateRotationZ((float)Math.Atan2(mVel.Y, mVel.X) - MathHelper.PiOver2);
                 }
             }
             persec.X += mVel.X * (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds;
@@ -2949,7 +2949,7 @@ namespace Fitba
         }
         private void TurnToFace(Vector3 Dir, float TurnRate)
         {
-            float curAngle = (float)Math.Atan2(mLocation.Up.Y, mLocation.Up.X) - 1.5707964f;
+            float curAngle = (float)Math.Atan2(mLocation.Up.Y, mLocation.Up.X) - MathHelper.PiOver2;
             float newAngle = curAngle;
 
             // scale the turn rate to the frame time
@@ -2964,22 +2964,22 @@ namespace Fitba
             }
             TurnRate *= frameScale;
 
-            float targetAngle = (float)Math.Atan2(Dir.Y, Dir.X) - 1.5707964f;
+            float targetAngle = (float)Math.Atan2(Dir.Y, Dir.X) - MathHelper.PiOver2;
             float angleDiff = Math.Abs(targetAngle - curAngle);
-            if (angleDiff > 0.7853982f)
+            if (angleDiff > MathHelper.PiOver4)
             {
                 // turn the short way round
                 if (targetAngle < curAngle)
                 {
-                    if (Math.Abs(targetAngle + 6.2831855f - curAngle) < angleDiff)
+                    if (Math.Abs(targetAngle + MathHelper.TwoPi - curAngle) < angleDiff)
                     {
-                        targetAngle += 6.2831855f;
+                        targetAngle += MathHelper.TwoPi;
                         angleDiff = Math.Abs(targetAngle - curAngle);
                     }
                 }
-                else if (Math.Abs(targetAngle - 6.2831855f - curAngle) < angleDiff)
+                else if (Math.Abs(targetAngle - MathHelper.TwoPi - curAngle) < angleDiff)
                 {
-                    targetAngle -= 6.2831855f;
+                    targetAngle -= MathHelper.TwoPi;
                     angleDiff = Math.Abs(targetAngle - curAngle);
                 }
             }
@@ -3363,7 +3363,7 @@ namespace Fitba
 
             if (mState == PlayerState.eSlideTackling)
             {
-                float angle = (float)Math.Atan2(mVel.Y, mVel.X) - 1.5707964f;
+                float angle = (float)Math.Atan2(mVel.Y, mVel.X) - MathHelper.PiOver2;
                 mLocation = Matrix.CreateRotationZ(angle);
             }
             else if ((mState != PlayerState.eDecked)
