@@ -789,9 +789,9 @@ namespace Fitba
 
         public void UpdateRef()
         {
-            Vector3 persec = mLocation.Translation;
+            Vector3 pos = mLocation.Translation;
 
-            Vector3 PersonPos = persec;
+            Vector3 PersonPos = pos;
             Vector3 r = Game.GameMan.MatchBall.mPos - PersonPos;
             Vector3 flatr = r;
             flatr.Z = 0;
@@ -805,7 +805,7 @@ namespace Fitba
 
 
 
-            Vector3 RefPos = persec;
+            Vector3 RefPos = pos;
             Vector3 diff = mTargetPos - RefPos;
             float dist = diff.Length();
             if (dist > 0.05f)
@@ -863,19 +863,19 @@ namespace Fitba
             RefPos.Y += mVel.Y * (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds;
 
 
-            persec = RefPos;
+            pos = RefPos;
 
-            mLocation.M41 = persec.X;
-            mLocation.M42 = persec.Y;
+            mLocation.M41 = pos.X;
+            mLocation.M42 = pos.Y;
 
             SetAnimFromVel();
         }
         private void UpdateAIControlled()
         {
 
-            Vector3 persec = mLocation.Translation;
+            Vector3 pos = mLocation.Translation;
 
-            Vector3 PersonPos = persec;
+            Vector3 PersonPos = pos;
             Vector3 r = Game.GameMan.MatchBall.mPos - PersonPos;
 
             if (mState == PlayerState.eSubWaitingForPlayer)
@@ -932,11 +932,11 @@ namespace Fitba
             }
             else if (mState == PlayerState.eHeading)
             {
-                Vector3 posass = GetPos();
-                posass.Z += Info.mHeight;
-                r = Game.GameMan.MatchBall.mPos - posass;
-                float distass = r.Length();
-                if (distass < 0.5f)
+                Vector3 headPos = GetPos();
+                headPos.Z += Info.mHeight;
+                r = Game.GameMan.MatchBall.mPos - headPos;
+                float distToHead = r.Length();
+                if (distToHead < 0.5f)
                 {
                     if ((Game.GameMan.MatchBall.LastKickedBy != null)
                         && (Game.GameMan.MatchBall.LastKickedBy != this)
@@ -966,9 +966,9 @@ namespace Fitba
             }
             else
             {
-                Vector3 posass = persec;
-                posass.Z += Info.mHeight;
-                r = Game.GameMan.MatchBall.mPos - posass;
+                Vector3 headPos = pos;
+                headPos.Z += Info.mHeight;
+                r = Game.GameMan.MatchBall.mPos - headPos;
                 r.Z = 0;
                 if (r.LengthSquared() < 0.1f && (Game.GameMan.MatchBall.mPos.Z < Info.mHeight))
                 {
@@ -987,7 +987,7 @@ namespace Fitba
                 }
             }
 
-            PersonPos = persec;
+            PersonPos = pos;
             Vector3 diff = mTargetPos - PersonPos;
             float dist = diff.Length();
             if (dist > 0.05f)
@@ -1096,12 +1096,12 @@ namespace Fitba
                     mLocation = Matrix.CreateRotationZ((float)Math.Atan2(mVel.Y, mVel.X) - MathHelper.PiOver2);
                 }
             }
-            persec.X += mVel.X * (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds;
-            persec.Y += mVel.Y * (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds;
+            pos.X += mVel.X * (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds;
+            pos.Y += mVel.Y * (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds;
 
 
-            mLocation.M41 = persec.X;
-            mLocation.M42 = persec.Y;
+            mLocation.M41 = pos.X;
+            mLocation.M42 = pos.Y;
 
             SetAnimFromVel();
         }
@@ -1457,7 +1457,7 @@ namespace Fitba
         }
         private void KickBallAI()
         {
-            Vector3 posass = mLocation.Translation;
+            Vector3 pos = mLocation.Translation;
 
             Vector3 OldVel = Game.GameMan.MatchBall.mVel;
             int rc = 0;
@@ -1944,8 +1944,8 @@ namespace Fitba
         }
         private void KickBall()
         {
-            Vector3 posass = mLocation.Translation;
-            Vector3 rdir = Game.GameMan.MatchBall.mPos - posass;
+            Vector3 pos = mLocation.Translation;
+            Vector3 rdir = Game.GameMan.MatchBall.mPos - pos;
 
             Vector3 OldVel = Game.GameMan.MatchBall.mVel;
             if (CheckForValidSetPieceTaking() == 0)
@@ -3473,9 +3473,9 @@ namespace Fitba
                 float flatDist = r.Length();
                 if (mState == PlayerState.eHeading)
                 {
-                    Vector3 posass = GetPos();
-                    posass.Z += Info.mHeight + 0.25f;
-                    r = Game.GameMan.MatchBall.mPos - posass;
+                    Vector3 headPos = GetPos();
+                    headPos.Z += Info.mHeight + 0.25f;
+                    r = Game.GameMan.MatchBall.mPos - headPos;
                     flatDist = r.Length();
                     if (flatDist < 0.45f)
                     {
