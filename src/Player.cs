@@ -71,7 +71,7 @@ namespace Fitba
         {
             TimeSpan timestepToUse;
             TimeSpan tData = Game.CurrentGameTime.ElapsedGameTime;
-            double myticks = (double)(tData.Ticks * mAnimSpeed * g_AnimSpeedMod);
+            double myticks = tData.Ticks * mAnimSpeed * g_AnimSpeedMod;
             timestepToUse = new TimeSpan((long)myticks);
             if (mBumpedTimer > 0)
             {
@@ -2787,7 +2787,7 @@ namespace Fitba
             {
                 mKickVec += KeyboardKickDirs[i];
             }
-            mKickVec /= (float)numStoredDirs;
+            mKickVec /= numStoredDirs;
         }
         private void ShouldIHead()
         {
