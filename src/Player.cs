@@ -1509,7 +1509,7 @@ namespace Fitba
             
             CheckForStateChange();
 
-            System.Random setpiecerand = new System.Random();
+            System.Random kickRand = new System.Random();
             Vector3 dir = new Vector3();
 
             
@@ -1592,7 +1592,7 @@ namespace Fitba
                 }
                 else
                 {
-                    double rndval = setpiecerand.NextDouble();
+                    double rndval = kickRand.NextDouble();
                     if (ShouldWeControl() && CanWeControl())
                     {
                         ControlBall();
