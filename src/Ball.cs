@@ -334,9 +334,7 @@ namespace Fitba
 
             if (RenderInstanced)
             {
-                Effect De = Game.GameRenderer.BasicLitVFetch;
-
-                De.Parameters["TintColor"].SetValue(Col.ToVector4());
+                Game.GameRenderer.BasicLitVFetch.Parameters["TintColor"].SetValue(Col.ToVector4());
 
                 Game.GameRenderer.SetForInstancing(
                     BallTex, Game.GameRenderer.BasicLitVFetch,
@@ -427,7 +425,7 @@ namespace Fitba
             WS.M42 = Pos1.Y;
             WS.M43 = 0.101f;
 
-            Color col = new Color(0, 0, 0, (int)(Game.GameRenderer.CurrentShadowColour().A / 2));
+            Color col = new Color(0, 0, 0, Game.GameRenderer.CurrentShadowColour().A / 2);
             Game.GameRenderer.Basic.Parameters["TintColor"].SetValue(col.ToVector4());
             Game.GameRenderer.RenderSprite(ref WS, ShadTex, Game.GameRenderer.Basic);
             Game.GameRenderer.Basic.Parameters["TintColor"].SetValue(Color.White.ToVector4());
