@@ -275,7 +275,7 @@ namespace Fitba
 
             Vector3 v3 = Vector3.Cross(v2,new Vector3(0,0,1));
             
-            float cosuig =Vector3.Dot(v1,v2);
+            float cosangle =Vector3.Dot(v1,v2);
             Vector3 cr = Vector3.Cross(v1, v2);
             float etms = (float)Game.CurrentGameTime.ElapsedGameTime.TotalMilliseconds/ 16.6666f;
             if (etms < 0.05f)
@@ -283,7 +283,7 @@ namespace Fitba
             if (etms > 4.0f)
                 etms = 4.0f;
 
-            if (cosuig < -0.3f)
+            if (cosangle < -0.3f)
             {
                 // add extra upward velocity.
                 Game.GameMan.MatchBall.mVel.Z += KickSpeed*0.015f*KickMag*etms;
@@ -291,13 +291,13 @@ namespace Fitba
 
                 if (cr.Z>0)
                 {
-                    Game.GameMan.MatchBall.mVel.X += KickSpeed * fac*0.015f*v3.X*-cosuig*etms;
-                    Game.GameMan.MatchBall.mVel.Y += KickSpeed * fac*0.015f*v3.Y*-cosuig*etms;
+                    Game.GameMan.MatchBall.mVel.X += KickSpeed * fac*0.015f*v3.X*-cosangle*etms;
+                    Game.GameMan.MatchBall.mVel.Y += KickSpeed * fac*0.015f*v3.Y*-cosangle*etms;
                 }
                 else
                 {
-                    Game.GameMan.MatchBall.mVel.X += KickSpeed * fac*0.015f*v3.X*cosuig*etms;
-                    Game.GameMan.MatchBall.mVel.Y += KickSpeed * fac*0.015f*v3.Y*cosuig*etms;
+                    Game.GameMan.MatchBall.mVel.X += KickSpeed * fac*0.015f*v3.X*cosangle*etms;
+                    Game.GameMan.MatchBall.mVel.Y += KickSpeed * fac*0.015f*v3.Y*cosangle*etms;
                 }
             }
             else
