@@ -585,9 +585,7 @@ namespace Fitba
                             if ((Game.GameMan.MatchBall.mVel.Length() > 2)
                                 && (Game.GameMan.GameState == GameManager.eGameState.InPlay))
                             {
-                                Vector3 Up;
-                                Up = mLocation.Up;
-                                if (Vector3.Dot(Up, Game.GameMan.MatchBall.mVel) < 0)
+                                if (Vector3.Dot(mLocation.Up, Game.GameMan.MatchBall.mVel) < 0)
                                 {
                                     float bestT = origFindTimeToIntercept(KeeperDiveSpeed);
 
@@ -1331,9 +1329,8 @@ namespace Fitba
                         }
 
                         
-                        Vector3 opdir = mLocation.Up;
                         diff.Normalize();
-                        float dirdot = Vector3.Dot(opdir, diff);
+                        float dirdot = Vector3.Dot(mLocation.Up, diff);
                         dirdot += 0.6f;
                         eval *= dirdot;
 
@@ -1699,8 +1696,7 @@ namespace Fitba
         }
         public Vector3 GetPos()
         {
-            Vector3 ret = new Vector3(mLocation.M41, mLocation.M42, 0);
-            return ret;
+            return new Vector3(mLocation.M41, mLocation.M42, 0);
         }
         public Matrix GetRenderLoc()
         {
@@ -1720,17 +1716,15 @@ namespace Fitba
         {
             if (Game.GameMan.NetworkGame)
             {
-                Vector3 ret = new Vector3(mLocation.M41 + mNetworkSmoothVector.X,
+                return new Vector3(mLocation.M41 + mNetworkSmoothVector.X,
                     mLocation.M42 + mNetworkSmoothVector.Y,
                     0);
-                return ret;
             }
             else
             {
-                Vector3 ret = new Vector3(mLocation.M41,
+                return new Vector3(mLocation.M41,
                     mLocation.M42,
                     0);
-                return ret;
             }
 
         }
