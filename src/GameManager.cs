@@ -152,18 +152,18 @@ namespace Fitba
                 StorageContainer container = Game.SaveDevice.OpenContainer("Fitba");
 
                 // Get the path of the team definitions.
-                string filename = Path.Combine(container.Path, "TeamDefs/");
+                string teamDefsPath = Path.Combine(container.Path, "TeamDefs/");
 
                 RemoveUserTeams();
 
                 // Create the folder if it doesn't exist.
 
-                if( !Directory.Exists(filename))
+                if( !Directory.Exists(teamDefsPath))
                 {
-                    Directory.CreateDirectory(filename);
+                    Directory.CreateDirectory(teamDefsPath);
                 }
 
-                string[] Divisions = Directory.GetDirectories(filename);
+                string[] Divisions = Directory.GetDirectories(teamDefsPath);
 
 
                 foreach (string Div in Divisions)
