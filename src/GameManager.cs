@@ -354,9 +354,7 @@ namespace Fitba
 
         public void AddInjuryTime()
         {
-            float FNum = (float)SetPieceRand.NextDouble();
-
-            mHalfLength *= (1.0f + FNum / 8.5f);
+            mHalfLength *= (1.0f + (float)SetPieceRand.NextDouble() / 8.5f);
         }
 
         public void ReSet()
@@ -2045,9 +2043,7 @@ namespace Fitba
                                 {
                                     if (localGamer.Gamertag == Game.GameMan.GameNet.NetSession.AllGamers[i].Gamertag)
                                     {
-                                        int n = (int)localGamer.SignedInGamer.PlayerIndex;
-
-                                        GamePad.SetVibration((PlayerIndex)n, Math.Min(ControllerLoRumbleValueArray[i], 1.0f), Math.Min(ControllerRumbleValueArray[i], 1.0f));
+                                        GamePad.SetVibration(localGamer.SignedInGamer.PlayerIndex, Math.Min(ControllerLoRumbleValueArray[i], 1.0f), Math.Min(ControllerRumbleValueArray[i], 1.0f));
                                     }
                                 }
                             }
