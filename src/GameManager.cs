@@ -392,7 +392,7 @@ namespace Fitba
 
         void AddScorer(Player Scorer, ArrayList ScorerList)
         {
-            double conversion = 5400.0 / (2.0*(double)HalfLength);
+            double conversion = 5400.0 / (2.0*HalfLength);
             int minute = (int)((GameClockMS*conversion) / 60000) + 1;
             
             if (Game.GameMan.ExtraTimePlayed)
@@ -465,22 +465,22 @@ namespace Fitba
                 if (Delta.Z < 0.0f)
                 {
                     SolutionA.Y = (B * Delta.Z - Delta.Y * (float)System.Math.Sqrt(alpha)) / A;
-                    SolutionB.Z = (-B * Delta.Y - (float)System.Math.Abs(Delta.Z) * (float)System.Math.Sqrt(alpha)) / A;
+                    SolutionB.Z = (-B * Delta.Y - System.Math.Abs(Delta.Z) * (float)System.Math.Sqrt(alpha)) / A;
                 }
                 else
                 {
                     SolutionA.Y = (B * Delta.Z + Delta.Y * (float)System.Math.Sqrt(alpha)) / A;
-                    SolutionB.Z = (-B * Delta.Y - (float)System.Math.Abs(Delta.Z) * (float)System.Math.Sqrt(alpha)) / A;
+                    SolutionB.Z = (-B * Delta.Y - System.Math.Abs(Delta.Z) * (float)System.Math.Sqrt(alpha)) / A;
                 }
                 if (Delta.Z < 0.0f)
                 {
                     SolutionB.Y = (B * Delta.Z + Delta.Y * (float)System.Math.Sqrt(alpha)) / A;
-                    SolutionA.Z = (-B * Delta.Y + (float)System.Math.Abs(Delta.Z) * (float)System.Math.Sqrt(alpha)) / A;
+                    SolutionA.Z = (-B * Delta.Y + System.Math.Abs(Delta.Z) * (float)System.Math.Sqrt(alpha)) / A;
                 }
                 else
                 {
                     SolutionB.Y = (B * Delta.Z - Delta.Y * (float)System.Math.Sqrt(alpha)) / A;
-                    SolutionA.Z = (-B * Delta.Y + (float)System.Math.Abs(Delta.Z) * (float)System.Math.Sqrt(alpha)) / A;
+                    SolutionA.Z = (-B * Delta.Y + System.Math.Abs(Delta.Z) * (float)System.Math.Sqrt(alpha)) / A;
                 }
                 Vector3 CA = SolutionA - PreP;
                 Vector3 CB = SolutionB - PreP;
@@ -497,7 +497,7 @@ namespace Fitba
                 }
                 Vector3 RetnLine = Pos - (PreP + PostPos);
                 float Scale = 0.0f;
-                if ((float)System.Math.Abs(RetnLine.Y) > (float)System.Math.Abs(RetnLine.Z))
+                if (System.Math.Abs(RetnLine.Y) > System.Math.Abs(RetnLine.Z))
                 {
                     Scale = RetnLine.Y / Delta.Y;
                 }
@@ -558,22 +558,22 @@ namespace Fitba
                 if (Delta.Y < 0.0f)
                 {
                     SolutionA.X = (B * Delta.Y - Delta.X * (float)System.Math.Sqrt(alpha)) / A;
-                    SolutionB.Y = (-B * Delta.X - (float)System.Math.Abs(Delta.Y) * (float)System.Math.Sqrt(alpha)) / A;
+                    SolutionB.Y = (-B * Delta.X - System.Math.Abs(Delta.Y) * (float)System.Math.Sqrt(alpha)) / A;
                 }
                 else
                 {
                     SolutionA.X = (B * Delta.Y + Delta.X * (float)System.Math.Sqrt(alpha)) / A;
-                    SolutionB.Y = (-B * Delta.X - (float)System.Math.Abs(Delta.Y) * (float)System.Math.Sqrt(alpha)) / A;
+                    SolutionB.Y = (-B * Delta.X - System.Math.Abs(Delta.Y) * (float)System.Math.Sqrt(alpha)) / A;
                 }
                 if (Delta.Y < 0.0f)
                 {
                     SolutionB.X = (B*Delta.Y + Delta.X * (float)System.Math.Sqrt(alpha)) / A;
-                    SolutionA.Y = (-B * Delta.X + (float)System.Math.Abs(Delta.Y) * (float)System.Math.Sqrt(alpha)) / A;
+                    SolutionA.Y = (-B * Delta.X + System.Math.Abs(Delta.Y) * (float)System.Math.Sqrt(alpha)) / A;
                 }
                 else
                 {
                     SolutionB.X = (B * Delta.Y - Delta.X * (float)System.Math.Sqrt(alpha)) / A;
-                    SolutionA.Y = (-B * Delta.X + (float)System.Math.Abs(Delta.Y) * (float)System.Math.Sqrt(alpha)) / A;
+                    SolutionA.Y = (-B * Delta.X + System.Math.Abs(Delta.Y) * (float)System.Math.Sqrt(alpha)) / A;
                 }
                 Vector3 CA = SolutionA - PreP;
                 Vector3 CB = SolutionB - PreP;
@@ -590,7 +590,7 @@ namespace Fitba
                 }
                 Vector3 RetnLine = Pos - (PreP+PostPos);
                 float Scale = 0.0f;
-                if ((float)System.Math.Abs(RetnLine.X) > (float)System.Math.Abs(RetnLine.Y))
+                if (System.Math.Abs(RetnLine.X) > System.Math.Abs(RetnLine.Y))
                 {
                     Scale = RetnLine.X / Delta.X;
                 }
@@ -716,7 +716,7 @@ namespace Fitba
                 (MatchBall.mPrevPos.Y > GoalTestPos && MatchBall.mPos.Y < GoalTestPos))
             {
                 Vector3 MoveLine = MatchBall.mPos - MatchBall.mPrevPos;
-                float TimeLineIntersects = (float)Math.Abs((GoalTestPos - MatchBall.mPrevPos.Y) / MoveLine.Y);
+                float TimeLineIntersects = Math.Abs((GoalTestPos - MatchBall.mPrevPos.Y) / MoveLine.Y);
                 Vector3 IntLine = MatchBall.mPrevPos + TimeLineIntersects * MoveLine;
                 if (IntLine.Z < 2.5f)
                 {
@@ -735,7 +735,7 @@ namespace Fitba
                 (MatchBall.mPrevPos.Y > GoalTestPos && MatchBall.mPos.Y < GoalTestPos))
             {
                 Vector3 MoveLine = MatchBall.mPos - MatchBall.mPrevPos;
-                float TimeLineIntersects = (float)Math.Abs((GoalTestPos - MatchBall.mPrevPos.Y) / MoveLine.Y);
+                float TimeLineIntersects = Math.Abs((GoalTestPos - MatchBall.mPrevPos.Y) / MoveLine.Y);
                 Vector3 IntLine = MatchBall.mPrevPos + TimeLineIntersects * MoveLine;
                 if (IntLine.Z < 2.5f)
                 {
@@ -1193,7 +1193,7 @@ namespace Fitba
                             }
                             else
                             {
-                                mSetPiecePosn.X = (float)(corneroffset);
+                                mSetPiecePosn.X = corneroffset;
                                 mSetPiecePosn.Y = 0.0f;
                                 Game.GameMan.MatchBall.mSetPieceVel.X = DefaultCornerVel.X;
                             }
@@ -1234,7 +1234,7 @@ namespace Fitba
                             Game.GameMan.MatchBall.mSetPieceVel.Y = DefaultGoalKickVel.Y;
                             Game.GameMan.MatchBall.mSetPieceVel.X = DefaultGoalKickVel.X;
 
-                            if ((float)Math.Abs(MatchBall.mPos.X - 0.5f * Game.PitchRend.WorldDims.X) < 5.0f)
+                            if (Math.Abs(MatchBall.mPos.X - 0.5f * Game.PitchRend.WorldDims.X) < 5.0f)
                             {
                                 Game.GameMan.mCrowd.NearMiss(MatchBall.LastTouchedBy.mHome);
                             }
@@ -1277,7 +1277,7 @@ namespace Fitba
                                 Game.GameMan.MatchBall.mSetPieceVel.Y = -DefaultGoalKickVel.Y;
                                 Game.GameMan.MatchBall.mSetPieceVel.X = DefaultGoalKickVel.X;
 
-                                if ((float)Math.Abs(MatchBall.mPos.X - 0.5f * Game.PitchRend.WorldDims.X) < 5.0f)
+                                if (Math.Abs(MatchBall.mPos.X - 0.5f * Game.PitchRend.WorldDims.X) < 5.0f)
                                 {
                                     Game.GameMan.mCrowd.NearMiss(MatchBall.LastTouchedBy.mHome);
                                 }
@@ -1296,7 +1296,7 @@ namespace Fitba
                                 }
                                 else
                                 {
-                                    mSetPiecePosn.X = (float)(corneroffset);
+                                    mSetPiecePosn.X = corneroffset;
                                     mSetPiecePosn.Y = Game.PitchRend.WorldDims.Y;
                                     Game.GameMan.MatchBall.mSetPieceVel.X = DefaultCornerVel.X;
                                 }
@@ -1420,7 +1420,7 @@ namespace Fitba
             ToGoalDir.Normalize();
 
             Vector3 Vertical = new Vector3(0.0f, 1.0f, 0.0f);
-            float CosAngle = (float)Math.Abs(Vector3.Dot(Vertical, ToGoalDir));
+            float CosAngle = Math.Abs(Vector3.Dot(Vertical, ToGoalDir));
 
             if (DistFromGoal > 35.0f)
             {
@@ -2289,7 +2289,7 @@ namespace Fitba
                 (MatchBall.mPrevPos.X > GoalTestPos && MatchBall.mPos.X < GoalTestPos))
             {
                 Vector3 MoveLine = MatchBall.mPos - MatchBall.mPrevPos;
-                float TimeLineIntersects = (float)Math.Abs((GoalTestPos - MatchBall.mPrevPos.X) / MoveLine.X);
+                float TimeLineIntersects = Math.Abs((GoalTestPos - MatchBall.mPrevPos.X) / MoveLine.X);
                 Vector3 IntLine = MatchBall.mPrevPos + TimeLineIntersects * MoveLine;
                 if (IntLine.Z < 2.5f)
                 {
@@ -2310,7 +2310,7 @@ namespace Fitba
                 (MatchBall.mPrevPos.X > GoalTestPos && MatchBall.mPos.X < GoalTestPos))
             {
                 Vector3 MoveLine = MatchBall.mPos - MatchBall.mPrevPos;
-                float TimeLineIntersects = (float)Math.Abs((GoalTestPos - MatchBall.mPrevPos.X) / MoveLine.X);
+                float TimeLineIntersects = Math.Abs((GoalTestPos - MatchBall.mPrevPos.X) / MoveLine.X);
                 Vector3 IntLine = MatchBall.mPrevPos + TimeLineIntersects * MoveLine;
                 if (IntLine.Z < 2.5f)
                 {
@@ -2331,7 +2331,7 @@ namespace Fitba
                 (MatchBall.mPrevPos.Y > GoalTestPos && MatchBall.mPos.Y < GoalTestPos))
             {
                 Vector3 MoveLine = MatchBall.mPos - MatchBall.mPrevPos;
-                float TimeLineIntersects = (float)Math.Abs((GoalTestPos - MatchBall.mPrevPos.Y) / MoveLine.Y);
+                float TimeLineIntersects = Math.Abs((GoalTestPos - MatchBall.mPrevPos.Y) / MoveLine.Y);
                 Vector3 IntLine = MatchBall.mPrevPos + TimeLineIntersects * MoveLine;
                 if (IntLine.Z < 2.5f)
                 {
@@ -2352,7 +2352,7 @@ namespace Fitba
                 (MatchBall.mPrevPos.Y > GoalTestPos && MatchBall.mPos.Y < GoalTestPos))
             {
                 Vector3 MoveLine = MatchBall.mPos - MatchBall.mPrevPos;
-                float TimeLineIntersects = (float)Math.Abs((GoalTestPos - MatchBall.mPrevPos.Y) / MoveLine.Y);
+                float TimeLineIntersects = Math.Abs((GoalTestPos - MatchBall.mPrevPos.Y) / MoveLine.Y);
                 Vector3 IntLine = MatchBall.mPrevPos + TimeLineIntersects * MoveLine;
                 if (IntLine.Z < 2.5f)
                 {
@@ -2373,7 +2373,7 @@ namespace Fitba
                 (MatchBall.mPrevPos.Z > GoalTestPos && MatchBall.mPos.Z < GoalTestPos))
             {
                 Vector3 MoveLine = MatchBall.mPos - MatchBall.mPrevPos;
-                float TimeLineIntersects = (float)Math.Abs((GoalTestPos - MatchBall.mPrevPos.Z) / MoveLine.Z);
+                float TimeLineIntersects = Math.Abs((GoalTestPos - MatchBall.mPrevPos.Z) / MoveLine.Z);
 
                 Vector3 IntLine = MatchBall.mPrevPos + TimeLineIntersects * MoveLine;
                 if ((IntLine.Y > Game.PitchRend.WorldDims.Y && IntLine.Y < Game.PitchRend.WorldDims.Y + 2.0f) ||
