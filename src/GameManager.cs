@@ -1096,7 +1096,7 @@ namespace Fitba
                         mHalfLength = HalfLength / 3.0f;
                         AddInjuryTime();
                         FirstHalf = true;
-                        GameStateChangeTimer = 10000;
+                        GameStateChangeTimer = mHalfTimeRunOffTime;
                         mSetPiecePosn.X = 0.5f * Game.PitchRend.WorldDims.X;
                         mSetPiecePosn.Y = 0.5f * Game.PitchRend.WorldDims.Y;
                         SwapEnds();
