@@ -939,19 +939,19 @@ namespace Fitba
                     }
                     if (NearestPlayer.CheckForValidSetPieceTaking() == 0 && !NearestPlayer.mStartedRunUp)
                     {
-                        Vector3 PlayerToUse = new Vector3(Game.PitchRend.WorldDims.X * 0.5f, 10.0f, 0.0f);
+                        Vector3 AimDir = new Vector3(Game.PitchRend.WorldDims.X * 0.5f, 10.0f, 0.0f);
                         if (Game.GameMan.GameState == GameManager.eGameState.AwayPenaltyShootOutKick ||
                             Game.GameMan.GameState == GameManager.eGameState.HomePenaltyShootOutKick)
                         {
-                            PlayerToUse.Y = Game.PitchRend.WorldDims.Y - 10.0f;
+                            AimDir.Y = Game.PitchRend.WorldDims.Y - 10.0f;
                         }
                         else if (NearestPlayer.mShootingUp)
                         {
-                            PlayerToUse.Y = Game.PitchRend.WorldDims.Y - 10.0f;
+                            AimDir.Y = Game.PitchRend.WorldDims.Y - 10.0f;
                         }
-                        PlayerToUse -= Game.GameMan.mSetPiecePosn;
-                        PlayerToUse.Normalize();
-                        NearestPlayer.mTargetPos = Game.GameMan.mSetPiecePosn - PlayerToUse * 3.0f;
+                        AimDir -= Game.GameMan.mSetPiecePosn;
+                        AimDir.Normalize();
+                        NearestPlayer.mTargetPos = Game.GameMan.mSetPiecePosn - AimDir * 3.0f;
                     }
                     else
                     {
