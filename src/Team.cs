@@ -846,7 +846,7 @@ namespace Fitba
                             //should we head it?
                             //work out the intersection pos and see how close it is to our goal posts!
                             Vector3 TestPos = NearestPlayer.GetPos() - NearestPlayer.mOurTeam.mTargetGoal;
-                            float DyToDefenceLine = (float)System.Math.Abs(NearestPlayer.mOpposition.mLastDefenderY - NearestPlayer.GetPos().Y);
+                            float DyToDefenceLine = System.Math.Abs(NearestPlayer.mOpposition.mLastDefenderY - NearestPlayer.GetPos().Y);
                             if(TestPos.Length() <16 || DyToDefenceLine >15.0f)
                             {
                                 //we need to stop all the other players heading first (should probably all do this but i can cope!)
@@ -1495,8 +1495,8 @@ namespace Fitba
                     PlayerPos.Y = P.mBasePos.Y + P.mPosOffset.Y;
                     PlayerPos.Z = 0;
 
-                    PlayerPos.X = BallXDiff * (float)P.mBasePos.Z + (1.0f - BallXDiff) * PlayerPos.X;
-                    PlayerPos.Y = BallYDiff * (float)P.mBasePos.W + (1.0f - BallYDiff) * PlayerPos.Y;
+                    PlayerPos.X = BallXDiff * P.mBasePos.Z + (1.0f - BallXDiff) * PlayerPos.X;
+                    PlayerPos.Y = BallYDiff * P.mBasePos.W + (1.0f - BallYDiff) * PlayerPos.Y;
                     switch (P.mRole)
 
                     {
@@ -1521,7 +1521,7 @@ namespace Fitba
                                     if ((BallXDiff > 0.5f && P.mBasePos.X > Game.PitchRend.WorldDims.X * 0.5f) || (BallXDiff < 0.5f && P.mBasePos.X < Game.PitchRend.WorldDims.X * 0.5f))
                                     {
                                         BallYDiff = (float)Math.Sqrt(BallYDiff);
-                                        PlayerPos.Y = BallYDiff * (float)P.mBasePos.W + (1.0f - BallYDiff) * PlayerPos.Y;
+                                        PlayerPos.Y = BallYDiff * P.mBasePos.W + (1.0f - BallYDiff) * PlayerPos.Y;
                                         if (PlayerPos.Y < (LastBallPos.Y + Game.PitchRend.WorldDims.Y) * 0.5f)
                                         {
                                             PlayerPos.Y = (LastBallPos.Y + Game.PitchRend.WorldDims.Y) * 0.5f;
