@@ -343,8 +343,7 @@ namespace Fitba
         public void PreparePenaltyTakerList()
         {
             mPenaltyTakers.Clear();
-            int Size = mPlayers.Count;
-            for (int i = Size - 1; i >= 0; i--)
+            for (int i = mPlayers.Count - 1; i >= 0; i--)
             {
                 mPenaltyTakers.Add(mPlayers[i]);
             }
