@@ -817,7 +817,7 @@ namespace Fitba
                                 }
                                 else
                                 {
-                                    if (Game.GameMan.DifficultyLevel == 0)
+                                    if (Game.GameMan.DifficultyLevel == Settings.Difficulty.eEasy)
                                     {
                                         //not as good at tackling so let the human have more chance
                                         NearestPlayer.NoSlideForTime = 8.0f;
