@@ -1672,14 +1672,14 @@ namespace Fitba
 
         private void UpdateTargetPosns()
         {
-            Vector3 LastBallPos;
-            LastBallPos = new Vector3();
+            Vector3 PredictedBallPos;
+            PredictedBallPos = new Vector3();
             GameManager.eGameState TestState = Game.GameMan.GameState;
             switch (TestState)
             {
             case GameManager.eGameState.InPlay:
-                Game.GameMan.MatchBall.GetBallPosnAtTime((long)(1.5 * 1000), ref LastBallPos);
-                DefaultUpdatePos(LastBallPos);
+                Game.GameMan.MatchBall.GetBallPosnAtTime((long)(1.5 * 1000), ref PredictedBallPos);
+                DefaultUpdatePos(PredictedBallPos);
                 break;
             case GameManager.eGameState.InHomeGoaliesHands:
             case GameManager.eGameState.InAwayGoaliesHands:
