@@ -867,26 +867,26 @@ namespace Fitba
             Data msgToSend = new Data(PACKET_SIZE*32);
 
             msgToSend.Writer.Write((byte)Command.FullTeamInfo);
-            msgToSend.Writer.Write((Boolean)Home);
+            msgToSend.Writer.Write(Home);
             if (Home)
                 msgToSend.Writer.Write((byte)Game.GameMan.HomeTeamKit);
             else
                 msgToSend.Writer.Write((byte)Game.GameMan.AwayTeamKit);
-            msgToSend.Writer.Write((String)Def.TeamName);
-            msgToSend.Writer.Write((float)Def.StarRating);
-            msgToSend.Writer.Write((String)Def.LeagueName);
+            msgToSend.Writer.Write(Def.TeamName);
+            msgToSend.Writer.Write(Def.StarRating);
+            msgToSend.Writer.Write(Def.LeagueName);
             WriteKitToMsg(msgToSend, ref Def.Kits[0]);
             WriteKitToMsg(msgToSend, ref Def.Kits[1]);
             WriteKitToMsg(msgToSend, ref Def.Kits[2]);
             WriteKitToMsg(msgToSend, ref Def.GKKits[0]);
             WriteKitToMsg(msgToSend, ref Def.GKKits[1]);
             WriteKitToMsg(msgToSend, ref Def.GKKits[2]);
-            msgToSend.Writer.Write((String)Def.FormationName);
-            msgToSend.Writer.Write((String)Def.FileName);
-            msgToSend.Writer.Write((Int32)Def.PitchPattern);
-            msgToSend.Writer.Write((Single)Def.PitchSize.X);
-            msgToSend.Writer.Write((Single)Def.PitchSize.Y);
-            msgToSend.Writer.Write((Int32)Def.PlayerInfo.Count);
+            msgToSend.Writer.Write(Def.FormationName);
+            msgToSend.Writer.Write(Def.FileName);
+            msgToSend.Writer.Write(Def.PitchPattern);
+            msgToSend.Writer.Write(Def.PitchSize.X);
+            msgToSend.Writer.Write(Def.PitchSize.Y);
+            msgToSend.Writer.Write(Def.PlayerInfo.Count);
             foreach (sPlayerInfo I in Def.PlayerInfo)
             {
                 WritePlayerInfoToMsg(msgToSend, I);
@@ -962,7 +962,7 @@ namespace Fitba
             Data msgToSend = new Data(PACKET_SIZE);
 
             msgToSend.Writer.Write((byte)Command.TeamShuffleInfo);
-            msgToSend.Writer.Write((Boolean)A.mHome);
+            msgToSend.Writer.Write(A.mHome);
 
             msgToSend.Writer.Write(GetIndexFromPlayer(A));
             msgToSend.Writer.Write(GetIndexFromPlayer(B));
