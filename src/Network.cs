@@ -1609,7 +1609,7 @@ namespace Fitba
 
             
             int MessagesThisFrame = 0;
-            Boolean RepeatFlag = true; //this is to guard against multiple game state changes having to of happened in same message, both causing direction changes.
+            Boolean IsFirstLocalGamer = true; //this is to guard against multiple game state changes having to of happened in same message, both causing direction changes.
             foreach (LocalNetworkGamer LocalGamer in NetSession.LocalGamers)
             {
                 while (LocalGamer.IsDataAvailable) //for all Local gamers, for all incoming broadcasts, for all incoming reliable packets
@@ -1782,7 +1782,7 @@ namespace Fitba
                     {
                         if (!NetSession.IsHost && Game.GameMan.GameActive)
                         {
-                            if (RepeatFlag)
+                            if (IsFirstLocalGamer)
                             {
                                 Game.GameMan.HomeTeam.mPlayersInWall.Clear();
                                 Game.GameMan.AwayTeam.mPlayersInWall.Clear();
@@ -1817,7 +1817,7 @@ namespace Fitba
                     {
                         if (!NetSession.IsHost)
                         {
-                            if (RepeatFlag)
+                            if (IsFirstLocalGamer)
                             {
                                 if (Game.GameMan.GameActive)
                                 {
@@ -1836,7 +1836,7 @@ namespace Fitba
                     {
                         if (!NetSession.IsHost)
                         {
-                            if (RepeatFlag)
+                            if (IsFirstLocalGamer)
                             {
                                 if (Game.GameMan.GameActive)
                                 {
@@ -1853,7 +1853,7 @@ namespace Fitba
                         {
                             if (!NetSession.IsHost)
                             {
-                                if (RepeatFlag)
+                                if (IsFirstLocalGamer)
                                 {
                                     Boolean Ps =msgRec.Reader.ReadBoolean();
                                     byte index = msgRec.Reader.ReadByte();
@@ -1873,12 +1873,12 @@ namespace Fitba
                     }
                     else if (rcmd == Command.RestartGame)
                     {
-                        if (RepeatFlag)
+                        if (IsFirstLocalGamer)
                             Game.GameMan.ReSet();
                     }
                     else if (rcmd == Command.FullTeamInfo) //Full team def info
                     {
-                        if (RepeatFlag)
+                        if (IsFirstLocalGamer)
                         {   Boolean Home=msgRec.Reader.ReadBoolean();
 
 
@@ -1941,7 +1941,7 @@ namespace Fitba
                     }
                     else if (rcmd == Command.PartTeamInfo)
                     {
-                        if (RepeatFlag && Game.MenuMan.GameStartCountUpCounter <= 0)//should be okay to not poll timer here if we are in invite menu, as invite gamersession can't be start, and this guard has served its purpose along both entry points
+                        if (IsFirstLocalGamer && Game.MenuMan.GameStartCountUpCounter <= 0)//should be okay to not poll timer here if we are in invite menu, as invite gamersession can't be start, and this guard has served its purpose along both entry points
                         {//Still need this because sometimes crossing over RSGC we don't get the full team info..
                             Boolean Home = msgRec.Reader.ReadBoolean();
 
@@ -2009,7 +2009,7 @@ namespace Fitba
                     {
                         if (!Sender.IsLocal)
                         {
-                            if (RepeatFlag)
+                            if (IsFirstLocalGamer)
                             {
                                 int NetworkIndex = GetIndexFromPlayer(Sender); //Find the sending gamer's entry in the team choices
 
@@ -2107,7 +2107,7 @@ namespace Fitba
                   
                     
                 }
-                RepeatFlag = false;
+                IsFirstLocalGamer = false;
             }
         }
 
