@@ -553,12 +553,12 @@ namespace Fitba
                 if (PCounter>1)
                     throw new System.InvalidOperationException("Too many found");
 
-                LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[K];
+                LocalNetworkGamer LocalGamer = NetSession.LocalGamers[K];
 
                 if (SendReliable)
-                    TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable, NetSession.Host);
+                    LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable, NetSession.Host);
                 else
-                    TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.None, NetSession.Host);
+                    LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.None, NetSession.Host);
 
 
 
@@ -680,8 +680,8 @@ namespace Fitba
                 }
             }
 
-                LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[0];
-                TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.None);
+                LocalNetworkGamer LocalGamer = NetSession.LocalGamers[0];
+                LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.None);
 
                 if (!PartSizeReported)
                     PartSizeReported = true;
@@ -842,8 +842,8 @@ namespace Fitba
                 return;
             Data msgToSend = new Data(PACKET_SIZE*32);
             msgToSend.Writer.Write((byte)Command.RestartGame);
-            LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[0];
-            TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
+            LocalNetworkGamer LocalGamer = NetSession.LocalGamers[0];
+            LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
         }
 
         /// <summary>
@@ -857,8 +857,8 @@ namespace Fitba
             msgToSend.Writer.Write((byte)Command.GameSetup);
             msgToSend.Writer.Write((byte)Game.GameSettings.DifficultyLevel);
             msgToSend.Writer.Write(Game.GameSettings.HalfLength);
-            LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[0];
-            TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
+            LocalNetworkGamer LocalGamer = NetSession.LocalGamers[0];
+            LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
         }
         public void SendFullTeamInfo(bool Home, TeamDef Def)
         {
@@ -896,8 +896,8 @@ namespace Fitba
                 WriteStandInfoToMsg(msgToSend, S);
             }
 
-            LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[0];
-            TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
+            LocalNetworkGamer LocalGamer = NetSession.LocalGamers[0];
+            LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
         }
 
         /// <summary>
@@ -943,8 +943,8 @@ namespace Fitba
                 WriteStandInfoToMsg(msgToSend, S);
             }
 
-            LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[0];
-            TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
+            LocalNetworkGamer LocalGamer = NetSession.LocalGamers[0];
+            LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
         }
         
 
@@ -967,8 +967,8 @@ namespace Fitba
             msgToSend.Writer.Write(GetIndexFromPlayer(A));
             msgToSend.Writer.Write(GetIndexFromPlayer(B));
 
-            LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[0];
-            TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);        
+            LocalNetworkGamer LocalGamer = NetSession.LocalGamers[0];
+            LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);        
         }
 
         /// <summary>
@@ -990,8 +990,8 @@ namespace Fitba
             msgToSend.Writer.Write(GetIndexFromPlayer(A));
             msgToSend.Writer.Write(GetIndexFromPlayer(B));
 
-            LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[0];
-            TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
+            LocalNetworkGamer LocalGamer = NetSession.LocalGamers[0];
+            LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
         }
 
         /// <summary>
@@ -1013,8 +1013,8 @@ namespace Fitba
             msgToSend.Writer.Write(GetIndexFromPlayer(GoingOff));
             msgToSend.Writer.Write(GetIndexFromPlayer(ComingOn));
 
-            LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[0];
-            TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
+            LocalNetworkGamer LocalGamer = NetSession.LocalGamers[0];
+            LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
         }
 
 
@@ -1037,8 +1037,8 @@ namespace Fitba
             else
                 msgToSend.Writer.Write(Game.GameMan.AwayTeam.mFormation.mName);
 
-            LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[0];
-            TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);        
+            LocalNetworkGamer LocalGamer = NetSession.LocalGamers[0];
+            LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);        
         }
 
 
@@ -1060,11 +1060,11 @@ namespace Fitba
             msgToSend.Writer.Write(Game.GameMan.MatchBall.mSetPieceAngVel.Z);
             msgToSend.Writer.Write(Game.GameMan.MatchBall.mSetPiecePowerFactor);
 
-            LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[0];
+            LocalNetworkGamer LocalGamer = NetSession.LocalGamers[0];
             if(Reliable)
-                TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
+                LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
             else
-                TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.None);
+                LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.None);
             
         }
 
@@ -1086,8 +1086,8 @@ namespace Fitba
                 msgToSend.Writer.Write(GetIndexFromPlayer(WallTeam.mPlayersInWall[i]));
             }
 
-            LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[0];
-            TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
+            LocalNetworkGamer LocalGamer = NetSession.LocalGamers[0];
+            LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
         }
 
         /// <summary>
@@ -1101,8 +1101,8 @@ namespace Fitba
 
             msgToSend.Writer.Write((byte)Command.HalfEnded);
 
-            LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[0];
-            TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);        
+            LocalNetworkGamer LocalGamer = NetSession.LocalGamers[0];
+            LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);        
         }
 
         /// <summary>
@@ -1118,8 +1118,8 @@ namespace Fitba
             msgToSend.Writer.Write((byte)Command.CardToBeGiven);
             msgToSend.Writer.Write(GetIndexFromPlayer(Fouler));
 
-            LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[0];
-            TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
+            LocalNetworkGamer LocalGamer = NetSession.LocalGamers[0];
+            LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
         }
 
         /// <summary>
@@ -1137,8 +1137,8 @@ namespace Fitba
             msgToSend.Writer.Write((byte)Card);
             msgToSend.Writer.Write(GetIndexFromPlayer(P));
 
-            LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[0];
-            TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
+            LocalNetworkGamer LocalGamer = NetSession.LocalGamers[0];
+            LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
         }
 
         /// <summary>
@@ -1345,8 +1345,8 @@ namespace Fitba
                     msgToSend.Writer.Write((sbyte)Game.GameMan.ControllerTeamArray[j]);
                 }
                 
-                LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[K];
-                TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
+                LocalNetworkGamer LocalGamer = NetSession.LocalGamers[K];
+                LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
             }
         }
 
@@ -1365,8 +1365,8 @@ namespace Fitba
             msgToSend.Writer.Write(PenaltyShootOut);
             msgToSend.Writer.Write(GetIndexFromPlayer(P));
 
-            LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[0];
-            TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
+            LocalNetworkGamer LocalGamer = NetSession.LocalGamers[0];
+            LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.Reliable);
         }
 
         /// <summary>
@@ -1407,8 +1407,8 @@ namespace Fitba
             }
             
 
-            LocalNetworkGamer TargetPlayer = NetSession.LocalGamers[0];
-            TargetPlayer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.None);
+            LocalNetworkGamer LocalGamer = NetSession.LocalGamers[0];
+            LocalGamer.SendData(msgToSend.RawData(), 0, msgToSend.DataLength(), SendDataOptions.None);
 
             if (!FullSizeReported)
                 FullSizeReported = true;
