@@ -314,7 +314,7 @@ namespace Fitba
             spewoutput = false;
             if ((m_numframes % 20) == 0)
             {
-                m_fps = (float)20.0f / (float)(gameTime.TotalGameTime.TotalSeconds - m_FPSTime);
+                m_fps = 20.0f / (float)(gameTime.TotalGameTime.TotalSeconds - m_FPSTime);
                 m_FPSTime = (float)gameTime.TotalGameTime.TotalSeconds;
                 RenderTimer.Stop();
                 UpdateTimer.Reset();
@@ -384,12 +384,12 @@ namespace Fitba
                     SpriteBatch sb = OSDRend.FontSpriteBatch;
                     Effect sp = GameRenderer.EdgeDetect;
                     Vector2 presentSize = new Vector2(dst.Width, dst.Height);
-                    Vector2 h = new Vector2(edgewidth / presentSize.X, edgewidth / presentSize.Y);
+                    Vector2 edgeWidthByRes = new Vector2(edgewidth / presentSize.X, edgewidth / presentSize.Y);
                     if (GameMan.GameActive == false)
                     {
-                        h *= 1.5f;
+                        edgeWidthByRes *= 1.5f;
                     }
-                    sp.Parameters["EdgeWidthByRes"].SetValue(h);
+                    sp.Parameters["EdgeWidthByRes"].SetValue(edgeWidthByRes);
                     sp.Parameters["NormalDepthTexture"].SetValue(MenuMan.GameRenderTarget);
                     sb.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, sp);
                     sb.Draw(MenuMan.GameRenderTarget2, dst, new Color(255, 255, 255, 255));
