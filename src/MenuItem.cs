@@ -10,24 +10,24 @@ namespace Fitba
 		public bool Render;
 
 
-		public MenuItem(string Desc, UpdateMenuFunc UpdateFunc, string Value)
+		public MenuItem(string Desc, UpdateMenuFunc SelectedFunc, string Info)
 		{
-			SetDefaultValues(Desc, UpdateFunc, Value);
+			SetDefaultValues(Desc, SelectedFunc, Info);
 		}
 
-		public MenuItem(string Desc, UpdateMenuFunc UpdateFunc, string Value, bool aRender)
+		public MenuItem(string Desc, UpdateMenuFunc SelectedFunc, string Info, bool aRender)
 		{
-			SetDefaultValues(Desc, UpdateFunc, Value);
+			SetDefaultValues(Desc, SelectedFunc, Info);
 
 			Render = aRender;
 		}
 
-		void SetDefaultValues(string Desc, UpdateMenuFunc UpdateFunc, string Value)
+		void SetDefaultValues(string Desc, UpdateMenuFunc SelectedFunc, string Info)
 		{
 			Description = Desc;
-			SelectedFunction = UpdateFunc;
+			SelectedFunction = SelectedFunc;
 			IsSelected = false;
-			InfoMessage = Value;
+			InfoMessage = Info;
 
 			UpdateFunction = null;
 
