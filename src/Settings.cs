@@ -75,15 +75,15 @@ namespace Fitba
             Stream stream;            
             StorageContainer container = Game.SaveDevice.OpenContainer("Fitba");
 
-            string Path1 = Path.Combine(container.Path, filename);
+            string filePath = Path.Combine(container.Path, filename);
 
-            if (!File.Exists(Path1))
+            if (!File.Exists(filePath))
             {
                 container.Dispose();
                 return;
             }
 
-            stream = File.OpenRead(Path1);
+            stream = File.OpenRead(filePath);
 
             // Convert the XML data in the stream to a Settings object
             XmlSerializer serializer = new XmlSerializer(typeof(Settings));
