@@ -989,12 +989,12 @@ namespace Fitba
 
             //Set up some constructs
             float numsteps = StandDef.standheight * 0.66f;
-            float realreal = (int)numsteps * 0.25f;
+            float stepTexScale = (int)numsteps * 0.25f;
                         
-            Matrix steprowcale = Matrix.CreateScale(1, realreal, 1);
+            Matrix steprowcale = Matrix.CreateScale(1, stepTexScale, 1);
 
             int standseed = StandDef.GetHashCode();
-            Random ardom = new Random(373+ standseed);
+            Random rand = new Random(373+ standseed);
 
             bool celebrating = false;
             if (Game.GameMan.mCrowd.IsCelebrating(index))
@@ -1011,18 +1011,18 @@ namespace Fitba
             // Tunnel 
             if (StandDef.HasTunnel)
             {
-                int index2 = (int)(StandDef.NumStandSection * 0.5f);
+                int tunnelSection = (int)(StandDef.NumStandSection * 0.5f);
 
-                if (cansee[index2])
+                if (cansee[tunnelSection])
                 {
                     Game.GameRenderer.RenderModel(ref StandVal.mTunnelMat, mTunnelModel, Game.GameRenderer.BasicLit);
 
-                    Matrix invmat = Game.GameRenderer.CurrentShadProjMat();
+                    Matrix shadprojmat = Game.GameRenderer.CurrentShadProjMat();
 
                     Game.graphics.GraphicsDevice.DepthStencilState = mShadowStencil;
 
 
-                    Matrix.Multiply(ref StandVal.mTunnelMat, ref invmat, out rotmat1);
+                    Matrix.Multiply(ref StandVal.mTunnelMat, ref shadprojmat, out rotmat1);
                     Game.GameRenderer.RenderModelOverrideTex(ref rotmat1, mTunnelModel, Game.GameRenderer.Basic, Game.PlayerRend.Shadowtex);
 
                     Game.graphics.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
@@ -1091,12 +1091,12 @@ namespace Fitba
 
             if (StandDef.roofheight > 0 && ShouldIRenderRoof(index))
             {
-                Matrix scanvas = Matrix.Identity;
-                scanvas.M11 = 2.0f; scanvas.M22 = 2.0f;
+                Matrix roofTexMat = Matrix.Identity;
+                roofTexMat.M11 = 2.0f; roofTexMat.M22 = 2.0f;
 
                 Game.GameRenderer.KickFastSprites(Game.GameRenderer.BasicLitVFetch);
 
-                Game.GameRenderer.SetForFastSprite(mRoofTex, ref scanvas, Game.GameRenderer.BasicLitVFetch, 4);
+                Game.GameRenderer.SetForFastSprite(mRoofTex, ref roofTexMat, Game.GameRenderer.BasicLitVFetch, 4);
 
                 for (int i = numads - 1; i >= 0; i--)
                 {
@@ -1106,11 +1106,11 @@ namespace Fitba
                     }
                 }
 
-                scanvas.M11 = 3f;
+                roofTexMat.M11 = 3f;
 
                 Game.GameRenderer.KickFastSprites(Game.GameRenderer.BasicLitVFetch);
 
-                Game.GameRenderer.SetForFastSprite(mRoofPatternTex, ref scanvas, Game.GameRenderer.BasicLitVFetch, 4);
+                Game.GameRenderer.SetForFastSprite(mRoofPatternTex, ref roofTexMat, Game.GameRenderer.BasicLitVFetch, 4);
                 
                 for (int i = numads - 1; i >= 0; i--)
                 {
@@ -1155,7 +1155,7 @@ namespace Fitba
             }
             #endregion
             #region Seat and Crowd Rendering with culling
-            Matrix ardmat = Matrix.Identity;
+            Matrix crowdTexMat = Matrix.Identity;
 
             // Now the seats
             Game.GameRenderer.SetForFastSprite(mSeatOnlyTex, ref rotmat2, Game.GameRenderer.BasicPalletizerLitVFetch, 4);
@@ -1204,18 +1204,18 @@ namespace Fitba
             dirmat.M22 = 0;
             dirmat.M42 = 0f;
 
-            Vector4 Texcol = new Vector4(ardmat.M41, dirmat.M11, dirmat.M42, 0);
+            Vector4 Texcol = new Vector4(crowdTexMat.M41, dirmat.M11, dirmat.M42, 0);
 
-            ardmat.M22 = 0.20f;
-            ardmat.M42 = 0.2f;
+            crowdTexMat.M22 = 0.20f;
+            crowdTexMat.M42 = 0.2f;
 
             Game.GameRenderer.CrowdCullVFetch.Parameters["TexMat2"].SetValue(dirmat);
-            Game.GameRenderer.CrowdCullVFetch.Parameters["TexMat"].SetValue(ardmat);
+            Game.GameRenderer.CrowdCullVFetch.Parameters["TexMat"].SetValue(crowdTexMat);
 
             if (celebrating)
-                Game.GameRenderer.SetForFastSprite(mCrowdCelebAsOneTex, ref ardmat, Game.GameRenderer.CrowdCullVFetch, 4);
+                Game.GameRenderer.SetForFastSprite(mCrowdCelebAsOneTex, ref crowdTexMat, Game.GameRenderer.CrowdCullVFetch, 4);
             else
-                Game.GameRenderer.SetForFastSprite(mCrowdIdleAsOneTex, ref ardmat, Game.GameRenderer.CrowdCullVFetch, 4);
+                Game.GameRenderer.SetForFastSprite(mCrowdIdleAsOneTex, ref crowdTexMat, Game.GameRenderer.CrowdCullVFetch, 4);
 
 
                 for (int i = numads - 1; i >= 0; i--)
@@ -1233,17 +1233,17 @@ namespace Fitba
                         {
                             float adhmag = 1f - (dd / (numsteps));
 
-                            int moo = (int)(ardom.NextDouble() * 8);
+                            int roll = (int)(rand.NextDouble() * 8);
 
-                            Texcol.X = (moo ) / 8.0f;
-                            ardmat.M41 = moo / 8.0f;
+                            Texcol.X = (roll ) / 8.0f;
+                            crowdTexMat.M41 = roll / 8.0f;
                             
                             if ((dd & 1) > 0)
                                 Texcol.Y = 2f;
                             else
                                 Texcol.Y = -2f;
 
-                            moo = (int)(((ardom.NextDouble() + 0.05f) * StandVal.CapacityFactor * tempbrightness * adhmag) * mCrowdCullTex.Height);
+                            roll = (int)(((rand.NextDouble() + 0.05f) * StandVal.CapacityFactor * tempbrightness * adhmag) * mCrowdCullTex.Height);
 
                             if (i == (int)(numads * 0.5f) && StandDef.HasTunnel && dd <= 1)
                             {
@@ -1251,7 +1251,7 @@ namespace Fitba
                                 dirmat.M11 = 0.5f;
 
                                 Texcol.Y = 1;
-                                Texcol.Z = (float)moo / (float)mCrowdCullTex.Height;
+                                Texcol.Z = (float)roll / (float)mCrowdCullTex.Height;
                                 Texcol.W = (((int)(mCrowdTexIndex + dd * dd * 0.2f)) % 5) * 0.2f;
 
                                 Matrix temp = StandVal.ExtraCrowdMats[dd];
@@ -1263,11 +1263,11 @@ namespace Fitba
                             }
                             else
                             {
-                                if (moo > 0)
+                                if (roll > 0)
                                 {
-                                    Texcol.Z = (float)moo / (float)mCrowdCullTex.Height;
+                                    Texcol.Z = (float)roll / (float)mCrowdCullTex.Height;
                                     Texcol.W = (((int)(mCrowdTexIndex + dd * dd * 0.2f)) % 5) * 0.2f;
-                                    dirmat.M42 = (float)moo / (float)mCrowdCullTex.Height;
+                                    dirmat.M42 = (float)roll / (float)mCrowdCullTex.Height;
                                     // Now calcualte the world vecs
                                     steprowcale.Translation = StandVal.CrowdVecs[i, dd];
                                     Game.GameRenderer.FastRenderSprite2(ref steprowcale, Game.GameRenderer.CrowdCullVFetch, ref Texcol);
@@ -1282,8 +1282,8 @@ namespace Fitba
                         // Make sure the generator for this is at the same index
                         for (int dd = (int)(numsteps - 1); dd >= 0; dd--)
                         {
-                            ardom.NextDouble();
-                            ardom.NextDouble();
+                            rand.NextDouble();
+                            rand.NextDouble();
                         }
                     }                    
                 }
