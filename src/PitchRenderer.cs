@@ -1884,7 +1884,7 @@ namespace Fitba
         {
             if (mActive)
             {                
-                Vector3[] temp3 = new Vector3[4];
+                Vector3[] groundCorners = new Vector3[4];
 
                 Plane plane = new Plane(0, 0, 1, 0);
                 float? f_t = -1;
@@ -1898,15 +1898,15 @@ namespace Fitba
 
                     if (f_t == null)
                     {
-                        temp3[bb] = (Game.GameRenderer.ViewFrustumCorners[bb + 4]);
-                        temp3[bb].Z = 0;
+                        groundCorners[bb] = (Game.GameRenderer.ViewFrustumCorners[bb + 4]);
+                        groundCorners[bb].Z = 0;
                     }
                     else
                     {
-                        Vector3 blaff = Game.GameRenderer.ViewFrustumCorners[bb + 4] - Game.GameRenderer.ViewFrustumCorners[bb];
-                        blaff *= ((float)f_t);
+                        Vector3 toGround = Game.GameRenderer.ViewFrustumCorners[bb + 4] - Game.GameRenderer.ViewFrustumCorners[bb];
+                        toGround *= ((float)f_t);
 
-                        temp3[bb] = Game.GameRenderer.ViewFrustumCorners[bb] + blaff;
+                        groundCorners[bb] = Game.GameRenderer.ViewFrustumCorners[bb] + toGround;
                     }
                 }
 
@@ -1915,22 +1915,22 @@ namespace Fitba
                 BoundingBox BBox = new BoundingBox();
 
 
-                BBox.Min = temp3[0];
+                BBox.Min = groundCorners[0];
                 BBox.Min.Z = -1;
-                BBox.Max = temp3[0];
+                BBox.Max = groundCorners[0];
                 BBox.Max.Z = 1;
 
                 for (int i = 1; i < 4; ++i)
                 {
-                    if (temp3[i].X < BBox.Min.X)
-                        BBox.Min.X = temp3[i].X;
-                    if (temp3[i].X > BBox.Max.X)
-                        BBox.Max.X = temp3[i].X;
+                    if (groundCorners[i].X < BBox.Min.X)
+                        BBox.Min.X = groundCorners[i].X;
+                    if (groundCorners[i].X > BBox.Max.X)
+                        BBox.Max.X = groundCorners[i].X;
 
-                    if (temp3[i].Y < BBox.Min.Y)
-                        BBox.Min.Y = temp3[i].Y;
-                    if (temp3[i].Y > BBox.Max.Y)
-                        BBox.Max.Y = temp3[i].Y;
+                    if (groundCorners[i].Y < BBox.Min.Y)
+                        BBox.Min.Y = groundCorners[i].Y;
+                    if (groundCorners[i].Y > BBox.Max.Y)
+                        BBox.Max.Y = groundCorners[i].Y;
                 }
 
                 if (BBox.Max.Y > WorldDims.Y + 5)
