@@ -431,7 +431,7 @@ namespace Fitba
 
                     for (int dd = (int)(numsteps - 1); dd >= 0; dd--)
                     {
-                        float halfdd = (dd + 0.25f) / (float)numsteps;
+                        float halfdd = (dd + 0.25f) / numsteps;
 
                         if (i == (int)(numads * 0.5f) && StandDef.HasTunnel && dd <= 1)
                         {
@@ -480,7 +480,7 @@ namespace Fitba
 
                     for (int dd = (int)(numsteps - 1); dd >= 0; dd--)
                     {
-                        float halfdd = (dd + 0.25f) / (float)numsteps;
+                        float halfdd = (dd + 0.25f) / numsteps;
 
                         if (i == (int)(numads * 0.5f) && StandDef.HasTunnel && dd <= 1)
                         {
@@ -1702,7 +1702,7 @@ namespace Fitba
                 mat1.M33 = 1;
 
                 Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
-                Color shadowbase = new Color(64, 64, 64, (int)(Game.GameRenderer.CurrentShadowColour().A / 2));
+                Color shadowbase = new Color(64, 64, 64, Game.GameRenderer.CurrentShadowColour().A / 2);
                 Matrix.Multiply(ref mat1, ref mat3, out mat2);
                 Game.GameRenderer.Basic.Parameters["TintColor"].SetValue(shadowbase.ToVector4());
                 Game.GameRenderer.RenderModel(ref mat2, mNets, Game.GameRenderer.Basic);
@@ -1801,7 +1801,7 @@ namespace Fitba
 
 
                 Game.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
-                Color shadowbase = new Color(64, 64, 64, (int)(Game.GameRenderer.CurrentShadowColour().A / 2));
+                Color shadowbase = new Color(64, 64, 64, Game.GameRenderer.CurrentShadowColour().A / 2);
                 Matrix.Multiply(ref worldmat, ref mat3, out mat2);
                 Game.GameRenderer.Basic.Parameters["TintColor"].SetValue(shadowbase.ToVector4());
                 Game.GameRenderer.RenderModel(ref mat2, mNets, Game.GameRenderer.Basic);
