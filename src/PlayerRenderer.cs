@@ -400,10 +400,10 @@ namespace Fitba
             Pos.M33 = 1.0f;
             Matrix.Multiply(ref Pos, ref Loc, out Pos);
 
-            Color index = HighlightColours[P.mPlayerControlled];
+            Color highlight = HighlightColours[P.mPlayerControlled];
 
 
-            Game.GameRenderer.BasicNoZ.Parameters["TintColor"].SetValue(new Color(index.R, index.G, index.B, (byte)(((30.0f - dist) / 30.0f) * 180 + 70)).ToVector4());
+            Game.GameRenderer.BasicNoZ.Parameters["TintColor"].SetValue(new Color(highlight.R, highlight.G, highlight.B, (byte)(((30.0f - dist) / 30.0f) * 180 + 70)).ToVector4());
 
             Game.GameRenderer.RenderSprite(ref Pos, HighTex, Game.GameRenderer.BasicNoZ);
 
@@ -413,7 +413,7 @@ namespace Fitba
 
         public void RenderAnimChar(ref Matrix Loc, Player P, bool ShadowPass)
         {
-            Matrix Cull = Loc;
+            Matrix World = Loc;
             
             Matrix[] SkinTrans = P.mAnimationPlayer.GetSkinTransforms();
 
@@ -426,7 +426,7 @@ namespace Fitba
 
             // Set our effect's parameters.
             Lighting.Parameters["Bones"].SetValue(SkinTrans);
-            Lighting.Parameters["World"].SetValue(Cull);
+            Lighting.Parameters["World"].SetValue(World);
 
             // Render the skinned mesh.
 
@@ -500,10 +500,10 @@ namespace Fitba
 
                     Matrix[] Transforms = P.mAnimationPlayer.GetSkinTransforms();
 
-                    int refer = 0;
+                    int bone = 0;
                     foreach (Matrix M in Transforms)
                     {
-                        BoneTransforms[ModelsToRenderCount * NumBonesInModel + refer++] = M;
+                        BoneTransforms[ModelsToRenderCount * NumBonesInModel + bone++] = M;
                     }
 
                     Worlds[ModelsToRenderCount] = P.mLocation;
