@@ -910,12 +910,12 @@ namespace Fitba
             squishedcubeIndices = new ushort[maxInstances * 6];
             for (int i = 0; i < maxInstances; i++)
             {
-                squishedcubeIndices[i * 6 + 0] = (ushort)(i * 4 + (ushort)0);
-                squishedcubeIndices[i * 6 + 1] = (ushort)(i * 4 + (ushort)1);
-                squishedcubeIndices[i * 6 + 2] = (ushort)(i * 4 + (ushort)2);
-                squishedcubeIndices[i * 6 + 3] = (ushort)(i * 4 + (ushort)2);
-                squishedcubeIndices[i * 6 + 4] = (ushort)(i * 4 + (ushort)1);
-                squishedcubeIndices[i * 6 + 5] = (ushort)(i * 4 + (ushort)3);
+                squishedcubeIndices[i * 6 + 0] = (ushort)(i * 4 + 0);
+                squishedcubeIndices[i * 6 + 1] = (ushort)(i * 4 + 1);
+                squishedcubeIndices[i * 6 + 2] = (ushort)(i * 4 + 2);
+                squishedcubeIndices[i * 6 + 3] = (ushort)(i * 4 + 2);
+                squishedcubeIndices[i * 6 + 4] = (ushort)(i * 4 + 1);
+                squishedcubeIndices[i * 6 + 5] = (ushort)(i * 4 + 3);
             }
 
 
