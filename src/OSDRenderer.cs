@@ -320,14 +320,14 @@ namespace Fitba
             {
                 string ScorerLine = GoalInfo.Scorer.Info.mName + " ";
 
-                int Dunno = 1;
+                int FirstMinute = 1;
                 foreach(GameManager.GoalTimeInfo GTI in GoalInfo.Minutescored)
                 {
-                    if(Dunno == 0)
+                    if(FirstMinute == 0)
                     {
                         ScorerLine += ",";
                     }
-                    Dunno = 0;
+                    FirstMinute = 0;
                     ScorerLine += GTI.MinuteScored;
                     if(GTI.Penalty > 0)
                     {
@@ -357,14 +357,14 @@ namespace Fitba
                 int Index = Game.GameMan.HomeTeam.Scorers.IndexOf(GoalInfo);
                 string ScorerLine = GoalInfo.Scorer.Info.mName + " ";
 
-                int Dunno = 1;
+                int FirstMinute = 1;
                 foreach (GameManager.GoalTimeInfo GTI in GoalInfo.Minutescored)
                 {
-                    if (Dunno == 0)
+                    if (FirstMinute == 0)
                     {
                         ScorerLine += ",";
                     }
-                    Dunno = 0;
+                    FirstMinute = 0;
                     ScorerLine += GTI.MinuteScored;
                     if (GTI.Penalty > 0)
                     {
@@ -688,19 +688,19 @@ namespace Fitba
 
                 float DrawScale = 0.8f;
 
-                Vector2 TeamNameSize = TypoNeg.MeasureString(Game.GameMan.AwayTeam.TeamScoreString);
-                rect.X = (int)(Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth - 120 - Margins.X - TeamNameSize.X -  mAwayTeamNameMeasure.X)  ;
+                Vector2 ScoreSize = TypoNeg.MeasureString(Game.GameMan.AwayTeam.TeamScoreString);
+                rect.X = (int)(Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth - 120 - Margins.X - ScoreSize.X -  mAwayTeamNameMeasure.X)  ;
                 rect.Y = (int)(14 + Margins.Y) ;
-                rect.Width = (int)(TeamNameSize.X + mAwayTeamNameMeasure.X + 120);
-                rect.Height = (int)(TeamNameSize.Y * 1.6f);
+                rect.Width = (int)(ScoreSize.X + mAwayTeamNameMeasure.X + 120);
+                rect.Height = (int)(ScoreSize.Y * 1.6f);
 
                 FontSpriteBatch.Draw(BackTex, rect, new Color(255, 255, 255, 128));
 
                 
                 rect.X = (int)(20 + Margins.X) ;
                 rect.Y = (int)(14 + Margins.Y);
-                rect.Width = (int)(TeamNameSize.X + mHomeTeamNameMeasure.X + 120);
-                rect.Height = (int)(TeamNameSize.Y * 1.6f);
+                rect.Width = (int)(ScoreSize.X + mHomeTeamNameMeasure.X + 120);
+                rect.Height = (int)(ScoreSize.Y * 1.6f);
 
                 FontSpriteBatch.Draw(BackTex, rect, null, new Color(255, 255, 255, 128), 0, new Vector2(0, 0), SpriteEffects.FlipVertically, 0);
 
@@ -725,7 +725,7 @@ namespace Fitba
                     FontSpriteBatch.Draw(BackTex, rect, new Color(255, 255, 255, 188));
                 }
 
-                Pos.X = Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth - 64 - Margins.X - TeamNameSize.X;
+                Pos.X = Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth - 64 - Margins.X - ScoreSize.X;
                 Pos.Y = 44 + Margins.Y;
 
                 if (PenaltiesShootOutActive)
@@ -764,7 +764,7 @@ namespace Fitba
                     FontSpriteBatch.DrawString(TypoNeg, TimeString, Pos, ScoreColour, 0, new Vector2(0, 0), 0.5f, SpriteEffects.None, 0.0f);
                 }
 
-                Pos.X = Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth - (Margins.X + 64 + TeamNameSize.X + mAwayTeamNameMeasure.X + 8);
+                Pos.X = Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth - (Margins.X + 64 + ScoreSize.X + mAwayTeamNameMeasure.X + 8);
                 Pos.Y = 44 + Margins.Y;
                 Pos.Y += 4;
                 FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.GameMan.AwayTeam.TeamDefinition.TeamName), Pos, ScoreColour);
@@ -774,11 +774,11 @@ namespace Fitba
                 {
                     if (PenaltiesShootOutActive)
                     {
-                        TeamNameSize = TypoNeg.MeasureString(Game.GameMan.AwayTeam.PenaltiesScoreString);
+                        ScoreSize = TypoNeg.MeasureString(Game.GameMan.AwayTeam.PenaltiesScoreString);
                     }
                     else
                     {
-                        TeamNameSize = TypoNeg.MeasureString(Game.GameMan.AwayTeam.TeamScoreString);
+                        ScoreSize = TypoNeg.MeasureString(Game.GameMan.AwayTeam.TeamScoreString);
                     }
 
                     string DisplayName = Game.GameMan.AwayTeam.GetLastControlledPlayer().Info.mName;
@@ -790,7 +790,7 @@ namespace Fitba
 
                     Vector2 NameMeasure = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, DisplayName));
 
-                    Pos.X = Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth - (Margins.X + 64 + TeamNameSize.X + (NameMeasure.X * DrawScale) + 8);
+                    Pos.X = Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth - (Margins.X + 64 + ScoreSize.X + (NameMeasure.X * DrawScale) + 8);
                     Pos.Y += Game.MenuMan.DirtyEgo.LineSpacing;
 
                     FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, DisplayName), Pos, new Color((byte)129, (byte)140, (byte)94), 0.0f, Off, DrawScale, SpriteEffects.None, 0.0f);
@@ -798,16 +798,16 @@ namespace Fitba
 
                 if (PenaltiesShootOutActive)
                 {
-                    TeamNameSize = TypoNeg.MeasureString(Game.GameMan.HomeTeam.PenaltiesScoreString);
+                    ScoreSize = TypoNeg.MeasureString(Game.GameMan.HomeTeam.PenaltiesScoreString);
                 }
                 else
                 {
 
-                    TeamNameSize = TypoNeg.MeasureString(Game.GameMan.HomeTeam.TeamScoreString);
+                    ScoreSize = TypoNeg.MeasureString(Game.GameMan.HomeTeam.TeamScoreString);
                 }
 
                 Pos.Y = 44 + Margins.Y;
-                Pos.X = Margins.X + 64 + TeamNameSize.X + 8;
+                Pos.X = Margins.X + 64 + ScoreSize.X + 8;
 
                 Pos.Y += 4;
 
