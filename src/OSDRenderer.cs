@@ -125,8 +125,7 @@ namespace Fitba
             }
             else
             {
-                float rem = 1.0f - ((mCardDisplayTimer - (SlideIn + Display)) / SlideOut);
-                Mod = rem;
+                Mod = 1.0f - ((mCardDisplayTimer - (SlideIn + Display)) / SlideOut);
             }
 
             bool Home = Game.GameMan.mOfficials.mPlayerToBeCarded.mHome;
@@ -153,7 +152,7 @@ namespace Fitba
 
             rect.Y = (int)Height;
             rect.Width = (int)Width;
-            rect.Height = (int)(Game.MenuMan.DirtyEgo.LineSpacing * 2);
+            rect.Height = Game.MenuMan.DirtyEgo.LineSpacing * 2;
 
             FontSpriteBatch.Draw(BackTex, rect, new Color(255, 255, 255, 128));
 
@@ -161,7 +160,7 @@ namespace Fitba
             Pos.Y = Height + 15;
 
             FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo,  Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.GameMan.mOfficials.mPlayerToBeCarded.Info.mName),
-                Pos, new Color((byte)81, (byte)78, (byte)50));
+                Pos, new Color(81, 78, 50));
 
 
             rect.X = (int)(Pos.X + NameMeasure.X + 8);
@@ -180,7 +179,7 @@ namespace Fitba
                 rect.X += rect.Width + 2;
                 Pos.X = rect.X;
                 Pos.Y = rect.Y;
-                FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "+", Pos, new Color((byte)81, (byte)78, (byte)50));
+                FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "+", Pos, new Color(81, 78, 50));
 
 
                 NameMeasure = Game.MenuMan.DirtyEgo.MeasureString("+");
@@ -190,7 +189,7 @@ namespace Fitba
 
                 Pos.X = rect.X;
                 Pos.Y = rect.Y;
-                FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "=", Pos, new Color((byte)81, (byte)78, (byte)50));
+                FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "=", Pos, new Color(81, 78, 50));
 
                 rect.X += (int)(NameMeasure.X + 2);
                 FontSpriteBatch.Draw(CardTex, rect, Color.Red);
@@ -276,11 +275,11 @@ namespace Fitba
             Pos.X  = XMod + (Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth * 0.5f) - 32 -  Size.X;
             Pos.Y = (Top + 20);
 
-            FontSpriteBatch.DrawString(TypoNeg, Game.GameMan.HomeTeam.TeamScoreString, Pos, new Color((byte)81, (byte)78, (byte)50));
+            FontSpriteBatch.DrawString(TypoNeg, Game.GameMan.HomeTeam.TeamScoreString, Pos, new Color(81, 78, 50));
 
             Pos.X = XMod + (Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth * 0.5f) + 32;
 
-            FontSpriteBatch.DrawString(TypoNeg, Game.GameMan.AwayTeam.TeamScoreString, Pos, new Color((byte)81, (byte)78, (byte)50));
+            FontSpriteBatch.DrawString(TypoNeg, Game.GameMan.AwayTeam.TeamScoreString, Pos, new Color(81, 78, 50));
 
 
             Size = TypoNeg.MeasureString(Game.GameMan.AwayTeam.TeamScoreString);
@@ -289,14 +288,14 @@ namespace Fitba
 
             Pos.X = XMod + (Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth * 0.5f) + 32 + 32 + Size.X;
             FontSpriteBatch.DrawString(Game.MenuMan.BigDirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.BigDirtyEgo, Game.GameMan.AwayTeam.TeamDefinition.TeamName), Pos,
-                new Color((byte)81, (byte)78, (byte)50), 0.0f, Off, 1.0f, SpriteEffects.None, 0.0f);
+                new Color(81, 78, 50), 0.0f, Off, 1.0f, SpriteEffects.None, 0.0f);
 
             NameSize = Game.MenuMan.BigDirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.BigDirtyEgo, Game.GameMan.HomeTeam.TeamDefinition.TeamName)) * Scale;
 
             Size = TypoNeg.MeasureString(Game.GameMan.HomeTeam.TeamScoreString);
             Pos.X = XMod + (Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth * 0.5f) - 32 - 32 - Size.X - NameSize.X;
             FontSpriteBatch.DrawString(Game.MenuMan.BigDirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.BigDirtyEgo, Game.GameMan.HomeTeam.TeamDefinition.TeamName), Pos,
-                new Color((byte)81, (byte)78, (byte)50), 0.0f, Off, 1.0f, SpriteEffects.None, 0.0f);
+                new Color(81, 78, 50), 0.0f, Off, 1.0f, SpriteEffects.None, 0.0f);
             
             Pos.Y += TypoNeg.LineSpacing;
 
@@ -307,7 +306,7 @@ namespace Fitba
                 Pos.X = XMod + (Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth * 0.5f) - (PensSize.X * 0.5f);
 
                 FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.GameMan.HomeTeam.PenaltiesScoreString+" - "+ Game.GameMan.AwayTeam.PenaltiesScoreString + " (On Pens)", Pos,
-                     new Color((byte)81, (byte)78, (byte)50), 0.0f, Off, 1.0f, SpriteEffects.None, 0.0f);
+                     new Color(81, 78, 50), 0.0f, Off, 1.0f, SpriteEffects.None, 0.0f);
 
                 Pos.Y += Game.MenuMan.DirtyEgo.LineSpacing;
             }
@@ -342,7 +341,7 @@ namespace Fitba
                 }
 
                 FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, ScorerLine), Pos,
-                new Color((byte)81, (byte)78, (byte)50), 0.0f, Off, 1.0f, SpriteEffects.None, 0.0f);
+                new Color(81, 78, 50), 0.0f, Off, 1.0f, SpriteEffects.None, 0.0f);
 
 
                 Pos.Y += Game.MenuMan.DirtyEgo.LineSpacing;
@@ -383,7 +382,7 @@ namespace Fitba
                 Pos.X = XMod + (Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth * 0.5f) - 32 - Size.X;
 
                 FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, ScorerLine), Pos,
-                new Color((byte)81, (byte)78, (byte)50), 0.0f, Off, 1.0f, SpriteEffects.None, 0.0f);
+                new Color(81, 78, 50), 0.0f, Off, 1.0f, SpriteEffects.None, 0.0f);
 
 
                 Pos.Y += Game.MenuMan.DirtyEgo.LineSpacing;
@@ -392,12 +391,12 @@ namespace Fitba
 
         public void RenderMiniMap()
         {
-            Rectangle rect = new Rectangle();   rect = new Rectangle();   
-            Rectangle player_rect = new Rectangle();   player_rect = new Rectangle();
+            Rectangle rect = new Rectangle();
+            Rectangle player_rect = new Rectangle();
 
             if(Game.GameSettings.CameraMode == 2)// if follow player do following minimap
             {
-                  Rectangle RotatedPitchRect = new Rectangle();   RotatedPitchRect = new Rectangle();
+                  Rectangle RotatedPitchRect = new Rectangle();
                 // the graphical pitch is oriented west-east which makes it very awkward to turn around when you play the game
                 // from the sidelines, rotating it to be oriented north-south
                 // the rotation of -1.5707964f radians is -90deg*PI/180.0
@@ -543,7 +542,7 @@ namespace Fitba
            Pos.Y = rect.Y;
 
            FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "Power",
-                Pos, new Color((byte)81, (byte)78, (byte)50));
+                Pos, new Color(81, 78, 50));
 
            rect.Y = rect.Y + Game.MenuMan.DirtyEgo.LineSpacing;
 
@@ -564,7 +563,7 @@ namespace Fitba
            Pos.Y = rect.Y + (rect.Height * 0.5f) - (Game.MenuMan.DirtyEgo.LineSpacing * 0.5f);
 
            FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "Direction",
-                Pos, new Color((byte)81, (byte)78, (byte)50));
+                Pos, new Color(81, 78, 50));
 
 
            rect.X = (int)(Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth - Margins.X - rect.Width - Pad);
@@ -589,7 +588,7 @@ namespace Fitba
            Pos.Y = rect.Y;
 
            FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "Elevation",
-                Pos, new Color((byte)81, (byte)78, (byte)50));
+                Pos, new Color(81, 78, 50));
 
            rect.Y = rect.Y + Game.MenuMan.DirtyEgo.LineSpacing;
 
@@ -610,7 +609,7 @@ namespace Fitba
            Pos.Y = rect.Y + (rect.Height * 0.5f) - (Game.MenuMan.DirtyEgo.LineSpacing * 0.5f);
 
            FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "    Spin",
-               Pos, new Color((byte)81, (byte)78, (byte)50));
+               Pos, new Color(81, 78, 50));
 
        }
          
@@ -632,7 +631,7 @@ namespace Fitba
 
             Vector2 Pos = new Vector2();
             FontSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
-            Color ScoreColour = new Color((byte)81, (byte)78, (byte)50);
+            Color ScoreColour = new Color(81, 78, 50);
             Rectangle rect = new Rectangle();
             Vector2 Off = new Vector2(0, 0);
 
@@ -721,7 +720,7 @@ namespace Fitba
                     rect.Y = (int)(122 + Margins.Y) ;
 
                     rect.Width = 250;
-                    rect.Height = (int)Game.MenuMan.DirtyEgo.LineSpacing + 26;
+                    rect.Height = Game.MenuMan.DirtyEgo.LineSpacing + 26;
                     FontSpriteBatch.Draw(BackTex, rect, new Color(255, 255, 255, 188));
                 }
 
@@ -754,11 +753,11 @@ namespace Fitba
                 {
                     Pos.X = Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth * 0.5f;
                     Pos.Y = 24 + Margins.Y;
-                    double GameTimeMSFactored = (90.0 * 60.0 / 2.0) / (double)Game.GameMan.HalfLength;
-                    int GameTimeMinutes = (int)(((double)Game.GameMan.GameClockMS * GameTimeMSFactored) / (60000));
+                    double GameTimeMSFactored = (90.0 * 60.0 / 2.0) / Game.GameMan.HalfLength;
+                    int GameTimeMinutes = (int)((Game.GameMan.GameClockMS * GameTimeMSFactored) / (60000));
                     int GameTimeSeconds = (int)((Game.GameMan.GameClockMS * GameTimeMSFactored) / 1000 - (60 * GameTimeMinutes));
 
-                    string TimeString = ((int)GameTimeMinutes).ToString().PadLeft(2, '0') + ":" + ((int)GameTimeSeconds).ToString().PadLeft(2, '0');
+                    string TimeString = GameTimeMinutes.ToString().PadLeft(2, '0') + ":" + GameTimeSeconds.ToString().PadLeft(2, '0');
                     Pos.X -= mTimeStringMeasure.X * 0.5f * 0.5f;
 
                     FontSpriteBatch.DrawString(TypoNeg, TimeString, Pos, ScoreColour, 0, new Vector2(0, 0), 0.5f, SpriteEffects.None, 0.0f);
@@ -793,7 +792,7 @@ namespace Fitba
                     Pos.X = Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth - (Margins.X + 64 + ScoreSize.X + (NameMeasure.X * DrawScale) + 8);
                     Pos.Y += Game.MenuMan.DirtyEgo.LineSpacing;
 
-                    FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, DisplayName), Pos, new Color((byte)129, (byte)140, (byte)94), 0.0f, Off, DrawScale, SpriteEffects.None, 0.0f);
+                    FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, DisplayName), Pos, new Color(129, 140, 94), 0.0f, Off, DrawScale, SpriteEffects.None, 0.0f);
                 }
 
                 if (PenaltiesShootOutActive)
@@ -823,7 +822,7 @@ namespace Fitba
                     }
 
                     Pos.Y += Game.MenuMan.DirtyEgo.LineSpacing;
-                    FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, DisplayName), Pos, new Color((byte)129, (byte)140, (byte)94), 0.0f, Off, DrawScale, SpriteEffects.None, 0.0f);
+                    FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, DisplayName), Pos, new Color(129, 140, 94), 0.0f, Off, DrawScale, SpriteEffects.None, 0.0f);
                 }
             }
 
