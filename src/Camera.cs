@@ -99,21 +99,21 @@ namespace Fitba
             Vector3 vUp = Vector3.Cross(vLeft, mFreeDir);
             vUp.Normalize();
 
-            Matrix InvertDir = Matrix.Identity;
+            Matrix Rotation = Matrix.Identity;
 
             for (int i = 0; i < Game.CurrentPadState.Length; ++i)
             {
                 mFreePos += Game.CurrentPadState[i].ThumbSticks.Left.Y * mFreeDir * 0.1f;
                 if (Math.Abs(Game.CurrentPadState[i].ThumbSticks.Right.Y) > 0.2f)
                 {
-                    InvertDir = Matrix.CreateFromAxisAngle(vLeft, -Game.CurrentPadState[i].ThumbSticks.Right.Y * 0.01f);
-                    mFreeDir = Vector3.Transform(mFreeDir, InvertDir);
+                    Rotation = Matrix.CreateFromAxisAngle(vLeft, -Game.CurrentPadState[i].ThumbSticks.Right.Y * 0.01f);
+                    mFreeDir = Vector3.Transform(mFreeDir, Rotation);
                 }
 
                 if (Math.Abs(Game.CurrentPadState[i].ThumbSticks.Right.X) > 0.2f)
                 {
-                    InvertDir = Matrix.CreateFromAxisAngle(vUp, -Game.CurrentPadState[i].ThumbSticks.Right.X * 0.01f);
-                    mFreeDir = Vector3.Transform(mFreeDir, InvertDir);
+                    Rotation = Matrix.CreateFromAxisAngle(vUp, -Game.CurrentPadState[i].ThumbSticks.Right.X * 0.01f);
+                    mFreeDir = Vector3.Transform(mFreeDir, Rotation);
                 }
 
                 mFreePos += vLeft * Game.CurrentPadState[i].ThumbSticks.Left.X * 0.1f;
