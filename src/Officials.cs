@@ -236,7 +236,7 @@ namespace Fitba
         {
             foreach (Player P in mOfficials)
             {
-                TimeSpan Spd = new TimeSpan((long)((float)Game.CurrentGameTime.ElapsedGameTime.Ticks * P.mAnimSpeed));
+                TimeSpan Spd = new TimeSpan((long)(Game.CurrentGameTime.ElapsedGameTime.Ticks * P.mAnimSpeed));
 
                 P.mAnimationPlayer.UpdateTimers(Spd, true);
 
