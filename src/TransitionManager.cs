@@ -43,11 +43,11 @@ namespace Fitba
                 {
                     worldVertices[x * ((int)WorldDims.Y + 1) + y] =
                         new VertexPositionTexture(
-                            new Vector3((x / (float)WorldDims.X)-0.5f, 
-                                        (y / (float)WorldDims.Y)-0.5f, 
+                            new Vector3((x / WorldDims.X)-0.5f, 
+                                        (y / WorldDims.Y)-0.5f, 
                                         0),
-                                        new Vector2(x / (float)WorldDims.X, 
-                                                    y / (float)WorldDims.Y));
+                                        new Vector2(x / WorldDims.X, 
+                                                    y / WorldDims.Y));
                 }
             }
 
@@ -103,17 +103,17 @@ namespace Fitba
                     float rx;
                     
                     rx=(float)(progress*5 * Math.PI);
-                    float r2 = RandOffsets[y + x * (int)WorldDims.Y]*0.8f;
-                    if (progress > r2)
+                    float flipStart = RandOffsets[y + x * (int)WorldDims.Y]*0.8f;
+                    if (progress > flipStart)
                     {
-                        if (progress > r2 + 0.2f)
+                        if (progress > flipStart + 0.2f)
                         {
                             rx = (float)Math.PI;
                         }
                         else
                         {
-                            float y2 = (progress - r2) / 0.2f;
-                            rx = (float)(y2 * Math.PI);
+                            float flipAmount = (progress - flipStart) / 0.2f;
+                            rx = (float)(flipAmount * Math.PI);
                         }
                     }
                     else
