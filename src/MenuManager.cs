@@ -226,51 +226,51 @@ namespace Fitba
                     {
                         ExtraTimePlayed = true;
 
-                        float ChanceCount = (float)Game.GameMan.SetPieceRand.NextDouble();
-                        if ( ChanceCount < 0.35f )
+                        float Roll = (float)Game.GameMan.SetPieceRand.NextDouble();
+                        if ( Roll < 0.35f )
                         {
                             HomeScore++;
 
-                            ChanceCount = (float)Game.GameMan.SetPieceRand.NextDouble();
-                            while ( ChanceCount < 0.25f )
+                            Roll = (float)Game.GameMan.SetPieceRand.NextDouble();
+                            while ( Roll < 0.25f )
                             {
                                 HomeScore++;
-                                ChanceCount = (float)Game.GameMan.SetPieceRand.NextDouble();
+                                Roll = (float)Game.GameMan.SetPieceRand.NextDouble();
                             }
                         }
-                        else if ( ChanceCount < 0.6f )
+                        else if ( Roll < 0.6f )
                         {
                             AwayScore++;
-                            ChanceCount = (float)Game.GameMan.SetPieceRand.NextDouble();
-                            while ( ChanceCount < 0.25f )   
+                            Roll = (float)Game.GameMan.SetPieceRand.NextDouble();
+                            while ( Roll < 0.25f )   
                             {
                                 AwayScore++;
 
-                                ChanceCount = (float)Game.GameMan.SetPieceRand.NextDouble();
+                                Roll = (float)Game.GameMan.SetPieceRand.NextDouble();
                             }
                         }
                         else
                         {
-                            ChanceCount = (float)Game.GameMan.SetPieceRand.NextDouble();
-                            if ( ChanceCount < 0.3f )
+                            Roll = (float)Game.GameMan.SetPieceRand.NextDouble();
+                            if ( Roll < 0.3f )
                             {
                                 HomeScore++;
                                 AwayScore++;
                             }
-                            int TestCount = 0;
-                            while ( TestCount < 5 || HomePensScored == AwayPensScored )
+                            int PenaltyRound = 0;
+                            while ( PenaltyRound < 5 || HomePensScored == AwayPensScored )
                             {
-                                ChanceCount = (float)Game.GameMan.SetPieceRand.NextDouble();
-                                if ( ChanceCount < 0.66f )
+                                Roll = (float)Game.GameMan.SetPieceRand.NextDouble();
+                                if ( Roll < 0.66f )
                                 {
                                     HomePensScored++;
                                 }
-                                ChanceCount = (float)Game.GameMan.SetPieceRand.NextDouble();
-                                if ( ChanceCount < 0.66f )
+                                Roll = (float)Game.GameMan.SetPieceRand.NextDouble();
+                                if ( Roll < 0.66f )
                                 {
                                     AwayPensScored++;
                                 }
-                                TestCount++;
+                                PenaltyRound++;
                             }
                         }
                     }
