@@ -495,7 +495,7 @@ namespace Fitba
             if ( DestScreen.Items.Count > 0 )
             {
 
-                MenuItem DestItem = (MenuItem)DestScreen.Items[0];
+                MenuItem DestItem = DestScreen.Items[0];
 
                 DestItem.IsSelected = true;
 
