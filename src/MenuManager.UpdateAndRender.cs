@@ -343,11 +343,11 @@ namespace Fitba
             Rectangle TexRect = new Rectangle();
 
             float TexWidth = 1024f;
-            float WidthForCalcs;
+            float ElapsedMs;
 
-            WidthForCalcs = Game.LoadingTimer.ElapsedMilliseconds;
+            ElapsedMs = Game.LoadingTimer.ElapsedMilliseconds;
 
-            if ( WidthForCalcs > 4000f )
+            if ( ElapsedMs > 4000f )
             {
                 if ( Game.GameMan.LoadingCompleted )
                 {
@@ -358,7 +358,7 @@ namespace Fitba
             }
 
             int LetterIndex = 0;
-            for ( ; LetterIndex < LetterTimesInMs.Length - 1 && LetterTimesInMs[LetterIndex] < WidthForCalcs; LetterIndex++ )
+            for ( ; LetterIndex < LetterTimesInMs.Length - 1 && LetterTimesInMs[LetterIndex] < ElapsedMs; LetterIndex++ )
             {
                 ;
             }
@@ -391,9 +391,9 @@ namespace Fitba
 
             int Filled = 0;
 
-            if ( WidthForCalcs > 2925f )
+            if ( ElapsedMs > 2925f )
             {
-                Filled = ((int)((WidthForCalcs - 2925f) / 250f) % 6);
+                Filled = ((int)((ElapsedMs - 2925f) / 250f) % 6);
                 this.CompletedTextDisplay = true;
             }
             else
