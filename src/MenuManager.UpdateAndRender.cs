@@ -718,12 +718,12 @@ namespace Fitba
 
                 if ( this.CurrentScreen.IsHidden )
                 {
-                    Rectangle temp1 = new Rectangle();
-                    temp1.X = 0;
-                    temp1.Y = 0;
-                    temp1.Width = Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth;
-                    temp1.Height = Game.graphics.GraphicsDevice.PresentationParameters.BackBufferHeight;
-                    this.spriteBatch.Draw(this.GameRenderTarget2, temp1, new Color(255, 255, 255, ( int )( 255f - ( 255f * Alpha ) )));
+                    Rectangle BackBufferRect = new Rectangle();
+                    BackBufferRect.X = 0;
+                    BackBufferRect.Y = 0;
+                    BackBufferRect.Width = Game.graphics.GraphicsDevice.PresentationParameters.BackBufferWidth;
+                    BackBufferRect.Height = Game.graphics.GraphicsDevice.PresentationParameters.BackBufferHeight;
+                    this.spriteBatch.Draw(this.GameRenderTarget2, BackBufferRect, new Color(255, 255, 255, ( int )( 255f - ( 255f * Alpha ) )));
                     this.spriteBatch.Draw(this.MenuRenderTarget, DisplayRectangle, new Color(255, 255, 255, ( int )( 255f * Alpha )));
                 }
                 else
