@@ -322,14 +322,12 @@ namespace Fitba
 
         public float GetRenderWidth()
         {
-            float RenderWidth = 1280;
-            return RenderWidth;
+            return 1280;
         }
 
         public float GetRenderHeight()
         {
-            float RenderHeight = 960;
-            return RenderHeight;
+            return 960;
         }
 
         public void RenderIntro(GameTime gameTime)
