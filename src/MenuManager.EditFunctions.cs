@@ -427,10 +427,10 @@ namespace Fitba
             }
 
             EditStrip.ShirtStyle = (TeamDef.eShirtStyle)(int)(8f * (float)CupRand.NextDouble());
-            if ((int)EditStrip.ShirtStyle >= 8)
+            if (EditStrip.ShirtStyle >= TeamDef.eShirtStyle.eNumShirtStyles)
                 EditStrip.ShirtStyle = TeamDef.eShirtStyle.eShirtPlain;
             EditStrip.ShortStyle = (TeamDef.eShortStyle)(int)(2f * (float)CupRand.NextDouble());
-            if ((int)EditStrip.ShortStyle >= 2)
+            if (EditStrip.ShortStyle >= TeamDef.eShortStyle.eNumShortStyles)
                 EditStrip.ShortStyle = TeamDef.eShortStyle.eShortPlain;
         }
 
