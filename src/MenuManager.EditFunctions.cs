@@ -437,9 +437,8 @@ namespace Fitba
         void EditLineUpFunc()
         {
 			Game.MenuMan.PotentialUnsavedChanges = true;
-            var theTeam = Game.GameMan.HomeTeam;
 			Game.MenuMan.HomeController = true;
-            theTeam.TeamDefinition.CopyTo(Game.MenuMan.PreLineUpDef);
+            Game.GameMan.HomeTeam.TeamDefinition.CopyTo(Game.MenuMan.PreLineUpDef);
             Game.MenuMan.PlayerToBeSubbedIndex = -1;
             Game.MenuMan.PlayerSelectIndex = 0;
             ChangeToScreen(LineUpMenu);

@@ -534,8 +534,7 @@ namespace Fitba
 
             File.Delete(filePath);
 
-            int CompTeamIndex = CompTeamSelectIndex;
-            Game.GameMan.TeamDefinitions.Remove(Game.GameMan.TeamDefinitions[CompTeamIndex]);
+            Game.GameMan.TeamDefinitions.Remove(Game.GameMan.TeamDefinitions[CompTeamSelectIndex]);
             EditMenu.ReSetCompTeamSelectIndex();
             ChangeToScreen(EditTeamSelect);
             container.Dispose();
