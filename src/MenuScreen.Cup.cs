@@ -10,96 +10,96 @@ namespace Fitba
         public void CupResultsRender(bool ignored)
         {
             this.DefaultRender(false);
-            int num = Game.MenuMan.TeamsInComp.Count / 2;
-            Vector2 position = new Vector2((((float)this.GetRenderWidth()) * 0.5f) - 300f, 200f);
-            float num2 = (((float)this.GetRenderWidth()) * 0.5f) + 300f;
+            int numMatches = Game.MenuMan.TeamsInComp.Count / 2;
+            Vector2 position = new Vector2((this.GetRenderWidth() * 0.5f) - 300f, 200f);
+            float awayRight = (this.GetRenderWidth() * 0.5f) + 300f;
             Vector2 v = new Vector2();
-            Vector2 vector4 = new Vector2(((float)this.GetRenderWidth()) * 0.5f, 200f);
+            Vector2 centrePos = new Vector2(this.GetRenderWidth() * 0.5f, 200f);
             Game.MenuMan.FontSpriteBatch.Begin();
             Color color = new Color(0x51, 0x4e, 50);
-            int num4 = 8;
-            int num5 = 0;
-            int num6 = 0;
+            int maxShown = 8;
+            int numShown = 0;
+            int skipCount = 0;
             if (Game.MenuMan.ScrollPos < 0f)
             {
                 Game.MenuMan.ScrollPos = 0f;
             }
-            int num7 = num - num4;
-            if ((Game.MenuMan.ScrollPos * 6f) > (num7 + 1))
+            int maxSkip = numMatches - maxShown;
+            if ((Game.MenuMan.ScrollPos * 6f) > (maxSkip + 1))
             {
-                num6 = num7;
-                Game.MenuMan.ScrollPos = ((float)num7) / 6f;
+                skipCount = maxSkip;
+                Game.MenuMan.ScrollPos = ((float)maxSkip) / 6f;
             }
             else
             {
-                num6 = (int)(Game.MenuMan.ScrollPos * 6f);
+                skipCount = (int)(Game.MenuMan.ScrollPos * 6f);
             }
-            if (num > num4)
+            if (numMatches > maxShown)
             {
                 Color wheat = Color.Wheat;
-                Color color3 = new Color(0xb5, 0xb2, 150, 150);
+                Color barColour = new Color(0xb5, 0xb2, 150, 150);
                 Rectangle rectangle = new Rectangle();
                 rectangle.Width = Game.MenuMan.DirtyEgo.LineSpacing;
-                rectangle.Height = (int)((Game.MenuMan.DirtyEgo.LineSpacing * 1.8f) * num4);
-                rectangle.X = (int)(num2 + 16f);
+                rectangle.Height = (int)((Game.MenuMan.DirtyEgo.LineSpacing * 1.8f) * maxShown);
+                rectangle.X = (int)(awayRight + 16f);
                 rectangle.Y = (int)position.Y;
-                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.ScrollBar, rectangle, color3);
+                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.ScrollBar, rectangle, barColour);
                 rectangle.Width = (int)(rectangle.Width * 0.8f);
-                rectangle.Height = (int)((rectangle.Height * ((float)num4)) / ((float)num));
+                rectangle.Height = (int)((rectangle.Height * ((float)maxShown)) / ((float)numMatches));
                 rectangle.X += (int)(rectangle.Width / 8);
-                float num8 = ((float)num6) / ((float)num);
-                rectangle.Y += (int)(((num8 * Game.MenuMan.DirtyEgo.LineSpacing) * 1.8f) * num4);
+                float scrollFraction = ((float)skipCount) / ((float)numMatches);
+                rectangle.Y += (int)(((scrollFraction * Game.MenuMan.DirtyEgo.LineSpacing) * 1.8f) * maxShown);
                 Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.ScrollBar, rectangle, wheat);
             }
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < numMatches; i++)
             {
-                if (num6 > 0)
+                if (skipCount > 0)
                 {
-                    num6--;
+                    skipCount--;
                 }
-                else if (num5 < num4)
+                else if (numShown < maxShown)
                 {
-                    num5++;
-                    vector4.Y = position.Y;
+                    numShown++;
+                    centrePos.Y = position.Y;
                     v.Y = position.Y;
                     Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].HomeTeamIndex].TeamName), position, color);
                     if (((i * 2) + 1) >= Game.MenuMan.TeamsInComp.Count)
                     {
-                        Vector2 vector5 = Game.MenuMan.DirtyEgo.MeasureString("Bye");
-                        v.X = num2 - vector5.X;
+                        Vector2 byeSize = Game.MenuMan.DirtyEgo.MeasureString("Bye");
+                        v.X = awayRight - byeSize.X;
                         Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "Bye", v, color);
                     }
                     else
                     {
-                        Vector2 vector6;
+                        Vector2 scoreSize;
                         if (Game.MenuMan.CompResults[i].ExtraTimePlayed)
                         {
-                            vector6 = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.CompResults[i].HomeScore.ToString() + "-" + Game.MenuMan.CompResults[i].AwayScore.ToString() + " (AET)");
+                            scoreSize = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.CompResults[i].HomeScore.ToString() + "-" + Game.MenuMan.CompResults[i].AwayScore.ToString() + " (AET)");
                         }
                         else
                         {
-                            vector6 = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.CompResults[i].HomeScore.ToString() + "-" + Game.MenuMan.CompResults[i].AwayScore.ToString());
+                            scoreSize = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.CompResults[i].HomeScore.ToString() + "-" + Game.MenuMan.CompResults[i].AwayScore.ToString());
                         }
-                        vector4.X = (((float)this.GetRenderWidth()) * 0.5f) - (vector6.X * 0.5f);
+                        centrePos.X = (this.GetRenderWidth() * 0.5f) - (scoreSize.X * 0.5f);
                         if (Game.MenuMan.CompResults[i].ExtraTimePlayed)
                         {
-                            Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.CompResults[i].HomeScore.ToString() + "-" + Game.MenuMan.CompResults[i].AwayScore.ToString() + " (AET)", vector4, color);
+                            Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.CompResults[i].HomeScore.ToString() + "-" + Game.MenuMan.CompResults[i].AwayScore.ToString() + " (AET)", centrePos, color);
                         }
                         else
                         {
-                            Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.CompResults[i].HomeScore.ToString() + "-" + Game.MenuMan.CompResults[i].AwayScore.ToString(), vector4, color);
+                            Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.CompResults[i].HomeScore.ToString() + "-" + Game.MenuMan.CompResults[i].AwayScore.ToString(), centrePos, color);
                         }
-                        Vector2 vector7 = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].AwayTeamIndex].TeamName));
-                        v.X = num2 - vector7.X;
+                        Vector2 awayNameSize = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].AwayTeamIndex].TeamName));
+                        v.X = awayRight - awayNameSize.X;
                         Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].AwayTeamIndex].TeamName), v, color);
                     }
                     if ((Game.MenuMan.CompResults[i].HomePensScored > 0) || (Game.MenuMan.CompResults[i].AwayPensScored > 0))
                     {
                         position.Y += Game.MenuMan.DirtyEgo.LineSpacing * 0.8f;
-                        vector4.Y = position.Y;
-                        Vector2 vector8 = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.CompResults[i].HomePensScored.ToString() + "-" + Game.MenuMan.CompResults[i].AwayPensScored.ToString() + " (On Pens)");
-                        vector4.X = (((float)this.GetRenderWidth()) * 0.5f) - (((vector8.X * 0.8f) * 0.5f));
-                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.CompResults[i].HomePensScored.ToString() + "-" + Game.MenuMan.CompResults[i].AwayPensScored.ToString() + " (On Pens)", vector4, color, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0f);
+                        centrePos.Y = position.Y;
+                        Vector2 pensSize = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.CompResults[i].HomePensScored.ToString() + "-" + Game.MenuMan.CompResults[i].AwayPensScored.ToString() + " (On Pens)");
+                        centrePos.X = (this.GetRenderWidth() * 0.5f) - (((pensSize.X * 0.8f) * 0.5f));
+                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.CompResults[i].HomePensScored.ToString() + "-" + Game.MenuMan.CompResults[i].AwayPensScored.ToString() + " (On Pens)", centrePos, color, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0f);
                     }
                     else
                     {
@@ -108,62 +108,62 @@ namespace Fitba
                     position.Y += Game.MenuMan.DirtyEgo.LineSpacing;
                 }
             }
-            vector4.Y += 70f;
+            centrePos.Y += 70f;
             bool woncompo = true;
-            bool flag2 = true;
+            bool playerWon = true;
             if ((Game.MenuMan.CompResults[0].HomePensScored + Game.MenuMan.CompResults[0].HomeScore) > (Game.MenuMan.CompResults[0].AwayPensScored + Game.MenuMan.CompResults[0].AwayScore))
             {
                 if (Game.MenuMan.TeamSelectAllowHomeTeamChoice)
                 {
-                    flag2 = true;
+                    playerWon = true;
                 }
                 else
                 {
-                    flag2 = false;
+                    playerWon = false;
                     woncompo = false;
                 }
             }
             else if (Game.MenuMan.TeamSelectAllowAwayTeamChoice)
             {
-                flag2 = true;
+                playerWon = true;
             }
             else
             {
-                flag2 = false;
+                playerWon = false;
                 woncompo = false;
             }
-            float num9 = 0.8f;
+            float textScale = 0.8f;
             position.Y += Game.MenuMan.MenuText.LineSpacing;
-            if ((!flag2 && (this != Game.MenuMan.LeagueResultsScreen)))
+            if ((!playerWon && (this != Game.MenuMan.LeagueResultsScreen)))
             {
                 foreach (string str in this.DemoCompInfoStrings)
                 {
-                    Vector2 vector3 = Game.MenuMan.MenuText.MeasureString(str);
-                    position.X = (((float)this.GetRenderWidth()) * 0.5f) - (((vector3.X * 0.5f) * num9));
-                    Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, str, position, color, 0f, Vector2.Zero, num9, SpriteEffects.None, 0f);
-                    position.Y += Game.MenuMan.MenuText.LineSpacing * num9;
+                    Vector2 lineSize = Game.MenuMan.MenuText.MeasureString(str);
+                    position.X = (this.GetRenderWidth() * 0.5f) - (((lineSize.X * 0.5f) * textScale));
+                    Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, str, position, color, 0f, Vector2.Zero, textScale, SpriteEffects.None, 0f);
+                    position.Y += Game.MenuMan.MenuText.LineSpacing * textScale;
                 }
             }
             if (Game.MenuMan.TeamsInComp.Count <= 2)
             {
                 woncompo = false;
-                if (flag2)
+                if (playerWon)
                 {
                     foreach (string str2 in this.DemoCompoStrings)
                     {
-                        Vector2 vector9 = Game.MenuMan.MenuText.MeasureString(str2);
-                        position.X = (((float)this.GetRenderWidth()) * 0.5f) - ((((vector9.X * 0.5f) * num9)));
-                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, str2, position, color, 0f, Vector2.Zero, num9, SpriteEffects.None, 0f);
-                        position.Y += Game.MenuMan.MenuText.LineSpacing * num9;
+                        Vector2 lineSize = Game.MenuMan.MenuText.MeasureString(str2);
+                        position.X = (this.GetRenderWidth() * 0.5f) - ((((lineSize.X * 0.5f) * textScale)));
+                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, str2, position, color, 0f, Vector2.Zero, textScale, SpriteEffects.None, 0f);
+                        position.Y += Game.MenuMan.MenuText.LineSpacing * textScale;
                     }
                 }
             }
-            vector4.Y = position.Y;
-            Vector2 vector10 = Game.MenuMan.DirtyEgo.MeasureString("Next Round");
-            vector4.X = (((float)this.GetRenderWidth()) * 0.5f) - (vector10.X * 0.5f);
+            centrePos.Y = position.Y;
+            Vector2 promptSize = Game.MenuMan.DirtyEgo.MeasureString("Next Round");
+            centrePos.X = (this.GetRenderWidth() * 0.5f) - (promptSize.X * 0.5f);
             Rectangle destinationRectangle = new Rectangle();
-            destinationRectangle.X = (int)(vector4.X - (Game.MenuMan.BigDirtyEgo.LineSpacing + 8));
-            destinationRectangle.Y = (int)vector4.Y;
+            destinationRectangle.X = (int)(centrePos.X - (Game.MenuMan.BigDirtyEgo.LineSpacing + 8));
+            destinationRectangle.Y = (int)centrePos.Y;
             destinationRectangle.Height = Game.MenuMan.BigDirtyEgo.LineSpacing;
             destinationRectangle.Width = destinationRectangle.Height;
             if (Game.GameMan.NumPadsConnected() > 0)
@@ -173,11 +173,11 @@ namespace Fitba
             }
             if (woncompo || (this == Game.MenuMan.LeagueResultsScreen))
             {
-                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.BigDirtyEgo, "Next Round", vector4, color);
+                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.BigDirtyEgo, "Next Round", centrePos, color);
             }
             else
             {
-                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.BigDirtyEgo, "Main Menu", vector4, color);
+                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.BigDirtyEgo, "Main Menu", centrePos, color);
             }
             Game.MenuMan.FontSpriteBatch.End();
         }
@@ -185,7 +185,7 @@ namespace Fitba
         public void CupOptionsRender(bool ignored)
         {
             this.DefaultRender(false);
-            Vector2 position = new Vector2((((float)this.GetRenderWidth()) * 0.5f) + 100f, 190f);
+            Vector2 position = new Vector2((this.GetRenderWidth() * 0.5f) + 100f, 190f);
             Game.MenuMan.FontSpriteBatch.Begin();
             int num = 0;
             MenuItem item = Game.MenuMan.CurrentScreen.Items[num++];
@@ -204,84 +204,84 @@ namespace Fitba
         public void CupInfoRender(bool ignored)
         {
             this.DefaultRender(false);
-            int num = Game.MenuMan.TeamsInComp.Count / 2;
-            Vector2 position = new Vector2((((float)this.GetRenderWidth()) * 0.5f) - 300f, 200f);
-            float num2 = (((float)this.GetRenderWidth()) * 0.5f) + 300f;
+            int numMatches = Game.MenuMan.TeamsInComp.Count / 2;
+            Vector2 position = new Vector2((this.GetRenderWidth() * 0.5f) - 300f, 200f);
+            float awayRight = (this.GetRenderWidth() * 0.5f) + 300f;
             Vector2 v = new Vector2();
-            Vector2 vector4 = new Vector2(((float)this.GetRenderWidth()) * 0.5f, 200f);
+            Vector2 centrePos = new Vector2(this.GetRenderWidth() * 0.5f, 200f);
             Game.MenuMan.FontSpriteBatch.Begin();
             Rectangle rectangle = new Rectangle();
-            float num4 = 20f;
-            rectangle.Width = rectangle.Height = (int)num4;
+            float padSize = 20f;
+            rectangle.Width = rectangle.Height = (int)padSize;
             Color color = new Color(0x51, 0x4e, 50);
-            int num5 = 14;
-            int num6 = 0;
-            int num7 = 0;
+            int maxShown = 14;
+            int numShown = 0;
+            int skipCount = 0;
             if (Game.MenuMan.ScrollPos < 0f)
             {
                 Game.MenuMan.ScrollPos = 0f;
             }
-            int num8 = num - num5;
-            if ((Game.MenuMan.ScrollPos * 6f) > (num8 + 1))
+            int maxSkip = numMatches - maxShown;
+            if ((Game.MenuMan.ScrollPos * 6f) > (maxSkip + 1))
             {
-                num7 = num8;
-                Game.MenuMan.ScrollPos = ((float)num8) / 6f;
+                skipCount = maxSkip;
+                Game.MenuMan.ScrollPos = ((float)maxSkip) / 6f;
             }
             else
             {
-                num7 = (int)(Game.MenuMan.ScrollPos * 6f);
+                skipCount = (int)(Game.MenuMan.ScrollPos * 6f);
             }
-            if (num > num5)
+            if (numMatches > maxShown)
             {
                 Color wheat = Color.Wheat;
-                Color color3 = new Color(0xb5, 0xb2, 150, 150);
-                Rectangle rectangle3 = new Rectangle();
-                rectangle3.Width = Game.MenuMan.DirtyEgo.LineSpacing;
-                rectangle3.Height = Game.MenuMan.DirtyEgo.LineSpacing * num5;
-                rectangle3.X = (int)(num2 + 16f);
-                rectangle3.Y = (int)position.Y;
-                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.ScrollBar, rectangle3, color3);
-                rectangle3.Width = (int)(rectangle3.Width * 0.8f);
-                rectangle3.Height = (int)((rectangle3.Height * ((float)num5)) / ((float)num));
-                rectangle3.X += (int)(rectangle3.Width / 8);
-                float num9 = ((float)num7) / ((float)num);
-                rectangle3.Y += (int)((num9 * Game.MenuMan.DirtyEgo.LineSpacing) * num5);
-                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.ScrollBar, rectangle3, wheat);
+                Color barColour = new Color(0xb5, 0xb2, 150, 150);
+                Rectangle barRect = new Rectangle();
+                barRect.Width = Game.MenuMan.DirtyEgo.LineSpacing;
+                barRect.Height = Game.MenuMan.DirtyEgo.LineSpacing * maxShown;
+                barRect.X = (int)(awayRight + 16f);
+                barRect.Y = (int)position.Y;
+                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.ScrollBar, barRect, barColour);
+                barRect.Width = (int)(barRect.Width * 0.8f);
+                barRect.Height = (int)((barRect.Height * ((float)maxShown)) / ((float)numMatches));
+                barRect.X += (int)(barRect.Width / 8);
+                float scrollFraction = ((float)skipCount) / ((float)numMatches);
+                barRect.Y += (int)((scrollFraction * Game.MenuMan.DirtyEgo.LineSpacing) * maxShown);
+                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.ScrollBar, barRect, wheat);
             }
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < numMatches; i++)
             {
-                if (num7 > 0)
+                if (skipCount > 0)
                 {
-                    num7--;
+                    skipCount--;
                 }
-                else if (num6 < num5)
+                else if (numShown < maxShown)
                 {
-                    num6++;
-                    vector4.Y = position.Y;
+                    numShown++;
+                    centrePos.Y = position.Y;
                     v.Y = position.Y;
                     if (Game.MenuMan.CompResults[i].HomeTeamIndex == 0)
                     {
-                        Vector2 vector5 = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].HomeTeamIndex].TeamName));
-                        rectangle.X = (int)((position.X + vector5.X) + num4);
+                        Vector2 homeNameSize = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].HomeTeamIndex].TeamName));
+                        rectangle.X = (int)((position.X + homeNameSize.X) + padSize);
                         rectangle.Y = (int)position.Y;
                         Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mPadTex, rectangle, color);
                     }
                     Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].HomeTeamIndex].TeamName), position, color);
-                    Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "Vs", vector4, color);
+                    Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "Vs", centrePos, color);
                     if (((i * 2) + 1) >= Game.MenuMan.TeamsInComp.Count)
                     {
-                        Vector2 vector6 = Game.MenuMan.DirtyEgo.MeasureString("Bye");
-                        v.X = num2 - vector6.X;
+                        Vector2 byeSize = Game.MenuMan.DirtyEgo.MeasureString("Bye");
+                        v.X = awayRight - byeSize.X;
                         Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "Bye", v, color);
                     }
                     else
                     {
-                        Vector2 vector7 = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].AwayTeamIndex].TeamName));
-                        v.X = num2 - vector7.X;
+                        Vector2 awayNameSize = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].AwayTeamIndex].TeamName));
+                        v.X = awayRight - awayNameSize.X;
                         Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.MenuMan.TeamsInComp[Game.MenuMan.CompResults[i].AwayTeamIndex].TeamName), v, color);
                         if (Game.MenuMan.CompResults[i].AwayTeamIndex == 0)
                         {
-                            rectangle.X = (int)((num2 - vector7.X) - (num4 * 2f));
+                            rectangle.X = (int)((awayRight - awayNameSize.X) - (padSize * 2f));
                             rectangle.Y = (int)position.Y;
                             Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mPadTex, rectangle, color);
                         }
