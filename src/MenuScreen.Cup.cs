@@ -339,7 +339,7 @@ namespace Fitba
                 Vector2 position = new Vector2();
                 if (mJust == Justification.eCentre)
                 {
-                    position.X = ((float)this.GetRenderWidth()) / 2f;
+                    position.X = this.GetRenderWidth() / 2f;
                 }
                 else if (mJust == Justification.eLeft)
                 {
@@ -353,9 +353,9 @@ namespace Fitba
                 Vector2 origin = new Vector2();
                 origin.X = 0f;
                 origin.Y = 0f;
-                Vector2 vector4 = new Vector2();
-                vector4.X = 0f;
-                vector4.Y = -0.2f * Game.MenuMan.BigDirtyEgo.LineSpacing;
+                Vector2 diff = new Vector2();
+                diff.X = 0f;
+                diff.Y = -0.2f * Game.MenuMan.BigDirtyEgo.LineSpacing;
                 Vector2 vector5 = Game.MenuMan.BigDirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.BigDirtyEgo, this.Title));
                 Vector2 vector6 = position;
                 if (mJust == Justification.eCentre)
@@ -368,7 +368,7 @@ namespace Fitba
                 }
                 Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.BigDirtyEgo, this.Title, vector6, new Color(0x51, 0x4e, 50));
                 position.Y += 70f;
-                int num = 0;
+                int itemIndex = 0;
                 foreach (MenuItem item in this.Items)
                 {
                     vector5 = Game.MenuMan.MenuText.MeasureString(item.Description);
@@ -395,9 +395,9 @@ namespace Fitba
                         {
                             vector6.X -= vector5.X;
                         }
-                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, item.Description, vector6, new Color(0x81, 140, 0x5e), 0f, vector4, 0.8f, SpriteEffects.None, 0f);
+                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, item.Description, vector6, new Color(0x81, 140, 0x5e), 0f, diff, 0.8f, SpriteEffects.None, 0f);
                     }
-                    if (num == 0)
+                    if (itemIndex == 0)
                     {
                         position.Y += 30f;
                         vector6 = position;
@@ -406,25 +406,25 @@ namespace Fitba
                             string text = "Week " + (Game.MenuMan.CurrLeagueCompInfo.WeekNo + 1).ToString() + " Playing as " + Game.MenuMan.CurrLeagueCompInfo.LeagueTeamInfo[0].TeamName;
                             vector5 = Game.MenuMan.MenuText.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, text));
                             vector6.X = position.X - (vector5.X * 0.3f);
-                            Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, text), vector6, new Color(0x81, 140, 0x5e), 0f, vector4, 0.6f, SpriteEffects.None, 0f);
+                            Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, text), vector6, new Color(0x81, 140, 0x5e), 0f, diff, 0.6f, SpriteEffects.None, 0f);
                         }
                         else
                         {
-                            string text2 = Game.MenuMan.GetRoundName2(Game.MenuMan.SavedCupCompInfo.NumTeamsLeft, Game.MenuMan.SavedCupCompInfo.NumTeams) + " Playing as " + Game.MenuMan.SavedCupCompInfo.CupTeamInfo[0].TeamName;
-                            vector5 = Game.MenuMan.MenuText.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, text2));
+                            string roundText = Game.MenuMan.GetRoundName2(Game.MenuMan.SavedCupCompInfo.NumTeamsLeft, Game.MenuMan.SavedCupCompInfo.NumTeams) + " Playing as " + Game.MenuMan.SavedCupCompInfo.CupTeamInfo[0].TeamName;
+                            vector5 = Game.MenuMan.MenuText.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, roundText));
                             vector6.X = position.X - (vector5.X * 0.3f);
-                            Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, text2), vector6, new Color(0x81, 140, 0x5e), 0f, vector4, 0.6f, SpriteEffects.None, 0f);
+                            Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, roundText), vector6, new Color(0x81, 140, 0x5e), 0f, diff, 0.6f, SpriteEffects.None, 0f);
                         }
                     }
                     position.Y += 40f;
-                    num++;
+                    itemIndex++;
                 }
                 vector5 = Game.MenuMan.MenuText.MeasureString(Game.GameVersion.ToString());
                 vector5.X *= 0.5f;
                 position.X = (this.GetRenderWidth() - 10) - vector5.X;
                 position.Y = (this.GetRenderHeight() - 10) - (vector5.Y * 0.5f);
                 position.Y -= 50f;
-                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, Game.GameVersion.ToString()), position, new Color(0x81, 140, 0x5e), 0f, vector4, 0.5f, SpriteEffects.None, 0f);
+                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, Game.GameVersion.ToString()), position, new Color(0x81, 140, 0x5e), 0f, diff, 0.5f, SpriteEffects.None, 0f);
                 Game.MenuMan.FontSpriteBatch.End();
             }
         }
