@@ -15,11 +15,11 @@ namespace Fitba
 
             Microsoft.Xna.Framework.Color TextColour = new Color(81, 78, 50);
             Microsoft.Xna.Framework.Color TextColourSelected = new Color(181, 178, 150);
-            Microsoft.Xna.Framework.Color TextColourHighlied = Color.Wheat;
+            Microsoft.Xna.Framework.Color HighlightColour = Color.Wheat;
             Microsoft.Xna.Framework.Color ScrollBarColour = new Color(181, 178, 150, 150);
             Microsoft.Xna.Framework.Color TextColourCurrentSelected = new Microsoft.Xna.Framework.Color();
 
-            Microsoft.Xna.Framework.Vector2 RenderPos = new Vector2((float)GetRenderWidth() * 0.5f - 300, 200) ;
+            Microsoft.Xna.Framework.Vector2 RenderPos = new Vector2(GetRenderWidth() * 0.5f - 300, 200) ;
             Microsoft.Xna.Framework.Vector2 TextOrigin = new Vector2(0, 0);
 
             Game.MenuMan.FontSpriteBatch.Begin();
@@ -35,26 +35,26 @@ namespace Fitba
             HighlightRect.Height = Game.MenuMan.DirtyEgo.LineSpacing;
             HighlightRect.X = (int)(RenderPos.X - 25);
 
-            Vector2 buttonStringSize = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo,Game.GameMan.DivisionNames[Game.MenuMan.CompTeamCurrentDivisionSelectIndex]));
+            Vector2 DivNameSize = Game.MenuMan.DirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo,Game.GameMan.DivisionNames[Game.MenuMan.CompTeamCurrentDivisionSelectIndex]));
             Vector2 StringPos = new Vector2((int)GetRenderWidth() * 0.5f, 0);
             
 
             if (Game.GameMan.NumPadsConnected() > 0 && Game.GameMan.DivisionNames.Count > 0)
             {
-                StringPos.X -= (buttonStringSize.X + (int)Game.MenuMan.DirtyEgo.LineSpacing * Game.MenuMan.mBumpersTex.Width / Game.MenuMan.mBumpersTex.Height) * 0.5f;
+                StringPos.X -= (DivNameSize.X + Game.MenuMan.DirtyEgo.LineSpacing * Game.MenuMan.mBumpersTex.Width / Game.MenuMan.mBumpersTex.Height) * 0.5f;
             }
             else if (Game.GameMan.DivisionNames.Count == 0)
             {
-                StringPos.X -= buttonStringSize.X * 0.5f;
+                StringPos.X -= DivNameSize.X * 0.5f;
             }
             else
             {
-                StringPos.X -= (buttonStringSize.X + (int)Game.MenuMan.DirtyEgo.LineSpacing * Game.MenuMan.mRightArrow.Width / Game.MenuMan.mRightArrow.Height) * 0.5f;
+                StringPos.X -= (DivNameSize.X + Game.MenuMan.DirtyEgo.LineSpacing * Game.MenuMan.mRightArrow.Width / Game.MenuMan.mRightArrow.Height) * 0.5f;
             }
 
             StringPos.Y = RenderPos.Y - 15;
             
-            float LeagueDownArrowPos = StringPos.X + buttonStringSize.X * 1.4f;
+            float LeagueDownArrowPos = StringPos.X + DivNameSize.X * 1.4f;
 
             Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo, Game.GameMan.DivisionNames[Game.MenuMan.CompTeamCurrentDivisionSelectIndex]), StringPos, TextColour, 0, TextOrigin, 1.4f, SpriteEffects.None, 0);
 
@@ -64,7 +64,7 @@ namespace Fitba
             if (Game.GameMan.DivisionNames.Count > 1)
             {
                 RectPad = new Rectangle();
-                RectPad.X = (int)(StringPos.X + buttonStringSize.X * 1.4f + 15);
+                RectPad.X = (int)(StringPos.X + DivNameSize.X * 1.4f + 15);
                 RectPad.Y = (int)StringPos.Y;
                 RectPad.Height = (int)(Game.MenuMan.DirtyEgo.LineSpacing * 1.4f);
                 RectPad.Width = RectPad.Height * Game.MenuMan.mBumpersTex.Width / Game.MenuMan.mBumpersTex.Height;
@@ -166,38 +166,38 @@ namespace Fitba
             
             int ScrollOffset = GetDivIndexForTeam(Game.MenuMan.CompTeamSelectIndex);
             int CurrentPos= 0;
-            int MaxProgenitors = 14;
+            int MaxToShow = 14;
             int ScrollOffsetFill = 0;
-            if(ScrollOffset < MaxProgenitors)
+            if(ScrollOffset < MaxToShow)
             {
                 CurrentPos = 0;
                 ScrollOffsetFill = 0;
             }
             else
             {
-                ScrollOffsetFill = ScrollOffset-MaxProgenitors+1;
+                ScrollOffsetFill = ScrollOffset-MaxToShow+1;
             }
 
 
             {
 
-                if (TeamCount > MaxProgenitors)
+                if (TeamCount > MaxToShow)
                 {
                     Rectangle SBRect = new Rectangle();
                     SBRect.Width = Game.MenuMan.DirtyEgo.LineSpacing;
-                    SBRect.Height = (int)(Game.MenuMan.DirtyEgo.LineSpacing * MaxProgenitors);
+                    SBRect.Height = Game.MenuMan.DirtyEgo.LineSpacing * MaxToShow;
                     SBRect.X = (int)(RenderPadPos + PadSize * 5 + 16.0f);
                     SBRect.Y = (int)(RenderPos.Y);
 
                     Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.ScrollBar, SBRect, ScrollBarColour);
 
                     SBRect.Width = (int)(SBRect.Width * 0.8f);
-                    SBRect.Height = (int)(SBRect.Height * (float)(MaxProgenitors) / (float)(TeamCount));
+                    SBRect.Height = (int)(SBRect.Height * (float)(MaxToShow) / (float)(TeamCount));
                     SBRect.X += (int)(SBRect.Width * 0.125);
                     float SBOffset = (float)ScrollOffsetFill / (float)TeamCount;
-                    SBRect.Y = SBRect.Y + (int)(SBOffset * Game.MenuMan.DirtyEgo.LineSpacing * MaxProgenitors);
+                    SBRect.Y = SBRect.Y + (int)(SBOffset * Game.MenuMan.DirtyEgo.LineSpacing * MaxToShow);
 
-                    Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.ScrollBar, SBRect, TextColourHighlied);
+                    Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.ScrollBar, SBRect, HighlightColour);
                 }
 
 
@@ -211,7 +211,7 @@ namespace Fitba
                             ScrollOffsetFill--;
                             continue;
                         }
-                        if (CurrentPos >= MaxProgenitors)
+                        if (CurrentPos >= MaxToShow)
                             break;
                         CurrentPos++;
 
@@ -225,7 +225,7 @@ namespace Fitba
                         if (i == Game.MenuMan.CompTeamSelectIndex)
                         {
                             HighlightRect.Y = (int)RenderPos.Y ;
-                            Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.Highlight, HighlightRect, TextColourHighlied);
+                            Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.Highlight, HighlightRect, HighlightColour);
                         }
 
                         PadRect.Y = (int)RenderPos.Y ;
