@@ -97,7 +97,7 @@ namespace Fitba
             float stripsize = 30f;
             float stripwidth = 100f;
             float stripheight = 70f;
-            float shirtheight = 20f;
+            float starsize = 20f;
             rec.X = (int)(leftback - backwidth * 0.5f - picoffset);
             rec.Y = (int)(pos.Y - picoffset);
             rec.Width = (int)(ball - rec.X - picwidth * 0.5f + picoffset * 0.5f);
@@ -264,20 +264,20 @@ namespace Fitba
                 }
             }
 
-            float starsleft = leftback - backwidth * 0.5f + stripsize - 2.5f * shirtheight + stripwidth * 0.5f;
-            float starsright = rightback + backwidth * 0.5f - stripsize - 2.5f * shirtheight - stripwidth * 0.5f;
+            float starsleft = leftback - backwidth * 0.5f + stripsize - 2.5f * starsize + stripwidth * 0.5f;
+            float starsright = rightback + backwidth * 0.5f - stripsize - 2.5f * starsize - stripwidth * 0.5f;
 
             rec.Y = (int)(pos.Y + rendery + 170);
-            rec.Width = rec.Height = (int)shirtheight;
+            rec.Width = rec.Height = (int)starsize;
 
             for (int i = 0; i < 5; i++)
             {
-                rec.X = (int)(starsleft + i * shirtheight);
+                rec.X = (int)(starsleft + i * starsize);
                 if (ht.StarRating > i)
                     Game.MenuMan.spriteBatch.Draw(Game.MenuMan.mFilledStarTex, rec, color);
                 else
                     Game.MenuMan.spriteBatch.Draw(Game.MenuMan.mEmptyStarTex, rec, color);
-                rec.X = (int)(starsright + i * shirtheight);
+                rec.X = (int)(starsright + i * starsize);
 
                 if (at.StarRating > i)
                     Game.MenuMan.spriteBatch.Draw(Game.MenuMan.mFilledStarTex, rec, color);
@@ -291,15 +291,15 @@ namespace Fitba
             pos.Y += 400;
             pos.X = ball;
             Vector2 newpos=new Vector2();
-            Vector2 rot=new Vector2();
-            rot.X = 0;
-            rot.Y = 0;
+            Vector2 origin=new Vector2();
+            origin.X = 0;
+            origin.Y = 0;
             foreach (MenuItem mi in Items)
             {
                 measure = Game.MenuMan.BigDirtyEgo.MeasureString(mi.Description);
                 newpos = pos;
                 newpos.X -= measure.X * 0.5f;
-                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.BigDirtyEgo, mi.Description, newpos, color, 0f, rot, 1f, SpriteEffects.None, 0f);
+                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.BigDirtyEgo, mi.Description, newpos, color, 0f, origin, 1f, SpriteEffects.None, 0f);
                 pos.Y += 30f;
             }
             Game.MenuMan.FontSpriteBatch.End();
