@@ -56,7 +56,7 @@ namespace Fitba
 			Vector2 pos = new Vector2();
 			if (J == Justification.eCentre)
 			{
-				pos.X = ((float)GetRenderWidth() / 2); 
+				pos.X = (GetRenderWidth() / 2); 
 			}
 			else if (J == Justification.eLeft)
 			{
