@@ -12,7 +12,7 @@ namespace Fitba
     public partial class MenuManager
     {
         #region Callback_Functions
-        void SGFunc()
+        void ProceedToControllerScreen()
         {
             int TotCont = 0;
             for (int a = 0; a < Game.GameMan.ControllerTeamArray.Length; a++)

@@ -110,7 +110,7 @@ namespace Fitba
             TeamSelect = new MenuScreen("Team Select", null, MenuScreen.Justification.eCentre, MainMenu);
             TeamSelect.mRenderFunc = TeamSelect.TeamSelectRender;
             TeamSelect.mUpdateFunc = TeamSelect.TeamSelectUpdate;
-            TeamSelect.Items.Add(new MenuItem("", SGFunc, null));
+            TeamSelect.Items.Add(new MenuItem("", ProceedToControllerScreen, null));
             TeamSelect.mFrameScale.X = 0f;
             TeamSelect.mFrameScale.Y = 0f;
             TeamSelect.mBackGroundColour = MainMenu.mBackGroundColour;
