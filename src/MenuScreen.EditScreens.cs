@@ -97,26 +97,26 @@ namespace Fitba
             box.Height = Game.MenuMan.MenuText.LineSpacing;
             box.Width = box.Height;
             pos.X = pos.X + box.Width+8;
-            Color col2 = new Color(0x51, 0x4e, 0x32);
+            Color textCol = new Color(0x51, 0x4e, 0x32);
             if (Game.GameMan.NumPadsConnected() > 0)
             {
                 Game.MenuMan.spriteBatch.Draw(Game.MenuMan.mAButtonTex, box, Color.White);
             }
-            Game.MenuMan.spriteBatch.DrawString(Game.MenuMan.MenuText, "Switch Control", pos, col2);
+            Game.MenuMan.spriteBatch.DrawString(Game.MenuMan.MenuText, "Switch Control", pos, textCol);
             pos.Y = pos.Y + Game.MenuMan.MenuText.LineSpacing;
             box.Y = (int)pos.Y;
             if (Game.GameMan.NumPadsConnected() > 0)
             {
                 Game.MenuMan.spriteBatch.Draw(Game.MenuMan.mYButtonTex, box, Color.White);
             }
-            Game.MenuMan.spriteBatch.DrawString(Game.MenuMan.MenuText, "Copy Colour", pos, col2);
+            Game.MenuMan.spriteBatch.DrawString(Game.MenuMan.MenuText, "Copy Colour", pos, textCol);
             pos.Y = pos.Y + Game.MenuMan.MenuText.LineSpacing;
             box.Y = (int)pos.Y;
             if (Game.GameMan.NumPadsConnected() > 0)
             {
                 Game.MenuMan.spriteBatch.Draw(Game.MenuMan.mBButtonTex, box, Color.White);
             }
-            Game.MenuMan.spriteBatch.DrawString(Game.MenuMan.MenuText, "Return", pos, col2);
+            Game.MenuMan.spriteBatch.DrawString(Game.MenuMan.MenuText, "Return", pos, textCol);
             Game.MenuMan.spriteBatch.End();
             Game.GameRenderer.UpdateTransform();
         }
@@ -175,14 +175,14 @@ namespace Fitba
         }
 
 
-        public void PlayerEditRender(bool ignored)
+        public void PlayerEditRender(bool hideScrollMessage)
         {
             if (Game.MenuMan.EditBody != null)
             {
                 Game.PlayerRend.mPlayersToRender.Add(Game.MenuMan.EditBody);
                 Game.PlayerRend.mPlayersToRenderStrip.Add(Game.MenuMan.EditStrip);
             }
-            DefaultRender(ignored);
+            DefaultRender(hideScrollMessage);
             Vector2 pos;
             pos = new Vector2((float)this.GetRenderWidth() * 0.5f + 200.0f, 190);
             Game.MenuMan.FontSpriteBatch.Begin();
@@ -370,30 +370,30 @@ namespace Fitba
                 Color col = new Color((byte)(Game.MenuMan.mBaseCols[(int)pointerInter].R + (pointerInter - Math.Floor(pointerInter)) * (Game.MenuMan.mBaseCols[(int)pointerInter + 1].R - Game.MenuMan.mBaseCols[(int)pointerInter].R)),
                                       (byte)(Game.MenuMan.mBaseCols[(int)pointerInter].G + (pointerInter - Math.Floor(pointerInter)) * (Game.MenuMan.mBaseCols[(int)pointerInter + 1].G - Game.MenuMan.mBaseCols[(int)pointerInter].G)),
                                       (byte)(Game.MenuMan.mBaseCols[(int)pointerInter].B + (pointerInter - Math.Floor(pointerInter)) * (Game.MenuMan.mBaseCols[(int)pointerInter + 1].B - Game.MenuMan.mBaseCols[(int)pointerInter].B)));
-                Color col2 = new Color((byte)((255.0f - Game.MenuMan.FinePointerXFrac * (255.0f - col.R)) * (1.0f - Game.MenuMan.FinePointerYFrac)),
+                Color pickedCol = new Color((byte)((255.0f - Game.MenuMan.FinePointerXFrac * (255.0f - col.R)) * (1.0f - Game.MenuMan.FinePointerYFrac)),
                 (byte)((255.0f - Game.MenuMan.FinePointerXFrac * (255.0f - col.G)) * (1.0f - Game.MenuMan.FinePointerYFrac)),
                 (byte)((255.0f - Game.MenuMan.FinePointerXFrac * (255.0f - col.B)) * (1.0f - Game.MenuMan.FinePointerYFrac)));
                 switch (Game.MenuMan.mEditCol)
                 {
                     case (MenuManager.ColorBeingEdited.eBaseShirt):
                         {
-                            Game.MenuMan.EditStrip.BaseShirtColor = col2;
+                            Game.MenuMan.EditStrip.BaseShirtColor = pickedCol;
                         }; break;
                     case (MenuManager.ColorBeingEdited.eSecondShirt):
                         {
-                            Game.MenuMan.EditStrip.ShirtColor = col2;
+                            Game.MenuMan.EditStrip.ShirtColor = pickedCol;
                         }; break;
                     case (MenuManager.ColorBeingEdited.eBaseShort):
                         {
-                            Game.MenuMan.EditStrip.BaseShortColor = col2;
+                            Game.MenuMan.EditStrip.BaseShortColor = pickedCol;
                         }; break;
                     case (MenuManager.ColorBeingEdited.eSecondShort):
                         {
-                            Game.MenuMan.EditStrip.SecondShortColor = col2;
+                            Game.MenuMan.EditStrip.SecondShortColor = pickedCol;
                         }; break;
                     case (MenuManager.ColorBeingEdited.eNumberCol):
                         {
-                            Game.MenuMan.EditStrip.NumberColor = col2;
+                            Game.MenuMan.EditStrip.NumberColor = pickedCol;
                         }; break;
                 }
                 return;
