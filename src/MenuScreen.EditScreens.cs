@@ -141,12 +141,12 @@ namespace Fitba
         private void SwapEditColour()
         {
             Game.MenuMan.mLastCopiedColour++;
-            if ((int)Game.MenuMan.mLastCopiedColour >= 5)
+            if (Game.MenuMan.mLastCopiedColour >= MenuManager.ColorBeingEdited.eNumberOfColsToEdit)
                 Game.MenuMan.mLastCopiedColour = 0;
             if (Game.MenuMan.mLastCopiedColour == Game.MenuMan.mEditCol)
             {
                 Game.MenuMan.mLastCopiedColour++;
-                if ((int)Game.MenuMan.mLastCopiedColour >= 5)
+                if (Game.MenuMan.mLastCopiedColour >= MenuManager.ColorBeingEdited.eNumberOfColsToEdit)
                     Game.MenuMan.mLastCopiedColour = 0;
             }
             switch (Game.MenuMan.mLastCopiedColour)
@@ -184,7 +184,7 @@ namespace Fitba
             }
             DefaultRender(hideScrollMessage);
             Vector2 pos;
-            pos = new Vector2((float)this.GetRenderWidth() * 0.5f + 200.0f, 190);
+            pos = new Vector2(this.GetRenderWidth() * 0.5f + 200.0f, 190);
             Game.MenuMan.FontSpriteBatch.Begin();
             pos.Y = pos.Y + 40;
             Vector2 measure = Game.MenuMan.MenuText.MeasureString(Formation.RoleNames[(int)Game.GameMan.HomeTeam.TeamDefinition.PlayerInfo[Game.MenuMan.PlayerSelectIndex].mRole]);
@@ -238,9 +238,9 @@ namespace Fitba
                 Game.MenuMan.PlayerEditCameraRot += (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds;
             }
             
-            Matrix rot = Matrix.CreateRotationZ((float)Game.MenuMan.PlayerEditCameraRot * 0.3f);
+            Matrix rot = Matrix.CreateRotationZ(Game.MenuMan.PlayerEditCameraRot * 0.3f);
             cameraFree = Vector3.Transform(cameraFree, rot);
-            cameraFree.Z += 1.0f + 0.5f * (float)Math.Sin((float)(Game.MenuMan.PlayerEditCameraRot * 0.4f));
+            cameraFree.Z += 1.0f + 0.5f * (float)Math.Sin(Game.MenuMan.PlayerEditCameraRot * 0.4f);
             cameraTargetOffset = Vector3.Transform(cameraTargetOffset, rot);
             Game.GameCamera.mTarget = new Vector3(Game.PitchRend.WorldDims.X * 0.5f, Game.PitchRend.WorldDims.Y * 0.5f, 1.0f) + cameraTargetOffset;
             Game.GameCamera.mUp = new Vector3(0, 0, 1);
