@@ -12,7 +12,7 @@ namespace Fitba
         public void RenderPrompts(int PromptFlags, bool Batch, SpriteBatch FontSpriteBatch, float yoffset)
         {
 
-            float height = 0;
+            float width = 0;
             int XOffset = 8;
             Color promptcolor = new Color(129, 140, 94);
             float PromptSize = 0.8f;
@@ -28,7 +28,7 @@ namespace Fitba
             int Wid_ChangeStrip = (int)(PromptText.MeasureString("Change Strip").X * PromptSize);
             int Wid_ChangeFormation = (int)(PromptText.MeasureString("Change Formation").X * PromptSize);
             int Wid_CancelChanges = (int)(PromptText.MeasureString("Cancel Changes").X * PromptSize);
-            int Wid_Match_Menu = (int)(PromptText.MeasureString("Invite Friend").X * PromptSize);
+            int Wid_InviteFriend = (int)(PromptText.MeasureString("Invite Friend").X * PromptSize);
             int Wid_Save_Team_Def = (int)(PromptText.MeasureString("Save Team Definition").X * PromptSize);
             int Wid_Return = (int)(PromptText.MeasureString("Return").X * PromptSize);
             int Wid_Select_Team = (int)(PromptText.MeasureString("Select Team").X * PromptSize);
@@ -40,100 +40,100 @@ namespace Fitba
 
             if ((PromptFlags & (8192)) > 0)
             {
-                height += 2 * XOffset;
-                height += H_BigButt;
-                height += Wid_Return;
+                width += 2 * XOffset;
+                width += H_BigButt;
+                width += Wid_Return;
             }
             if ((PromptFlags & (1024)) > 0)
             {
-                height += 2 * XOffset;
-                height += H_BigButt;
-                height += Wid_Save_Team_Def;
+                width += 2 * XOffset;
+                width += H_BigButt;
+                width += Wid_Save_Team_Def;
             }
             if ((PromptFlags & (4096)) > 0)
             {
-                height += 2 * XOffset;
-                height += H_BigButt;
-                height += Wid_Match_Menu;
+                width += 2 * XOffset;
+                width += H_BigButt;
+                width += Wid_InviteFriend;
             }
             if ((PromptFlags & (32)) > 0)
             {
-                height += 2 * XOffset;
-                height += H_BigButt;
-                height += Wid_ChangeTeam;
+                width += 2 * XOffset;
+                width += H_BigButt;
+                width += Wid_ChangeTeam;
             }
             if ((PromptFlags & (2048)) > 0)
             {
-                height += 2 * XOffset;
-                height += H_BigButt;
-                height += Wid_ChangeDiv;
+                width += 2 * XOffset;
+                width += H_BigButt;
+                width += Wid_ChangeDiv;
             }
             if ((PromptFlags & (64)) > 0)
             {
-                height += 2 * XOffset;
-                height += H_StdButt;
-                height += Wid_ChangeStrip;
+                width += 2 * XOffset;
+                width += H_StdButt;
+                width += Wid_ChangeStrip;
             }
             if ((PromptFlags & (1)) > 0)
             {
-                height += 2 * XOffset;
-                height += H_StdButt;
-                height += Wid_Select;
+                width += 2 * XOffset;
+                width += H_StdButt;
+                width += Wid_Select;
             }
             if ((PromptFlags & (2)) > 0)
             {
-                height += 2 * XOffset;
-                height += H_StdButt;
-                height += Wid_Refresh;
+                width += 2 * XOffset;
+                width += H_StdButt;
+                width += Wid_Refresh;
             }
 
             if ((PromptFlags & (8)) > 0)
             {
-                height += 2 * XOffset;
-                height += H_StdButt;
-                height += Wid_GamerCard;
+                width += 2 * XOffset;
+                width += H_StdButt;
+                width += Wid_GamerCard;
             }
             if ((PromptFlags & (16)) > 0)
             {
-                height += 2 * XOffset;
-                height += H_StdButt;
-                height += Wid_Proceed;
+                width += 2 * XOffset;
+                width += H_StdButt;
+                width += Wid_Proceed;
             }
             if ((PromptFlags & (4)) > 0)
             {
-                height += 2 * XOffset;
-                height += H_StdButt;
-                height += Wid_Back;
+                width += 2 * XOffset;
+                width += H_StdButt;
+                width += Wid_Back;
             }
             if ((PromptFlags & (512)) > 0)
             {
-                height += 2 * XOffset;
-                height += H_StdButt;
-                height += Wid_ChangeFormation;
+                width += 2 * XOffset;
+                width += H_StdButt;
+                width += Wid_ChangeFormation;
             }
             if ((PromptFlags & (256)) > 0)
             {
-                height += 2 * XOffset;
-                height += H_StdButt;
-                height += Wid_CancelChanges;
+                width += 2 * XOffset;
+                width += H_StdButt;
+                width += Wid_CancelChanges;
             }
             if ((PromptFlags & (16384)) > 0)
             {
-                height += 2 * XOffset;
-                height += 2 * H_StdButt;
-                height += Wid_Select_Team;
+                width += 2 * XOffset;
+                width += 2 * H_StdButt;
+                width += Wid_Select_Team;
             }
             if ((PromptFlags & (65536)) > 0)
             {
-                height += 2 * XOffset;
-                height += H_StdButt;
-                height += Wid_RotationPlay;
+                width += 2 * XOffset;
+                width += H_StdButt;
+                width += Wid_RotationPlay;
             }
             if ((PromptFlags & (32768)) > 0)
             {
-                height += 2 * XOffset;
-                height += H_StdButt;
-                height += Wid_RotationPause;
+                width += 2 * XOffset;
+                width += H_StdButt;
+                width += Wid_RotationPause;
             }
 
             if (Batch)
@@ -146,11 +146,11 @@ namespace Fitba
             Rectangle r;
             if ((PromptFlags & (128)) > 0)
             {
-                r = new Rectangle((int)(p.X - 60f - height / 2f), (int)(p.Y - H_StdButt / 2), (int)(height + 120), H_StdButt * 2);
+                r = new Rectangle((int)(p.X - 60f - width / 2f), (int)(p.Y - H_StdButt / 2), (int)(width + 120), H_StdButt * 2);
                 FontSpriteBatch.Draw(Game.MenuMan.mMenuBack, r, new Color(255, 255, 255, 200));
 
             }  
-            p.X = p.X - height * 0.5f;
+            p.X = p.X - width * 0.5f;
            
             
             p.X = p.X + XOffset;
@@ -289,7 +289,7 @@ namespace Fitba
                 FontSpriteBatch.Draw(Game.MenuMan.mXButtonTex, r2, Color.White);
                 p.X = p.X + XOffset + H_StdButt;
                 FontSpriteBatch.DrawString(PromptText, "Invite Friend", p, promptcolor, 0, Vector2.Zero, PromptSize, SpriteEffects.None, 0);
-                p.X = p.X + Wid_Match_Menu;
+                p.X = p.X + Wid_InviteFriend;
                 p.X = p.X + XOffset;
                 r2.X = (int)p.X;
             }
