@@ -201,11 +201,11 @@ namespace Fitba
             RenderStars(starPos, Game.GameMan.HomeTeam.TeamDefinition.PlayerInfo[Game.MenuMan.PlayerSelectIndex].mStarRating, 20.0f);
             if (Game.MenuMan.PlayerEditRotateCamera)
             {
-                RenderPrompts(41088, false, Game.MenuMan.FontSpriteBatch, 0.0f);
+                RenderPrompts((int)(ePromptFlags.eRenderBack | ePromptFlags.eReturn | ePromptFlags.ePauseRotation), false, Game.MenuMan.FontSpriteBatch, 0.0f);
             }
             else
             {
-                RenderPrompts(73856, false, Game.MenuMan.FontSpriteBatch, 0.0f);
+                RenderPrompts((int)(ePromptFlags.eRenderBack | ePromptFlags.eReturn | ePromptFlags.eResumeRotation), false, Game.MenuMan.FontSpriteBatch, 0.0f);
             }
             Game.MenuMan.FontSpriteBatch.End();
   

@@ -38,98 +38,98 @@ namespace Fitba
             int H_StdButt = (int)(PromptText.LineSpacing * PromptSize);
             int H_BigButt = (int)(2 * PromptText.LineSpacing * PromptSize);
 
-            if ((PromptFlags & (8192)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eReturn) > 0)
             {
                 width += 2 * XOffset;
                 width += H_BigButt;
                 width += Wid_Return;
             }
-            if ((PromptFlags & (1024)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eGrabFlags) > 0)
             {
                 width += 2 * XOffset;
                 width += H_BigButt;
                 width += Wid_Save_Team_Def;
             }
-            if ((PromptFlags & (4096)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eInviteFlags) > 0)
             {
                 width += 2 * XOffset;
                 width += H_BigButt;
                 width += Wid_InviteFriend;
             }
-            if ((PromptFlags & (32)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eChangeTeamFlags) > 0)
             {
                 width += 2 * XOffset;
                 width += H_BigButt;
                 width += Wid_ChangeTeam;
             }
-            if ((PromptFlags & (2048)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eChangeDivFlags) > 0)
             {
                 width += 2 * XOffset;
                 width += H_BigButt;
                 width += Wid_ChangeDiv;
             }
-            if ((PromptFlags & (64)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eChangeStrip) > 0)
             {
                 width += 2 * XOffset;
                 width += H_StdButt;
                 width += Wid_ChangeStrip;
             }
-            if ((PromptFlags & (1)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eSelectFlags) > 0)
             {
                 width += 2 * XOffset;
                 width += H_StdButt;
                 width += Wid_Select;
             }
-            if ((PromptFlags & (2)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eRefreshFlags) > 0)
             {
                 width += 2 * XOffset;
                 width += H_StdButt;
                 width += Wid_Refresh;
             }
 
-            if ((PromptFlags & (8)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eGamerCardFlags) > 0)
             {
                 width += 2 * XOffset;
                 width += H_StdButt;
                 width += Wid_GamerCard;
             }
-            if ((PromptFlags & (16)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eProceedFlags) > 0)
             {
                 width += 2 * XOffset;
                 width += H_StdButt;
                 width += Wid_Proceed;
             }
-            if ((PromptFlags & (4)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eBackFlags) > 0)
             {
                 width += 2 * XOffset;
                 width += H_StdButt;
                 width += Wid_Back;
             }
-            if ((PromptFlags & (512)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eChangeFormation) > 0)
             {
                 width += 2 * XOffset;
                 width += H_StdButt;
                 width += Wid_ChangeFormation;
             }
-            if ((PromptFlags & (256)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eCancelChanges) > 0)
             {
                 width += 2 * XOffset;
                 width += H_StdButt;
                 width += Wid_CancelChanges;
             }
-            if ((PromptFlags & (16384)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eSelectTeamFlags) > 0)
             {
                 width += 2 * XOffset;
                 width += 2 * H_StdButt;
                 width += Wid_Select_Team;
             }
-            if ((PromptFlags & (65536)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eResumeRotation) > 0)
             {
                 width += 2 * XOffset;
                 width += H_StdButt;
                 width += Wid_RotationPlay;
             }
-            if ((PromptFlags & (32768)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.ePauseRotation) > 0)
             {
                 width += 2 * XOffset;
                 width += H_StdButt;
@@ -144,7 +144,7 @@ namespace Fitba
             Vector2 p = new Vector2(GetRenderWidth() * 0.5f, GetRenderHeight() * 0.85f + yoffset);
 
             Rectangle r;
-            if ((PromptFlags & (128)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eRenderBack) > 0)
             {
                 r = new Rectangle((int)(p.X - 60f - width / 2f), (int)(p.Y - H_StdButt / 2), (int)(width + 120), H_StdButt * 2);
                 FontSpriteBatch.Draw(Game.MenuMan.mMenuBack, r, new Color(255, 255, 255, 200));
@@ -156,7 +156,7 @@ namespace Fitba
             p.X = p.X + XOffset;
 
             Rectangle r2 = new Rectangle((int)p.X, (int)p.Y, H_StdButt, H_StdButt);
-            if ((PromptFlags & (1)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eSelectFlags) > 0)
             {
                 FontSpriteBatch.Draw(Game.MenuMan.mAButtonTex, r2, Color.White);
                 p.X = p.X + XOffset + H_StdButt;
@@ -165,7 +165,7 @@ namespace Fitba
                 p.X = p.X + XOffset;
                 r2.X = (int)p.X;
             }
-            if ((PromptFlags & (2)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eRefreshFlags) > 0)
             {
                 FontSpriteBatch.Draw(Game.MenuMan.mYButtonTex, r2, Color.White);
                 p.X = p.X + XOffset + H_StdButt;
@@ -175,7 +175,7 @@ namespace Fitba
                 r2.X = (int)p.X;
             }
            
-            if ((PromptFlags & (8)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eGamerCardFlags) > 0)
             {
                 FontSpriteBatch.Draw(Game.MenuMan.mYButtonTex, r2, Color.White);
                 p.X = p.X + XOffset + H_StdButt;
@@ -185,7 +185,7 @@ namespace Fitba
                 r2.X = (int)p.X;
             }
             
-            if ((PromptFlags & (16384)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eSelectTeamFlags) > 0)
             {
                 FontSpriteBatch.Draw(Game.MenuMan.mLeftArrow, r2, Color.White);
                 p.X = p.X + H_StdButt;
@@ -197,7 +197,7 @@ namespace Fitba
                 p.X = p.X + XOffset;
                 r2.X = (int)p.X;
             }
-            if ((PromptFlags & (16)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eProceedFlags) > 0)
             {
                 FontSpriteBatch.Draw(Game.MenuMan.mAButtonTex, r2, Color.White);
                 p.X = p.X + XOffset + H_StdButt;
@@ -206,7 +206,7 @@ namespace Fitba
                 p.X = p.X + XOffset;
                 r2.X = (int)p.X;
             }
-            if ((PromptFlags & (32)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eChangeTeamFlags) > 0)
             {
                 r2.Width = H_BigButt;
                 FontSpriteBatch.Draw(Game.MenuMan.mBumpersTex, r2, Color.White);
@@ -217,7 +217,7 @@ namespace Fitba
                 p.X = p.X + XOffset;
                 r2.X = (int)p.X;
             }
-            if ((PromptFlags & (2048)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eChangeDivFlags) > 0)
             {
                 r2.Width = H_BigButt;
                 FontSpriteBatch.Draw(Game.MenuMan.mTriggersTex, r2, Color.White);
@@ -229,7 +229,7 @@ namespace Fitba
                 r2.X = (int)p.X;
             }
            
-            if ((PromptFlags & (64)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eChangeStrip) > 0)
             {
                 FontSpriteBatch.Draw(Game.MenuMan.mUpAndDownTex, r2, Color.White);
                 p.X = p.X + XOffset + H_StdButt;
@@ -238,7 +238,7 @@ namespace Fitba
                 p.X = p.X + XOffset;
                 r2.X = (int)p.X;
             }
-            if ((PromptFlags & (32768)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.ePauseRotation) > 0)
             {
                 FontSpriteBatch.Draw(Game.MenuMan.mYButtonTex, r2, Color.White);
                 p.X = p.X + XOffset + H_StdButt;
@@ -247,7 +247,7 @@ namespace Fitba
                 p.X = p.X + XOffset;
                 r2.X = (int)p.X;
             }
-            if ((PromptFlags & (65536)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eResumeRotation) > 0)
             {
                 FontSpriteBatch.Draw(Game.MenuMan.mYButtonTex, r2, Color.White);
                 p.X = p.X + XOffset + H_StdButt;
@@ -256,7 +256,7 @@ namespace Fitba
                 p.X = p.X + XOffset;
                 r2.X = (int)p.X;
             }
-            if ((PromptFlags & (256)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eCancelChanges) > 0)
             {
                 FontSpriteBatch.Draw(Game.MenuMan.mYButtonTex, r2, Color.White);
                 p.X = p.X + XOffset + H_StdButt;
@@ -265,7 +265,7 @@ namespace Fitba
                 p.X = p.X + XOffset;
                 r2.X = (int)p.X;
             }
-            if ((PromptFlags & (512)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eChangeFormation) > 0)
             {
                 FontSpriteBatch.Draw(Game.MenuMan.mXButtonTex, r2, Color.White);
                 p.X = p.X + XOffset + H_StdButt;
@@ -275,7 +275,7 @@ namespace Fitba
                 r2.X = (int)p.X;
             }
            
-            if ((PromptFlags & (4)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eBackFlags) > 0)
             {
                 FontSpriteBatch.Draw(Game.MenuMan.mBButtonTex, r2, Color.White);
                 p.X = p.X + XOffset + H_StdButt;
@@ -284,7 +284,7 @@ namespace Fitba
                 p.X = p.X + XOffset;
                 r2.X = (int)p.X;
             }
-            if ((PromptFlags & (4096)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eInviteFlags) > 0)
             {
                 FontSpriteBatch.Draw(Game.MenuMan.mXButtonTex, r2, Color.White);
                 p.X = p.X + XOffset + H_StdButt;
@@ -293,7 +293,7 @@ namespace Fitba
                 p.X = p.X + XOffset;
                 r2.X = (int)p.X;
             }
-            if ((PromptFlags & (1024)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eGrabFlags) > 0)
             {
                 FontSpriteBatch.Draw(Game.MenuMan.mYButtonTex, r2, Color.White);
                 p.X = p.X + XOffset + H_StdButt;
@@ -302,7 +302,7 @@ namespace Fitba
                 p.X = p.X + XOffset;
                 r2.X = (int)p.X;
             }
-            if ((PromptFlags & (8192)) > 0)
+            if ((PromptFlags & (int)ePromptFlags.eReturn) > 0)
             {
                 FontSpriteBatch.Draw(Game.MenuMan.mBButtonTex, r2, Color.White);
                 p.X = p.X + XOffset + H_StdButt;
@@ -321,7 +321,7 @@ namespace Fitba
         public void ServerSelectRender(bool unused)
         {
             DefaultRender(false);
-            RenderPrompts(7, true, Game.MenuMan.FontSpriteBatch, 0);
+            RenderPrompts((int)(ePromptFlags.eSelectFlags | ePromptFlags.eRefreshFlags | ePromptFlags.eBackFlags), true, Game.MenuMan.FontSpriteBatch, 0);
             Game.MenuMan.FontSpriteBatch.Begin();
             Vector2 p = new Vector2(GetRenderWidth() * 0.5f, GetRenderHeight() * 0.85f + Game.MenuMan.MenuText.LineSpacing);
             string m = "Current Version:" + Game.GameVersion.ToString();

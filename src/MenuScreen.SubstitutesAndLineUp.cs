@@ -247,9 +247,9 @@ namespace Fitba
 
                 Game.MenuMan.FontSpriteBatch.End();
                 if ( false == Game.GameMan.NetworkGame ) 
-                    RenderPrompts( 9089, true, Game.MenuMan.FontSpriteBatch, 0 );
+                    RenderPrompts( (int)( ePromptFlags.eSelectFlags | ePromptFlags.eRenderBack | ePromptFlags.eCancelChanges | ePromptFlags.eChangeFormation | ePromptFlags.eReturn ), true, Game.MenuMan.FontSpriteBatch, 0 );
                 else
-                RenderPrompts( 8833, true, Game.MenuMan.FontSpriteBatch, 0 );
+                RenderPrompts( (int)( ePromptFlags.eSelectFlags | ePromptFlags.eRenderBack | ePromptFlags.eChangeFormation | ePromptFlags.eReturn ), true, Game.MenuMan.FontSpriteBatch, 0 );
             
         }
 
@@ -658,7 +658,7 @@ namespace Fitba
             }
 
 
-            RenderPrompts( 9089, false, Game.MenuMan.FontSpriteBatch, 0 );
+            RenderPrompts( (int)( ePromptFlags.eSelectFlags | ePromptFlags.eRenderBack | ePromptFlags.eCancelChanges | ePromptFlags.eChangeFormation | ePromptFlags.eReturn ), false, Game.MenuMan.FontSpriteBatch, 0 );
 
             Game.MenuMan.FontSpriteBatch.End();
 
