@@ -379,8 +379,8 @@ namespace Fitba
             
             if (Game.MenuMan.GameStartCountUpCounter > 0)
             {
-                float gametime = 5000 - Game.MenuMan.GameStartCountUpCounter;
-                int t = (int)Math.Ceiling(gametime * 0.001f);
+                float msLeft = MenuManager.GameStartCountLength - Game.MenuMan.GameStartCountUpCounter;
+                int t = (int)Math.Ceiling(msLeft * 0.001f);
                 Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "Game Starting in " + t.ToString(), textpos, enabled, 0, textorigin, 1.4f, SpriteEffects.None, 0);
             }
 
@@ -395,8 +395,8 @@ namespace Fitba
             bool YPressed = Game.CurrentKeyboardState.IsKeyDown(Keys.Y) && !Game.LastKeyboardState.IsKeyDown(Keys.Y);
             for (int j = 0; j < Game.CurrentPadState.Length; j++)
             {
-                GamePadButtons index = Game.CurrentPadState[j].Buttons;
-                if (index.Y == ButtonState.Pressed || (j == 0 && YPressed))
+                GamePadButtons buttons = Game.CurrentPadState[j].Buttons;
+                if (buttons.Y == ButtonState.Pressed || (j == 0 && YPressed))
                 {
                     if (Game.LastPadState[j].Buttons.Y != ButtonState.Pressed || (j == 0 && YPressed))
                     {
@@ -451,7 +451,7 @@ namespace Fitba
                     }
                     Game.MenuMan.GameStartCountUpCounter += (float)Game.CurrentGameTime.ElapsedGameTime.TotalMilliseconds;
 
-                    if (Game.MenuMan.GameStartCountUpCounter > 5 * 1000)
+                    if (Game.MenuMan.GameStartCountUpCounter > MenuManager.GameStartCountLength)
                     {
                         Game.MenuMan.StartGameP(true);
                         Game.GameMan.GameNet.StartNetworkGame();
@@ -548,7 +548,7 @@ namespace Fitba
 
             for (int j = 0; j < Game.CurrentPadState.Length; j++)
             {
-                GamePadButtons index = Game.CurrentPadState[j].Buttons;
+                GamePadButtons buttons = Game.CurrentPadState[j].Buttons;
                 if (Game.CurrentPadState[j].Buttons.LeftShoulder == ButtonState.Pressed)
                 {
                     if (Game.LastPadState[j].Buttons.LeftShoulder != ButtonState.Pressed)
