@@ -188,11 +188,11 @@ namespace Fitba
                 Player Player = p;
 
                 // Check if we should show the player who's being subbed
-                for ( int punt = 0; punt < t.mPlayersToComeOn.Count; punt++ )
+                for ( int PlayerToSubOn = 0; PlayerToSubOn < t.mPlayersToComeOn.Count; PlayerToSubOn++ )
                 {
-                    if ( t.mPlayersToComeOn[punt] == p )
+                    if ( t.mPlayersToComeOn[PlayerToSubOn] == p )
                     {
-                        Player = t.mPlayersToTakeOff[punt];
+                        Player = t.mPlayersToTakeOff[PlayerToSubOn];
                     }
                 }
 
