@@ -275,7 +275,7 @@ namespace Fitba
 
                 scrollrect.Width = (int)(scrollrect.Width * 0.8f);
                 scrollrect.Height = (int)(((float)scrollrect.Height * (float)(renderplayers)) / (float)(players));
-                scrollrect.X += (int)(scrollrect.Width / 8);
+                scrollrect.X += scrollrect.Width / 8;
                 float ScrollHeight = (float)scrolltopnum / (float)(players);
                 scrollrect.Y += (int)(ScrollHeight * (Game.MenuMan.DirtyEgo.LineSpacing * renderplayers));
 

@@ -161,7 +161,7 @@ namespace Fitba
                 //Slider
                 r.Width = (int)(r.Width*0.8f);
                 r.Height = (int)((float)(r.Height) * MaxDisp/(float)(BenchNum));
-                r.X = r.X + (int)(r.Width/8);
+                r.X = r.X + r.Width/8;
                 float percentage = (float)starty/(float)(BenchNum);
                 r.Y += (int)((percentage)*Game.MenuMan.DirtyEgo.LineSpacing * MaxDisp);
                 Game.MenuMan.FontSpriteBatch.Draw(  Game.MenuMan.ScrollBar,
@@ -579,7 +579,7 @@ namespace Fitba
                 //Slider
                 r.Width = (int)(r.Width*0.8f);
                 r.Height = (int)((float)(r.Height) * MaxDisp/(float)(BenchNum));
-                r.X = r.X + (int)(r.Width/8);
+                r.X = r.X + r.Width/8;
                 float percentage = (float)starty/(float)(BenchNum);
                 r.Y += (int)((percentage)*Game.MenuMan.DirtyEgo.LineSpacing * MaxDisp);
                 Game.MenuMan.FontSpriteBatch.Draw(  Game.MenuMan.ScrollBar,
