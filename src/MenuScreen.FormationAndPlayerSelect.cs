@@ -66,26 +66,26 @@ namespace Fitba
 
         void NextFormation(int delta)
         {
-            Team TeamToRenderOn = Game.GameMan.HomeTeam;
+            Team OurTeam = Game.GameMan.HomeTeam;
             if (!Game.MenuMan.HomeController)
             {
-                TeamToRenderOn = Game.GameMan.AwayTeam;
+                OurTeam = Game.GameMan.AwayTeam;
             }
             for (int i = 0; i < Game.GameMan.TacticsMan.mFormations.Count; i++)
             {
-                if (Game.GameMan.TacticsMan.mFormations[i] == TeamToRenderOn.mFormation)
+                if (Game.GameMan.TacticsMan.mFormations[i] == OurTeam.mFormation)
                 {
                     if (delta == -1)
                     {
                         if (i == 0)
                         {
-                            TeamToRenderOn.mFormation = Game.GameMan.TacticsMan.mFormations[Game.GameMan.TacticsMan.mFormations.Count - 1];
-                            TeamToRenderOn.FormationChanged();
+                            OurTeam.mFormation = Game.GameMan.TacticsMan.mFormations[Game.GameMan.TacticsMan.mFormations.Count - 1];
+                            OurTeam.FormationChanged();
                         }
                         else
                         {
-                            TeamToRenderOn.mFormation = Game.GameMan.TacticsMan.mFormations[i - 1];
-                            TeamToRenderOn.FormationChanged();
+                            OurTeam.mFormation = Game.GameMan.TacticsMan.mFormations[i - 1];
+                            OurTeam.FormationChanged();
                         }
                         break;
                     }
@@ -93,13 +93,13 @@ namespace Fitba
                     {
                         if (i == Game.GameMan.TacticsMan.mFormations.Count-1)
                         {
-                            TeamToRenderOn.mFormation = Game.GameMan.TacticsMan.mFormations[0];
-                            TeamToRenderOn.FormationChanged();
+                            OurTeam.mFormation = Game.GameMan.TacticsMan.mFormations[0];
+                            OurTeam.FormationChanged();
                         }
                         else
                         {
-                            TeamToRenderOn.mFormation = Game.GameMan.TacticsMan.mFormations[i + 1];
-                            TeamToRenderOn.FormationChanged();
+                            OurTeam.mFormation = Game.GameMan.TacticsMan.mFormations[i + 1];
+                            OurTeam.FormationChanged();
                         }
 
                         break;
@@ -276,8 +276,8 @@ namespace Fitba
                 scrollrect.Width = (int)(scrollrect.Width * 0.8f);
                 scrollrect.Height = (int)(((float)scrollrect.Height * (float)(renderplayers)) / (float)(players));
                 scrollrect.X += scrollrect.Width / 8;
-                float ScrollHeight = (float)scrolltopnum / (float)(players);
-                scrollrect.Y += (int)(ScrollHeight * (Game.MenuMan.DirtyEgo.LineSpacing * renderplayers));
+                float ScrollFraction = (float)scrolltopnum / (float)(players);
+                scrollrect.Y += (int)(ScrollFraction * (Game.MenuMan.DirtyEgo.LineSpacing * renderplayers));
 
                 Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.ScrollBar, scrollrect, HightLightColour);
             }
