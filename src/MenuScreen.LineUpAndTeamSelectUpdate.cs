@@ -267,17 +267,17 @@ namespace Fitba
                             p2.Buttons.Y != ButtonState.Pressed && Game.GameMan.ControllerTeamArray[ControllerIndex] != -1)
                         {
                             
-                            TeamDef dodgy;
+                            TeamDef GrabbedTeamDef;
                             if (Game.GameMan.ControllerTeamArray[ControllerIndex] == 0)
-                                dodgy = Game.GameMan.GameNet.NetHomeTeamDef;
+                                GrabbedTeamDef = Game.GameMan.GameNet.NetHomeTeamDef;
                             else
-                                dodgy = Game.GameMan.GameNet.NetAwayTeamDef;
+                                GrabbedTeamDef = Game.GameMan.GameNet.NetAwayTeamDef;
 
-                            if (dodgy.LeagueName != "Scottish" 
-                                && dodgy.LeagueName != "International" 
-                                && Game.MenuMan.CreateDivisionDir(dodgy.LeagueName) 
-                                && dodgy.Save(true))
-                                Game.GameMan.TeamDefinitions.Add(dodgy);
+                            if (GrabbedTeamDef.LeagueName != "Scottish" 
+                                && GrabbedTeamDef.LeagueName != "International" 
+                                && Game.MenuMan.CreateDivisionDir(GrabbedTeamDef.LeagueName) 
+                                && GrabbedTeamDef.Save(true))
+                                Game.GameMan.TeamDefinitions.Add(GrabbedTeamDef);
                         }
                     }
 
