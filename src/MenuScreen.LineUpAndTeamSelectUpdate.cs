@@ -125,8 +125,7 @@ namespace Fitba
                 return;
 
            
-            MenuItem item = this.Items[0];
-            item.IsSelected = true;
+            this.Items[0].IsSelected = true;
 
             //Sort keyboard team selection
             if (Game.CurrentKeyboardState.IsKeyDown(Keys.Left) && Game.LastKeyboardState.IsKeyDown(Keys.Left) == false)
