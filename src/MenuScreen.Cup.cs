@@ -16,7 +16,7 @@ namespace Fitba
             Vector2 v = new Vector2();
             Vector2 centrePos = new Vector2(this.GetRenderWidth() * 0.5f, 200f);
             Game.MenuMan.FontSpriteBatch.Begin();
-            Color color = new Color(0x51, 0x4e, 50);
+            Color color = new Color(81, 78, 50);
             int maxShown = 8;
             int numShown = 0;
             int skipCount = 0;
@@ -37,7 +37,7 @@ namespace Fitba
             if (numMatches > maxShown)
             {
                 Color wheat = Color.Wheat;
-                Color barColour = new Color(0xb5, 0xb2, 150, 150);
+                Color barColour = new Color(181, 178, 150, 150);
                 Rectangle rectangle = new Rectangle();
                 rectangle.Width = Game.MenuMan.DirtyEgo.LineSpacing;
                 rectangle.Height = (int)((Game.MenuMan.DirtyEgo.LineSpacing * 1.8f) * maxShown);
@@ -191,11 +191,11 @@ namespace Fitba
             MenuItem item = Game.MenuMan.CurrentScreen.Items[num++];
             if (item.IsSelected)
             {
-                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.NumTeamsInComp.ToString(), position, new Color(0x51, 0x4e, 50));
+                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.NumTeamsInComp.ToString(), position, new Color(81, 78, 50));
             }
             else
             {
-                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.NumTeamsInComp.ToString(), position, new Color(0x81, 140, 0x5e));
+                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.NumTeamsInComp.ToString(), position, new Color(129, 140, 94));
             }
             position.Y += 40f;
             Game.MenuMan.FontSpriteBatch.End();
@@ -213,7 +213,7 @@ namespace Fitba
             Rectangle rectangle = new Rectangle();
             float padSize = 20f;
             rectangle.Width = rectangle.Height = (int)padSize;
-            Color color = new Color(0x51, 0x4e, 50);
+            Color color = new Color(81, 78, 50);
             int maxShown = 14;
             int numShown = 0;
             int skipCount = 0;
@@ -234,7 +234,7 @@ namespace Fitba
             if (numMatches > maxShown)
             {
                 Color wheat = Color.Wheat;
-                Color barColour = new Color(0xb5, 0xb2, 150, 150);
+                Color barColour = new Color(181, 178, 150, 150);
                 Rectangle barRect = new Rectangle();
                 barRect.Width = Game.MenuMan.DirtyEgo.LineSpacing;
                 barRect.Height = Game.MenuMan.DirtyEgo.LineSpacing * maxShown;
@@ -356,75 +356,75 @@ namespace Fitba
                 Vector2 diff = new Vector2();
                 diff.X = 0f;
                 diff.Y = -0.2f * Game.MenuMan.BigDirtyEgo.LineSpacing;
-                Vector2 vector5 = Game.MenuMan.BigDirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.BigDirtyEgo, this.Title));
-                Vector2 vector6 = position;
+                Vector2 stringSize = Game.MenuMan.BigDirtyEgo.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.BigDirtyEgo, this.Title));
+                Vector2 wPos = position;
                 if (mJust == Justification.eCentre)
                 {
-                    vector6.X -= vector5.X * 0.5f;
+                    wPos.X -= stringSize.X * 0.5f;
                 }
                 else if (mJust == Justification.eRight)
                 {
-                    vector6.X -= vector5.X;
+                    wPos.X -= stringSize.X;
                 }
-                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.BigDirtyEgo, this.Title, vector6, new Color(0x51, 0x4e, 50));
+                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.BigDirtyEgo, this.Title, wPos, new Color(81, 78, 50));
                 position.Y += 70f;
                 int itemIndex = 0;
                 foreach (MenuItem item in this.Items)
                 {
-                    vector5 = Game.MenuMan.MenuText.MeasureString(item.Description);
-                    vector6 = position;
+                    stringSize = Game.MenuMan.MenuText.MeasureString(item.Description);
+                    wPos = position;
                     if (item.IsSelected)
                     {
                         if (mJust == Justification.eCentre)
                         {
-                            vector6.X -= vector5.X * 0.5f;
+                            wPos.X -= stringSize.X * 0.5f;
                         }
                         else if (mJust == Justification.eRight)
                         {
-                            vector6.X -= vector5.X;
+                            wPos.X -= stringSize.X;
                         }
-                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, item.Description, vector6, new Color(0x51, 0x4e, 50), 0f, origin, 1f, SpriteEffects.None, 0f);
+                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, item.Description, wPos, new Color(81, 78, 50), 0f, origin, 1f, SpriteEffects.None, 0f);
                     }
                     else
                     {
                         if (mJust == Justification.eCentre)
                         {
-                            vector6.X -= vector5.X * 0.4f;
+                            wPos.X -= stringSize.X * 0.4f;
                         }
                         else if (mJust == Justification.eRight)
                         {
-                            vector6.X -= vector5.X;
+                            wPos.X -= stringSize.X;
                         }
-                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, item.Description, vector6, new Color(0x81, 140, 0x5e), 0f, diff, 0.8f, SpriteEffects.None, 0f);
+                        Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, item.Description, wPos, new Color(129, 140, 94), 0f, diff, 0.8f, SpriteEffects.None, 0f);
                     }
                     if (itemIndex == 0)
                     {
                         position.Y += 30f;
-                        vector6 = position;
+                        wPos = position;
                         if (this == Game.MenuMan.LeagueChoiceScreen)
                         {
                             string text = "Week " + (Game.MenuMan.CurrLeagueCompInfo.WeekNo + 1).ToString() + " Playing as " + Game.MenuMan.CurrLeagueCompInfo.LeagueTeamInfo[0].TeamName;
-                            vector5 = Game.MenuMan.MenuText.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, text));
-                            vector6.X = position.X - (vector5.X * 0.3f);
-                            Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, text), vector6, new Color(0x81, 140, 0x5e), 0f, diff, 0.6f, SpriteEffects.None, 0f);
+                            stringSize = Game.MenuMan.MenuText.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, text));
+                            wPos.X = position.X - (stringSize.X * 0.3f);
+                            Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, text), wPos, new Color(129, 140, 94), 0f, diff, 0.6f, SpriteEffects.None, 0f);
                         }
                         else
                         {
                             string roundText = Game.MenuMan.GetRoundName2(Game.MenuMan.SavedCupCompInfo.NumTeamsLeft, Game.MenuMan.SavedCupCompInfo.NumTeams) + " Playing as " + Game.MenuMan.SavedCupCompInfo.CupTeamInfo[0].TeamName;
-                            vector5 = Game.MenuMan.MenuText.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, roundText));
-                            vector6.X = position.X - (vector5.X * 0.3f);
-                            Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, roundText), vector6, new Color(0x81, 140, 0x5e), 0f, diff, 0.6f, SpriteEffects.None, 0f);
+                            stringSize = Game.MenuMan.MenuText.MeasureString(Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, roundText));
+                            wPos.X = position.X - (stringSize.X * 0.3f);
+                            Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, roundText), wPos, new Color(129, 140, 94), 0f, diff, 0.6f, SpriteEffects.None, 0f);
                         }
                     }
                     position.Y += 40f;
                     itemIndex++;
                 }
-                vector5 = Game.MenuMan.MenuText.MeasureString(Game.GameVersion.ToString());
-                vector5.X *= 0.5f;
-                position.X = (this.GetRenderWidth() - 10) - vector5.X;
-                position.Y = (this.GetRenderHeight() - 10) - (vector5.Y * 0.5f);
+                stringSize = Game.MenuMan.MenuText.MeasureString(Game.GameVersion.ToString());
+                stringSize.X *= 0.5f;
+                position.X = (this.GetRenderWidth() - 10) - stringSize.X;
+                position.Y = (this.GetRenderHeight() - 10) - (stringSize.Y * 0.5f);
                 position.Y -= 50f;
-                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, Game.GameVersion.ToString()), position, new Color(0x81, 140, 0x5e), 0f, diff, 0.5f, SpriteEffects.None, 0f);
+                Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.MenuText, Game.MenuMan.GetSafeString(Game.MenuMan.MenuText, Game.GameVersion.ToString()), position, new Color(129, 140, 94), 0f, diff, 0.5f, SpriteEffects.None, 0f);
                 Game.MenuMan.FontSpriteBatch.End();
             }
         }

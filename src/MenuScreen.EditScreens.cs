@@ -97,7 +97,7 @@ namespace Fitba
             box.Height = Game.MenuMan.MenuText.LineSpacing;
             box.Width = box.Height;
             pos.X = pos.X + box.Width+8;
-            Color textCol = new Color(0x51, 0x4e, 0x32);
+            Color textCol = new Color(81, 78, 50);
             if (Game.GameMan.NumPadsConnected() > 0)
             {
                 Game.MenuMan.spriteBatch.Draw(Game.MenuMan.mAButtonTex, box, Color.White);
