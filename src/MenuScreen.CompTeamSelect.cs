@@ -60,24 +60,24 @@ namespace Fitba
 
             Microsoft.Xna.Framework.Color PadColour = new Color(121, 118, 75);
 
-            Rectangle RectPad;
+            Rectangle BumpersRect;
             if (Game.GameMan.DivisionNames.Count > 1)
             {
-                RectPad = new Rectangle();
-                RectPad.X = (int)(StringPos.X + DivNameSize.X * 1.4f + 15);
-                RectPad.Y = (int)StringPos.Y;
-                RectPad.Height = (int)(Game.MenuMan.DirtyEgo.LineSpacing * 1.4f);
-                RectPad.Width = RectPad.Height * Game.MenuMan.mBumpersTex.Width / Game.MenuMan.mBumpersTex.Height;
+                BumpersRect = new Rectangle();
+                BumpersRect.X = (int)(StringPos.X + DivNameSize.X * 1.4f + 15);
+                BumpersRect.Y = (int)StringPos.Y;
+                BumpersRect.Height = (int)(Game.MenuMan.DirtyEgo.LineSpacing * 1.4f);
+                BumpersRect.Width = BumpersRect.Height * Game.MenuMan.mBumpersTex.Width / Game.MenuMan.mBumpersTex.Height;
 
                 if (Game.GameMan.NumPadsConnected() > 0)
                 {
-                    RectPad.Y += 0;
-                    Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mBumpersTex, RectPad, Color.White);
-                    LeagueDownArrowPos += RectPad.Width + 10;
+                    BumpersRect.Y += 0;
+                    Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mBumpersTex, BumpersRect, Color.White);
+                    LeagueDownArrowPos += BumpersRect.Width + 10;
                 }
             }
 
-            Rectangle RectDownArrow = new Rectangle();
+            Rectangle ButtonRect = new Rectangle();
 
             
 
@@ -89,22 +89,22 @@ namespace Fitba
             {
                 StringPos.X = GetRenderWidth() * 0.5f - 300;
 
-                RectDownArrow.X = (int)StringPos.X;
-                RectDownArrow.Y = (int)StringPos.Y;
-                RectDownArrow.Height = (int)(Game.MenuMan.DirtyEgo.LineSpacing * 1.4f);
-                RectDownArrow.Width = (int)(Game.MenuMan.DirtyEgo.LineSpacing * 1.4f);
+                ButtonRect.X = (int)StringPos.X;
+                ButtonRect.Y = (int)StringPos.Y;
+                ButtonRect.Height = (int)(Game.MenuMan.DirtyEgo.LineSpacing * 1.4f);
+                ButtonRect.Width = (int)(Game.MenuMan.DirtyEgo.LineSpacing * 1.4f);
                 if (Game.MenuMan.CompTeamCurrentDivisionSelectIndex > 1)
                 {
-                    Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mXButtonTex, RectDownArrow, Color.White);
-                    StringPos.X += (RectDownArrow.Width + 15);
+                    Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mXButtonTex, ButtonRect, Color.White);
+                    StringPos.X += (ButtonRect.Width + 15);
                     Vector2 tempV = Game.MenuMan.DirtyEgo.MeasureString("Add team");
                     Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "Add team", StringPos, TextColour, 0, TextOrigin, 1.4f, SpriteEffects.None, 0);
                 }
 
                 StringPos.X = GetRenderWidth() * 0.5f;
-                RectDownArrow.X = (int)StringPos.X;
-                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mRightTriggerTex, RectDownArrow, Color.White);
-                StringPos.X += (RectDownArrow.Width + 15);
+                ButtonRect.X = (int)StringPos.X;
+                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mRightTriggerTex, ButtonRect, Color.White);
+                StringPos.X += (ButtonRect.Width + 15);
                 Game.MenuMan.DirtyEgo.MeasureString("New League");
                 Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "New League", StringPos, TextColour, 0, TextOrigin, 1.4f, SpriteEffects.None, 0);
 
@@ -115,10 +115,10 @@ namespace Fitba
 
                 if (Game.MenuMan.CompTeamCurrentDivisionSelectIndex > 1)
                 {
-                    RectDownArrow.Y = (int)StringPos.Y;
-                    RectDownArrow.X = (int)StringPos.X;
-                    Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mYButtonTex, RectDownArrow, Color.White);
-                    StringPos.X += (10+RectDownArrow.Width);
+                    ButtonRect.Y = (int)StringPos.Y;
+                    ButtonRect.X = (int)StringPos.X;
+                    Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mYButtonTex, ButtonRect, Color.White);
+                    StringPos.X += (10+ButtonRect.Width);
                     if (TeamCount > 0)
                     {
                         
@@ -138,22 +138,22 @@ namespace Fitba
             {
                 StringPos.X = GetRenderWidth() * 0.5f - 200;
 
-                RectDownArrow.X = (int)StringPos.X;
-                RectDownArrow.Y = (int)StringPos.Y;
-                RectDownArrow.Height = (int)(Game.MenuMan.DirtyEgo.LineSpacing * 1.4f);
-                RectDownArrow.Width = (int)(Game.MenuMan.DirtyEgo.LineSpacing * 1.4f);
-                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mXButtonTex, RectDownArrow, Color.White);
-                StringPos.X += (RectDownArrow.Width + 15);
+                ButtonRect.X = (int)StringPos.X;
+                ButtonRect.Y = (int)StringPos.Y;
+                ButtonRect.Height = (int)(Game.MenuMan.DirtyEgo.LineSpacing * 1.4f);
+                ButtonRect.Width = (int)(Game.MenuMan.DirtyEgo.LineSpacing * 1.4f);
+                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mXButtonTex, ButtonRect, Color.White);
+                StringPos.X += (ButtonRect.Width + 15);
 
                 Vector2 tempV = new Vector2();
                 tempV = Game.MenuMan.DirtyEgo.MeasureString("Select All");
                 Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "Select All", StringPos, TextColour, 0, TextOrigin, 1.4f, SpriteEffects.None, 0);
                 StringPos.X += tempV.X * 1.4f + 10;
 
-                RectDownArrow.X = (int)StringPos.X;
-                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mStartButtonTex, RectDownArrow, Color.White);
+                ButtonRect.X = (int)StringPos.X;
+                Game.MenuMan.FontSpriteBatch.Draw(Game.MenuMan.mStartButtonTex, ButtonRect, Color.White);
                 tempV = Game.MenuMan.DirtyEgo.MeasureString("Proceed");
-                StringPos.X += (10+RectDownArrow.Width);
+                StringPos.X += (10+ButtonRect.Width);
                 Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "Proceed", StringPos, TextColour, 0, TextOrigin, 1.4f, SpriteEffects.None, 0);
                 StringPos.X += tempV.X * 1.4f + 10;
 
