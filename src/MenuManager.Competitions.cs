@@ -728,40 +728,46 @@ namespace Fitba
             StorageContainer container = Game.SaveDevice.OpenContainer("Fitba");
             string FullPath = Path.Combine(container.Path, filename);
             Stream s = File.OpenRead(FullPath);
-            XmlSerializer serializer = new XmlSerializer(typeof(LeagueCompInfo));
-            Game.MenuMan.CurrLeagueCompInfo = (LeagueCompInfo)serializer.Deserialize(s);
-            LeagueStandings.Clear();
-            int NotFound=0;
-            NumTeamsInComp = Game.MenuMan.CurrLeagueCompInfo.NumTeams;
-            TeamsInComp.Clear();
-            for (int a = 0; a < Game.MenuMan.CurrLeagueCompInfo.LeagueTeamInfo.Length; a++)
+            try
             {
-                TeamDef td = GetTeamDef(Game.MenuMan.CurrLeagueCompInfo.LeagueTeamInfo[a].TeamName,
-                    Game.MenuMan.CurrLeagueCompInfo.LeagueTeamInfo[a].LeagueName);
-                if (td != null)
+                XmlSerializer serializer = new XmlSerializer(typeof(LeagueCompInfo));
+                Game.MenuMan.CurrLeagueCompInfo = (LeagueCompInfo)serializer.Deserialize(s);
+                LeagueStandings.Clear();
+                int NotFound=0;
+                NumTeamsInComp = Game.MenuMan.CurrLeagueCompInfo.NumTeams;
+                TeamsInComp.Clear();
+                for (int a = 0; a < Game.MenuMan.CurrLeagueCompInfo.LeagueTeamInfo.Length; a++)
                 {
-                    Game.MenuMan.CurrLeagueCompInfo.LeagueStandings[a].TeamDefinition = td;
-                    TeamsInComp.Add(td);
-                }
-                else
-                {
-                    TeamsInComp.Add(GetRandTeamForComp());
-                    Game.MenuMan.CurrLeagueCompInfo.LeagueStandings[a].TeamDefinition = TeamsInComp[TeamsInComp.Count - 1];
-                    NotFound++;
-                }
-                LeagueStandings.Add(Game.MenuMan.CurrLeagueCompInfo.LeagueStandings[a]);
+                    TeamDef td = GetTeamDef(Game.MenuMan.CurrLeagueCompInfo.LeagueTeamInfo[a].TeamName,
+                        Game.MenuMan.CurrLeagueCompInfo.LeagueTeamInfo[a].LeagueName);
+                    if (td != null)
+                    {
+                        Game.MenuMan.CurrLeagueCompInfo.LeagueStandings[a].TeamDefinition = td;
+                        TeamsInComp.Add(td);
+                    }
+                    else
+                    {
+                        TeamsInComp.Add(GetRandTeamForComp());
+                        Game.MenuMan.CurrLeagueCompInfo.LeagueStandings[a].TeamDefinition = TeamsInComp[TeamsInComp.Count - 1];
+                        NotFound++;
+                    }
+                    LeagueStandings.Add(Game.MenuMan.CurrLeagueCompInfo.LeagueStandings[a]);
               
+                }
+                if (NotFound > 0)
+                {
+                    mDialogActive = Dialog.eActive;
+                    mDialogContinueString = " Continue";
+                    mDialogText.Clear();
+                    mHideDialog = false;
+                    mDialogText.Add(mTeamsNotFound);
+                }
             }
-            if (NotFound > 0)
+            finally
             {
-                mDialogActive = Dialog.eActive;
-                mDialogContinueString = " Continue";
-                mDialogText.Clear();
-                mHideDialog = false;
-                mDialogText.Add(mTeamsNotFound);
+                s.Close();
+                container.Dispose();
             }
-            s.Close();
-            container.Dispose();
         }
 
         void GetLeagueInfo()

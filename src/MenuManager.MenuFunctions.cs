@@ -60,10 +60,14 @@ namespace Fitba
             catch (NetworkException ex)
             {
                 System.Console.WriteLine(ex.ToString());
+                ChangeToScreen(MainMenu);
+                PopInfoDialog(ex.Message);
             }
             catch (GamerPrivilegeException ex)
             {
                 System.Console.WriteLine(ex.ToString());
+                ChangeToScreen(MainMenu);
+                ShowInviteFailedSignIn();
             }
         }
 
@@ -81,10 +85,12 @@ namespace Fitba
             catch (NetworkException ex)
             {
                 System.Console.WriteLine(ex.ToString());
+                PopInfoDialog(ex.Message);
             }
             catch (GamerPrivilegeException ex)
             {
                 System.Console.WriteLine(ex.ToString());
+                PopInfoDialog(ex.Message);
             }
         }
 
@@ -346,7 +352,7 @@ namespace Fitba
             else
             {
                 Game.MenuMan.FinePointerXFrac = 0.0f;
-                Game.MenuMan.FinePointerXFrac = 0.0f;
+                Game.MenuMan.PointerXFrac = 0.0f;
                 return;
             }
             if (diff == 0.0f)
@@ -489,8 +495,11 @@ namespace Fitba
             StorageContainer container = Game.SaveDevice.OpenContainer("Fitba");
             string filePath = Path.Combine(container.Path, "TeamDefs/");
             Directory.CreateDirectory(filePath + mDialogString);
-            Game.GameMan.DivisionNames.Add(mDialogString);
-            Game.MenuMan.CompTeamCurrentDivisionSelectIndex = Game.GameMan.DivisionNames.Count - 1;
+            if (!Game.GameMan.DivisionNames.Contains(mDialogString))
+            {
+                Game.GameMan.DivisionNames.Add(mDialogString);
+            }
+            Game.MenuMan.CompTeamCurrentDivisionSelectIndex = Game.GameMan.DivisionNames.IndexOf(mDialogString);
             ChangeToScreen(EditTeamSelect);
             container.Dispose();
 

@@ -605,7 +605,7 @@ namespace Fitba
                 MenuBranchRect.X = 0;
                 MenuBranchRect.Y = 0;
                 MenuBranchRect.Width = ( int )this.GetRenderWidth();
-                MenuBranchRect.Height = ( int )this.GetRenderWidth();
+                MenuBranchRect.Height = ( int )this.GetRenderHeight();
 
                 this.spriteBatch.Draw(this.mFrameTex, MenuBranchRect, new Color(rc, gc, bc, ac));
 

@@ -41,15 +41,15 @@ namespace Fitba
 
             if (Game.GameMan.NumPadsConnected() > 0 && Game.GameMan.DivisionNames.Count > 0)
             {
-                StringPos.X -= (DivNameSize.X + Game.MenuMan.DirtyEgo.LineSpacing * Game.MenuMan.mBumpersTex.Width / Game.MenuMan.mBumpersTex.Height) * 0.5f;
+                StringPos.X -= (DivNameSize.X * 1.4f + Game.MenuMan.DirtyEgo.LineSpacing * Game.MenuMan.mBumpersTex.Width / Game.MenuMan.mBumpersTex.Height) * 0.5f;
             }
             else if (Game.GameMan.DivisionNames.Count == 0)
             {
-                StringPos.X -= DivNameSize.X * 0.5f;
+                StringPos.X -= DivNameSize.X * 1.4f * 0.5f;
             }
             else
             {
-                StringPos.X -= (DivNameSize.X + Game.MenuMan.DirtyEgo.LineSpacing * Game.MenuMan.mRightArrow.Width / Game.MenuMan.mRightArrow.Height) * 0.5f;
+                StringPos.X -= (DivNameSize.X * 1.4f + Game.MenuMan.DirtyEgo.LineSpacing * Game.MenuMan.mRightArrow.Width / Game.MenuMan.mRightArrow.Height) * 0.5f;
             }
 
             StringPos.Y = RenderPos.Y - 15;

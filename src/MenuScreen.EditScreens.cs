@@ -230,7 +230,7 @@ namespace Fitba
                 if (Game.CurrentPadState[s].ThumbSticks.Right.X > 0.5f)
                     Game.MenuMan.PlayerEditCameraRot += (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds * 3.0f;
                 else if (Game.CurrentPadState[s].ThumbSticks.Right.X < -0.5f)
-                    Game.MenuMan.PlayerEditCameraRot -= (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds * 4.0f;
+                    Game.MenuMan.PlayerEditCameraRot -= (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds * 3.0f;
 
             }
             if (Game.MenuMan.PlayerEditRotateCamera)

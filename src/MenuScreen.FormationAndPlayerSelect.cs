@@ -359,7 +359,7 @@ namespace Fitba
                     Game.MenuMan.MenuSoundCue.Play();
                     Game.MenuMan.PlayerSelectIndex--;
                     if (Game.MenuMan.PlayerSelectIndex < 0)
-                        Game.MenuMan.PlayerSelectIndex = Game.GameMan.HomeTeam.TeamDefinition.PlayerInfo.Count - 1;
+                        Game.MenuMan.PlayerSelectIndex = Math.Max(0, Game.GameMan.HomeTeam.TeamDefinition.PlayerInfo.Count - 1);
                 }
                 // With the XBox controller,we can do this:
                 if (Game.CurrentPadState[j].Buttons.X == ButtonState.Pressed)
@@ -403,7 +403,7 @@ namespace Fitba
                 Game.MenuMan.MenuSoundCue.Play();
                 Game.MenuMan.PlayerSelectIndex--;
                 if (Game.MenuMan.PlayerSelectIndex < 0)
-                    Game.MenuMan.PlayerSelectIndex = Game.GameMan.HomeTeam.TeamDefinition.PlayerInfo.Count - 1;
+                    Game.MenuMan.PlayerSelectIndex = Math.Max(0, Game.GameMan.HomeTeam.TeamDefinition.PlayerInfo.Count - 1);
             }
             
             //Key to add a new player

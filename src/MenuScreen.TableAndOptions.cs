@@ -79,7 +79,7 @@ public void LeagueTableRender(bool ignored)
 	Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "A",currPos, cG);
 
 	helper = Game.MenuMan.DirtyEgo.MeasureString("F");
-	currPos.X = PtsX - 35f - 50f - helper.X ;
+	currPos.X = PtsX - 40f - 50f - helper.X ;
 	Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, "F",currPos, cG);
 
 	helper = Game.MenuMan.DirtyEgo.MeasureString("L");
@@ -160,7 +160,7 @@ public void LeagueTableRender(bool ignored)
 		currPos.X = (GetRenderWidth()* 0.5f) - 300f;
 		count++;
 		
-		helper = Game.MenuMan.DirtyEgo.MeasureString(i.ToString());
+		helper = Game.MenuMan.DirtyEgo.MeasureString((i + 1).ToString());
 
 		//draw string
 		Game.MenuMan.FontSpriteBatch.DrawString(Game.MenuMan.DirtyEgo, Game.MenuMan.GetSafeString(Game.MenuMan.DirtyEgo,Game.MenuMan.CurrLeagueStandings[i].TeamDefinition.TeamName),currPos,c);

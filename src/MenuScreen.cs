@@ -561,7 +561,6 @@ namespace Fitba
                     Game.MenuMan.MenuSoundCue = Game.GameSoundBank.GetCue("MenuChange");
                     Game.MenuMan.MenuSoundCue.Play();
                 }
-                Game.MenuMan.ScrollPos += (float)Game.CurrentGameTime.ElapsedGameTime.TotalSeconds;
             }
 
             if (Game.CurrentKeyboardState.IsKeyDown(Keys.Up) ||

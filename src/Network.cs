@@ -137,13 +137,13 @@ namespace Fitba
                             if (VersionOk)
                             {
                                 if (ANS.QualityOfService.IsAvailable)
-                                    ServerName = ServerName + " Ping " + ANS.QualityOfService.AverageRoundtripTime.Milliseconds.ToString();
+                                    ServerName = ServerName + " Ping " + ((int)ANS.QualityOfService.AverageRoundtripTime.TotalMilliseconds).ToString();
                                 Game.MenuMan.ServerSelectMenu.Items.Add(new MenuItem(ServerName, new UpdateMenuFunc(Game.MenuMan.JoinThisServer), null));
                             }
                             else
                             {
                                 if (ANS.QualityOfService.IsAvailable)
-                                    ServerName = ServerName + " Ping " + ANS.QualityOfService.AverageRoundtripTime.Milliseconds.ToString();
+                                    ServerName = ServerName + " Ping " + ((int)ANS.QualityOfService.AverageRoundtripTime.TotalMilliseconds).ToString();
                                 Game.MenuMan.ServerSelectMenu.Items.Add(new MenuItem(ServerName, new UpdateMenuFunc(Game.MenuMan.ServerVersionError), null));
                             }
 
@@ -178,7 +178,7 @@ namespace Fitba
                                             VersionStr;
                             
                             if (ANS.QualityOfService.IsAvailable)
-                                ServerName = ServerName + " Ping " + ANS.QualityOfService.AverageRoundtripTime.Milliseconds.ToString();
+                                ServerName = ServerName + " Ping " + ((int)ANS.QualityOfService.AverageRoundtripTime.TotalMilliseconds).ToString();
 
                             //don't change the menu functions, to avoid the possibility of joining servers with invalid versions.
                             Game.MenuMan.ServerSelectMenu.Items[index].Description = ServerName;

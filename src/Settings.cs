@@ -51,16 +51,20 @@ namespace Fitba
 
                 // Open the file, creating it if necessary
                 Stream stream = File.Create(filename);
+                try
+                {
+                    // Convert the object to XML data and put it in the stream
+                    XmlSerializer serializer = new XmlSerializer(typeof(Settings));
+                    serializer.Serialize(stream, this);
+                }
+                finally
+                {
+                    // Close the file
+                    stream.Close();
 
-                // Convert the object to XML data and put it in the stream
-                XmlSerializer serializer = new XmlSerializer(typeof(Settings));
-                serializer.Serialize(stream, this);
-
-                // Close the file
-                stream.Close();
-
-                // Dispose the container, to commit changes
-                container.Dispose();
+                    // Dispose the container, to commit changes
+                    container.Dispose();
+                }
             }
         }
 
@@ -84,17 +88,21 @@ namespace Fitba
             }
 
             stream = File.OpenRead(filePath);
+            try
+            {
+                // Convert the XML data in the stream to a Settings object
+                XmlSerializer serializer = new XmlSerializer(typeof(Settings));
+                GameSettings = (Settings)serializer.Deserialize(stream);
+                GameSettings.FileName = filename;
+            }
+            finally
+            {
+                // Close the file
+                stream.Close();
 
-            // Convert the XML data in the stream to a Settings object
-            XmlSerializer serializer = new XmlSerializer(typeof(Settings));
-            GameSettings = (Settings)serializer.Deserialize(stream);
-            GameSettings.FileName = filename;
-
-            // Close the file
-            stream.Close();
-
-            // Dispose the container, to commit changes
-            container.Dispose();
+                // Dispose the container, to commit changes
+                container.Dispose();
+            }
         }
     }
 }

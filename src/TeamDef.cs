@@ -572,15 +572,19 @@ namespace Fitba
 
                 // Open the file, creating it if necessary
                 FileStream the_filestream = File.Create( filename );
+                try
+                {
+                    // Convert the object to XML data and put it in the stream
+                    System.Xml.Serialization.XmlSerializer SerializeFile = new System.Xml.Serialization.XmlSerializer( typeof( TeamDef ) );
+                    SerializeFile.Serialize( the_filestream, this );
+                }
+                finally
+                {
+                    // Close the file
+                    the_filestream.Close();
 
-                // Convert the object to XML data and put it in the stream
-                System.Xml.Serialization.XmlSerializer SerializeFile = new System.Xml.Serialization.XmlSerializer( typeof( TeamDef ) );
-                SerializeFile.Serialize( the_filestream, this );
-
-                // Close the file
-                the_filestream.Close();
-
-                container.Dispose();
+                    container.Dispose();
+                }
 
                 Game.MenuMan.PopInfoDialog( "Save Successful" );
 
@@ -613,6 +617,7 @@ namespace Fitba
             catch ( Exception E )
             {
                 Console.WriteLine( "Whilst Loading " + filename + " " + E.ToString() );
+                the_file.Close();
                 return null;
             }
         }

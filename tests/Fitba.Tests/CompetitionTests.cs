@@ -188,6 +188,17 @@ namespace Fitba.Tests
         }
 
         [Fact]
+        public void LeagueFileThatFailsToLoadIsLetGo()
+        {
+            string path = Path.Combine(Game.SaveDevice.OpenContainer("Fitba").Path, "LeagueProgress.dat");
+            File.WriteAllText(path, "<LeagueCompInfo><NumTeams>");
+
+            Record.Exception(() => StartedGame.Select("League Competition"));
+
+            File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        }
+
+        [Fact]
         public void WinningTheFinalEndsTheCup()
         {
             MenuManager mm = Game.MenuMan;

@@ -50,6 +50,17 @@ namespace Fitba.Tests
         }
 
         [Fact]
+        public void TeamFileThatFailsToLoadIsLetGo()
+        {
+            string path = Path.Combine(Game.SaveDevice.OpenContainer("Fitba").Path, "Broken.xml");
+            File.WriteAllText(path, "<TeamDef><TeamName>");
+
+            Assert.Null(TeamDef.Load(path));
+
+            File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        }
+
+        [Fact]
         public void TeamEditedBehindTheGateIsSavedLoadedAtTheNextStartAndDeleted()
         {
             TeamDef before = new TeamDef();
@@ -60,6 +71,9 @@ namespace Fitba.Tests
                 Assert.Same(Game.MenuMan.EditTeamSelect, Game.MenuMan.CurrentScreen);
                 StartedGame.Press(Keys.P);                      // a new league
                 Type("Tests");
+                StartedGame.Press(Keys.P);                      // the same name again is not a second league
+                Type("Tests");
+                Assert.Single(Game.GameMan.DivisionNames.FindAll(d => d == "Tests"));
                 StartedGame.Press(Keys.S);                      // a new team in it
                 Type("Rovers");
                 StartedGame.Press(Keys.Enter);                  // "Save Successful"
@@ -69,10 +83,20 @@ namespace Fitba.Tests
                 Assert.Equal("Rovers", team.TeamName);
 
                 StartedGame.Select("Edit Players");
+                StartedGame.Press(Keys.Up);                     // up on the empty list stays at its start
                 StartedGame.Press(Keys.S);                      // two new players
                 StartedGame.Press(Keys.S);
                 StartedGame.Press(Keys.Enter);
                 Assert.Same(Game.MenuMan.PlayerEditScreen, Game.MenuMan.CurrentScreen);
+                Game.MenuMan.PlayerEditRotateCamera = false;
+                float camRot = Game.MenuMan.PlayerEditCameraRot;
+                Game.CurrentPadState[0] = new GamePadState(new GamePadThumbSticks(Vector2.Zero, Vector2.UnitX), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
+                StartedGame.Press();                            // the right stick turns the view as fast each way
+                Game.CurrentPadState[0] = new GamePadState(new GamePadThumbSticks(Vector2.Zero, -Vector2.UnitX), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
+                StartedGame.Press();
+                Game.CurrentPadState[0] = new GamePadState();
+                Assert.Equal(camRot, Game.MenuMan.PlayerEditCameraRot, 4);
+                Game.MenuMan.PlayerEditRotateCamera = true;
                 StartedGame.Select("Change Name");
                 Type("Bob");
                 StartedGame.Select("Role");
@@ -107,6 +131,8 @@ namespace Fitba.Tests
                 StartedGame.Press(Keys.Right);                  // along the colour slider
                 StartedGame.Press(Keys.Escape);
                 Assert.False(Game.MenuMan.mColorPickerActive);
+                Game.MenuMan.SetSlidersFromColor(Color.Black);  // no hue in black: the hue pointer back at its start
+                Assert.Equal(0.0f, Game.MenuMan.PointerXFrac);
                 StartedGame.Press(Keys.Escape);
 
                 StartedGame.Select("Save Changes");

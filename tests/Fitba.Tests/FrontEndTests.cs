@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -22,6 +25,10 @@ namespace Fitba.Tests
 
             StartedGame.Select("Credits");
             Assert.Same(Game.MenuMan.CreditMenu, Game.MenuMan.CurrentScreen);
+            Game.CurrentGameTime = new GameTime(TimeSpan.FromSeconds(1), TimeSpan.FromMilliseconds(100));
+            Game.MenuMan.ScrollPos = 1.0f;
+            StartedGame.Press(Keys.Up);                         // scrolls back from the first press, as the pad does
+            Assert.True(Game.MenuMan.ScrollPos < 1.0f);
             StartedGame.Press(Keys.Back);
             Assert.Same(Game.MenuMan.MainMenu, Game.MenuMan.CurrentScreen);
         }
@@ -39,6 +46,18 @@ namespace Fitba.Tests
             Settings loaded = new Settings();
             Settings.Load("UserSettings.xml", ref loaded);
             Assert.Equal(Game.GameSettings.HalfLength, loaded.HalfLength);
+        }
+
+        [Fact]
+        public void SettingsFileThatFailsToLoadIsLetGo()
+        {
+            string path = Path.Combine(Game.SaveDevice.OpenContainer("Fitba").Path, "Broken.xml");
+            File.WriteAllText(path, "<Settings><HalfLength>");
+            Settings loaded = new Settings();
+
+            Record.Exception(() => Settings.Load("Broken.xml", ref loaded));
+
+            File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
         [Fact]

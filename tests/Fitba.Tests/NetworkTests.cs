@@ -79,7 +79,7 @@ namespace Fitba.Tests
             Assert.True(condition());
         }
 
-        private void HostAndJoin()
+        private void HostAndFind()
         {
             mHost = new Network();                                      // as Start a Server does
             mHost.IsSystemLink = true;
@@ -92,8 +92,13 @@ namespace Fitba.Tests
             StartedGame.Select("System Link (LAN) Game");
             StartedGame.Select("Join As Client");                      // finds the session
             Assert.Same(Game.MenuMan.ServerSelectMenu, Game.MenuMan.CurrentScreen);
+            Assert.StartsWith(Gamer.SignedInGamers[0].Gamertag + " 1/4 Version:" + Game.GameVersion + " Ping ", Game.MenuMan.ServerSelectMenu.Items[0].Description);
+        }
+
+        private void HostAndJoin()
+        {
+            HostAndFind();
             string tag = Gamer.SignedInGamers[0].Gamertag;
-            Assert.StartsWith(tag + " 1/4 Version:" + Game.GameVersion + " Ping ", Game.MenuMan.ServerSelectMenu.Items[0].Description);
 
             // the host's game runs on while this one waits to be let in
             bool joining = true;
@@ -199,6 +204,19 @@ namespace Fitba.Tests
             Assert.Equal(-1, Game.GameMan.ControllerTeamArray[1]);
             Assert.Equal(-1, theirs.mPlayerControlled);
             Assert.Equal(humans - 1, Game.GameMan.AwayTeam.NumHumanPlayers);
+        }
+
+        [Fact]
+        public void JoiningAServerThatHasGoneSaysSo()
+        {
+            HostAndFind();
+            mHost.NetSession.Dispose();
+
+            StartedGame.Press(Keys.Enter);
+
+            Assert.Null(Game.GameMan.GameNet.NetSession);
+            Assert.Equal(MenuManager.Dialog.eActive, Game.MenuMan.mDialogActive);
+            Assert.Same(Game.MenuMan.ServerSelectMenu, Game.MenuMan.CurrentScreen);
         }
 
         [Fact]
