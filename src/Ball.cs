@@ -106,7 +106,11 @@ namespace Fitba
             {                
                 UpdatePosition(ref p, ref vnew, ref av, mPredictedPositionTimeStep, false);
                 if (Pkb != null)
+                {
+                    mVel = vnew;
                     UpdateAfterTouch(Pkb);
+                    vnew = mVel;
+                }
                 mPredictedPositions[i] = p;
             }
             mVel = v;

@@ -43,6 +43,7 @@ namespace Fitba
             for (int i = 0; i < 4; ++i)
             {
                 mCrowdPoints[i].mLocation = Game.PitchRend.StandVals[i].LocMat.Translation;
+                mCrowdPoints[i].mAudioLoc.Position = mCrowdPoints[i].mLocation;
                 mCrowdPoints[i].mHome = !sd[i].AwayStand;
             }
         }

@@ -1663,12 +1663,13 @@ namespace Fitba
                         if (Checker.mState == Player.PlayerState.eSlideTackling &&
                             Checked.mState == Player.PlayerState.eSlideTackling)
                         {
+                            Vector3 CheckerVel = Checker.mVel;
                             Checker.mState = Player.PlayerState.eDecked;
                             Checker.mStateChangeTimer = Player.DeckedRecoverTime;
                             Checker.mVel += Checked.mVel;
                             Checked.mState = Player.PlayerState.eDecked;
                             Checked.mStateChangeTimer = Player.DeckedRecoverTime;
-                            Checked.mVel += Checker.mVel;
+                            Checked.mVel += CheckerVel;
                             Game.GameMan.mCrowd.PlayerDecked(true);
                             Game.GameMan.mCrowd.PlayerDecked(false);
                             if (Checked.mPlayerControlled >= 0)
@@ -1708,7 +1709,7 @@ namespace Fitba
                                     Checker.mState = Player.PlayerState.eDecked;
                                     Checker.mStateChangeTimer = Player.DeckedRecoverTime;
                                     Checker.mVel += Checked.mVel;
-                                    Game.GameMan.mCrowd.PlayerDecked(Checked.mHome);
+                                    Game.GameMan.mCrowd.PlayerDecked(Checker.mHome);
                                     CheckForFreeKick(Checked, Checker);
                                     if (Checker.mPlayerControlled >= 0)
                                     {
@@ -2132,12 +2133,12 @@ namespace Fitba
                                 {
                                     if (GameState == eGameState.HomeThrowThrown)
                                     {
-                                        HomeTeam.ChooseNewSetPieceController();
+                                        AwayTeam.ChooseNewSetPieceController();
                                         Game.GameMan.GameState = eGameState.AwayThrow;
                                     }
                                     else
                                     {
-                                        AwayTeam.ChooseNewSetPieceController();
+                                        HomeTeam.ChooseNewSetPieceController();
                                         Game.GameMan.GameState = eGameState.HomeThrow;
                                     }
                                     Game.GameMan.MatchBall.mState = Ball.BallStates.BallStateNormal;

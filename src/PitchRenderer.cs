@@ -1593,7 +1593,7 @@ namespace Fitba
 
 
                 //Bottom Left Corner
-                if (BBox.Min.Y < WorldDims.Y && BBox.Max.Y > WorldDims.Y)
+                if (BBox.Min.Y < WorldDims.Y && BBox.Max.Y > WorldDims.Y - 0.4f)
                 {                    
                     newMat.M41 = 0.2f;
                     newMat.M42 = WorldDims.Y - 0.2f;

@@ -2590,7 +2590,7 @@ namespace Fitba
                         }
                         if (mAnimationPlayer.CurrentClip == Game.PlayerRend.OverHeadKickData.AnimationClips["Default Take"])
                         {
-                            if (mAnimationPlayer.CurrentTime.Milliseconds > mAnimationPlayer.CurrentClip.Duration.Milliseconds * 0.66f)
+                            if (mAnimationPlayer.CurrentTime.TotalMilliseconds > mAnimationPlayer.CurrentClip.Duration.TotalMilliseconds * 0.66f)
                             {
                                 mVel = Vector3.Zero;
                             }

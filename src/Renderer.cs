@@ -141,9 +141,7 @@ namespace Fitba
         public Matrix CurrentShadProjMat()
         {
             Matrix projFade = Matrix.Identity;
-            float LightDirReciprocal = (float)Math.Sqrt(
-                    (LightDir.X * LightDir.X) +
-                    (LightDir.Y * LightDir.Y)) / LightDir.Z;
+            float LightDirReciprocal = 1.0f / LightDir.Z;
 
             projFade.M33 = 0.0f;
             projFade.M31 = -LightDir.X * LightDirReciprocal;

@@ -187,7 +187,7 @@ namespace Fitba
                                           //attack
                                           new Vector4(0.1f, 0.4f, 0.5f, 0.85f),
                                           new Vector4(0.5f, 0.4f, 0.9f, 0.85f),
-                                          new Vector4(0.45f, 0.4f, 0.45f, 0.95f)};
+                                          new Vector4(0.45f, 0.4f, 0.55f, 0.95f)};
 
         Vector3[] FourThreeTwoOneLineUpPos = { new Vector3(0.5f, 0.01f, 0.0f),
                                           //defence

@@ -919,7 +919,7 @@ namespace Fitba
                             {
                                
                                 PlayerToUse.mTargetPos = Game.GameMan.MatchBall.mPos - 0.4f * ClosestDist * PosBit;
-                                PlayerToUse.ClampIntersectPosToPitch();
+                                PlayerToUse.ClampTargetPosToPitch();
                             }
                         }
                     }
@@ -1519,8 +1519,8 @@ namespace Fitba
                                 {
                                     if ((BallXDiff > 0.5f && P.mBasePos.X > Game.PitchRend.WorldDims.X * 0.5f) || (BallXDiff < 0.5f && P.mBasePos.X < Game.PitchRend.WorldDims.X * 0.5f))
                                     {
-                                        BallYDiff = (float)Math.Sqrt(BallYDiff);
-                                        PlayerPos.Y = BallYDiff * P.mBasePos.W + (1.0f - BallYDiff) * PlayerPos.Y;
+                                        float WingBackYDiff = (float)Math.Sqrt(BallYDiff);
+                                        PlayerPos.Y = WingBackYDiff * P.mBasePos.W + (1.0f - WingBackYDiff) * PlayerPos.Y;
                                         if (PlayerPos.Y < (LastBallPos.Y + Game.PitchRend.WorldDims.Y) * 0.5f)
                                         {
                                             PlayerPos.Y = (LastBallPos.Y + Game.PitchRend.WorldDims.Y) * 0.5f;

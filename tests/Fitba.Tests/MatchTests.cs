@@ -194,6 +194,59 @@ namespace Fitba.Tests
         }
 
         [Fact]
+        public void ThrowInThatFailsToEnterPlayGoesToTheOtherSideWhoPickItsTaker()
+        {
+            StartMatch();
+            GameManager gm = Game.GameMan;
+            gm.HomeTeam.SetPieceController = -1;
+            gm.mSetPiecePosn = new Vector3(-0.55f, Game.PitchRend.WorldDims.Y * 0.5f, 0.0f);
+            gm.MatchBall.mPos = gm.mSetPiecePosn;
+            gm.MatchBall.mVel = Vector3.Zero;
+            gm.GameState = GameManager.eGameState.AwayThrowThrown;
+
+            Frame();
+
+            Assert.Equal(GameManager.eGameState.HomeThrow, gm.GameState);
+            Assert.Equal(0, gm.HomeTeam.SetPieceController);     // the keyboard's side takes it
+            EndMatch();
+        }
+
+        [Fact]
+        public void BallPredictionBendsWithTheKickersAfterTouch()
+        {
+            StartMatch();
+            Ball ball = Game.GameMan.MatchBall;
+            Player kicker = Game.GameMan.HomeTeam.mPlayers.Find(p => p.mPlayerControlled == 0);
+            ball.LastKickedBy = kicker;
+            ball.LastKickedByControllerIndex = 0;
+            ball.mPos = new Vector3(30, 30, 0.5f);
+            ball.mVel = new Vector3(0, 20, 0);
+            kicker.mKickVec = Vector2.Zero;
+            ball.UpdatePredictedPositions();
+            Vector3 straight = ball.mPredictedPositions[20];
+
+            kicker.mKickVec = Vector2.UnitX;
+            ball.UpdatePredictedPositions();
+
+            Assert.True(ball.mPredictedPositions[20].X > straight.X + 0.1f);
+            Assert.Equal(new Vector3(0, 20, 0), ball.mVel);
+            EndMatch();
+        }
+
+        [Fact]
+        public void EveryFormationLinesEachPlayerUpAcrossHisZone()
+        {
+            foreach (Formation f in Game.GameMan.TacticsMan.mFormations)
+            {
+                for (int i = 0; i < 11; i++)
+                {
+                    Assert.True(f.mPlayerPos[i].X < f.mPlayerPos[i].Z, f.mName + " player " + i);
+                    Assert.InRange(f.mPlayerLineUpPos[i].X, f.mPlayerPos[i].X, f.mPlayerPos[i].Z);
+                }
+            }
+        }
+
+        [Fact]
         public void KeeperMeetsABallCrossingInFrontOfHimWhereItWillBe()
         {
             StartMatch();
@@ -236,6 +289,27 @@ namespace Fitba.Tests
             Assert.Equal(Officials.CardToGive.eRed, gm.mOfficials.mCard);
             Assert.Equal(1, gm.AwayTeam.NumReds);
             gm.mOfficials.mRefSeverity = 0.3f;
+            EndMatch();
+        }
+
+        [Fact]
+        public void TwoSlidingTacklersBothGoDownWithTheirVelocitiesShared()
+        {
+            StartMatch();
+            Player a = Game.GameMan.HomeTeam.mPlayers[6];
+            Player b = Game.GameMan.AwayTeam.mPlayers[6];
+            b.mLocation.M41 = a.mLocation.M41 + 0.3f;
+            b.mLocation.M42 = a.mLocation.M42;
+            a.mState = b.mState = Player.PlayerState.eSlideTackling;
+            a.mVel = new Vector3(2, 0, 0);
+            b.mVel = new Vector3(0, 3, 0);
+
+            Game.GameMan.CheckAndResolveCollision(a, b);
+
+            Assert.Equal(Player.PlayerState.eDecked, a.mState);
+            Assert.Equal(Player.PlayerState.eDecked, b.mState);
+            Assert.Equal(new Vector3(2, 3, 0), a.mVel);
+            Assert.Equal(new Vector3(2, 3, 0), b.mVel);
             EndMatch();
         }
     }
